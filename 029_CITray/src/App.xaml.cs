@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace CI.Tray
+{
+    public partial class App : Application 
+    {
+    }
+}

@@ -1,0 +1,168 @@
+using System;
+using System.Data;
+
+namespace DatabaseSchema.Sql
+{
+	public class SqlColumn : Column
+	{
+		public override string ColumnName
+		{
+			get
+			{
+				return (string)Properties["COLUMN_NAME"];
+			}
+		}
+
+		public override string TableName
+		{
+			get
+			{
+				return (string)Properties["TABLE_NAME"];
+			}
+		}
+
+		public override DbType DbType
+		{
+			get
+			{
+				// Parsing is case-insensitive, so "nvarchar" maps to SqlDbType.NVarChar; an
+				// unknown name throws.
+				var sqlDbType = (SqlDbType)Enum.Parse(typeof(SqlDbType), (string)Properties["DATA_TYPE"], true);
+				return Utils.GetDbType(sqlDbType);
+			}
+		}
+
+		public  SqlDbType SqlDbType
+		{
+			get
+			{
+				var sqlDbType = (SqlDbType)Enum.Parse(typeof(SqlDbType), (string)Properties["DATA_TYPE"], true);
+				return sqlDbType;
+			}
+		}
+
+		public String FullSqlType
+		{
+			get
+			{
+				var fullSqlType = SqlDbType.ToString().ToLowerInvariant();
+
+				// A length of -1 marks a max-sized column, e.g. "nvarchar(max)"; otherwise
+				// "nvarchar(50)".
+				if (Length == -1)
+				{
+					fullSqlType += "(max)";
+				}
+				else if (Length != null)
+				{
+					fullSqlType = String.Format("{0}({1})", fullSqlType, Length);
+				}
+
+				return fullSqlType;
+			}
+		}
+
+		public bool? IsNullable
+		{
+			get
+			{
+				// DBNull means the row held no value; a missing key gives null, which is not
+				// DBNull and would fall through to the cast.
+				if (this["IS_NULLABLE"] is DBNull)
+				{
+					return null;
+				}
+
+				var isNullible = (string)this["IS_NULLABLE"];
+
+				// Only the exact string "YES" counts as nullable.
+				return (isNullible == "YES");
+			}
+		}
+
+		public int? Length
+		{
+			get
+			{
+				if (this["CHARACTER_MAXIMUM_LENGTH"] is DBNull)
+				{
+					return null;
+				}
+
+				return Convert.ToInt32(this["CHARACTER_MAXIMUM_LENGTH"]);
+			}
+		}
+
+		public byte? Precision
+		{
+			get
+			{
+				if (this["NUMERIC_PRECISION"] is DBNull)
+				{
+					return null;
+				}
+
+				return Convert.ToByte(this["NUMERIC_PRECISION"]);
+			}
+		}
+
+		public int? Scale
+		{
+			get
+			{
+				if (this["NUMERIC_SCALE"] is DBNull)
+				{
+					return null;
+				}
+
+				return Convert.ToInt32(this["NUMERIC_SCALE"]);
+			}
+		}
+
+		/// <summary>
+		/// Key flags are not row data; they are set after loading from the matching constraint.
+		/// </summary>
+		private bool _isPrimaryKey;
+
+		public bool IsPrimaryKey
+		{
+			get
+			{
+				return _isPrimaryKey;
+			}
+			set
+			{
+				_isPrimaryKey = value;
+			}
+		}
+
+		private bool _isForeignKey;
+
+		public bool IsForeignKey
+		{
+			get
+			{
+				return _isForeignKey;
+			}
+			set
+			{
+				_isForeignKey = value;
+			}
+		}
+
+		public bool? IsIdentity
+		{
+			get
+			{
+				if (this["IS_IDENTITY"] is DBNull)
+				{
+					return null;
+				}
+
+				// The column query fills IS_IDENTITY from COLUMNPROPERTY, which yields 1, 0 or
+				// NULL.
+				return Convert.ToBoolean(this["IS_IDENTITY"]);
+			}
+		}
+	}
+}
