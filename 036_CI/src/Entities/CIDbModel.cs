@@ -1,4 +1,4 @@
-namespace Entities
+namespace CI.DAL.Entities
 {
 	using System;
 	using System.Data;

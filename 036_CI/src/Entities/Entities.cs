@@ -1,4 +1,4 @@
-namespace Entities
+namespace CI.DAL.Entities
 {
 	using System.Data.Linq;
 	using System.Data.Linq.Mapping;

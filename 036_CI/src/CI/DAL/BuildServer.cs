@@ -20,7 +20,7 @@ namespace CI.DAL {
         /// <summary>
         /// Lists only servers that are not soft-deleted, sorted by name.
         /// </summary>
-        public static List<BuildServer> GetList(System.Data.IDbConnection conn) {
+        public static List<BuildServer> GetList(System.Data.IDbConnection conn = null) {
             return Database.Call(delegate(CIContext db) {
                 return db.BuildServers.Where(bs => !bs.IsDeleted)
                     .OrderBy(bs => bs.Name)
@@ -38,7 +38,7 @@ namespace CI.DAL {
         /// <summary>
         /// Also returns soft-deleted servers. Returns null if the id does not exist.
         /// </summary>
-        public static BuildServer Get(int id, System.Data.IDbConnection conn) {
+        public static BuildServer Get(int id, System.Data.IDbConnection conn = null) {
             return Database.Call(delegate(CIContext db) {
                 return db.BuildServers.Where(bs => bs.ServerId == id)
                     .Select(bs => new BuildServer {
@@ -52,7 +52,7 @@ namespace CI.DAL {
             }, conn);
         }
 
-        public static void Add(BuildServer buildServer, System.Data.IDbConnection conn) {
+        public static void Add(BuildServer buildServer, System.Data.IDbConnection conn = null) {
             Database.Call(delegate(CIContext db) {
                 Entities.BuildServer bs = new Entities.BuildServer {
                     Name = buildServer.Name,
@@ -67,7 +67,7 @@ namespace CI.DAL {
             }, conn);
         }
 
-        public static void SaveChanges(BuildServer buildServer, System.Data.IDbConnection conn) {
+        public static void SaveChanges(BuildServer buildServer, System.Data.IDbConnection conn = null) {
             Database.Call(delegate(CIContext db) {
                 // Attaching with true marks the entity as modified, so every column is written
                 // from the caller's object. Fields the caller left unset overwrite the stored
@@ -86,7 +86,7 @@ namespace CI.DAL {
         /// <summary>
         /// A soft delete: the row stays and is only flagged. This also changes the passed object.
         /// </summary>
-        public static void Remove(BuildServer buildServer, System.Data.IDbConnection conn) {
+        public static void Remove(BuildServer buildServer, System.Data.IDbConnection conn = null) {
             buildServer.IsDeleted = true;
             SaveChanges(buildServer, conn);
         }

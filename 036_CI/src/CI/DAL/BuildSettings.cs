@@ -88,7 +88,7 @@ namespace CI.DAL
     /// Returns the newest settings for the project, taken as the row with the highest HistoryId, or
     /// null if the project has none. Every Save adds a new row, so older rows stay as history.
     /// </summary>
-    public static BuildSettings GetLast(int projectId, System.Data.IDbConnection conn)
+    public static BuildSettings GetLast(int projectId, System.Data.IDbConnection conn = null)
     {
       return Database.Call(delegate(CIContext db)
       {

@@ -1,4 +1,5 @@
 using System;
+using CI.Shared;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
@@ -110,7 +111,7 @@ namespace CI.DAL
 		/// <param name="pageSize">The number of items per page.</param>
 		/// <param name="conn">The database connection to use.</param>
 		/// <returns>The integration results on the requested page.</returns>
-		public static List<IntegrationHistory> GetList(Project project, int pageNumber, int pageSize, IDbConnection conn)
+		public static List<IntegrationHistory> GetList(Project project, int pageNumber, int pageSize, IDbConnection conn = null)
 		{
 			// Builds are ordered newest first by StartTime, so page 0 holds the most recent
 			// builds. BuildOutput is not loaded, to keep list rows small.
@@ -151,7 +152,7 @@ namespace CI.DAL
 		/// <param name="project">The project.</param>
 		/// <param name="conn">The database connection to use.</param>
 		/// <returns>The number of integration results of the project.</returns>
-		public static int GetCount(Project project, IDbConnection conn)
+		public static int GetCount(Project project, IDbConnection conn = null)
 		{
 			return Database.Call(db =>
 				db.IntegrationHistories.Where(ih => ih.ProjectId == project.ProjectId).Count()
@@ -164,7 +165,7 @@ namespace CI.DAL
 		/// <param name="historyId">The history id.</param>
 		/// <param name="conn">The database connection to use.</param>
 		/// <returns>A new instance populated from the database based upon history id.</returns>
-		public static IntegrationHistory GetResult(int historyId, IDbConnection conn)
+		public static IntegrationHistory GetResult(int historyId, IDbConnection conn = null)
 		{
 			// Returns null when no row has this id. HistoryId is expected to be unique, because
 			// SingleOrDefault throws if more than one row matches.
@@ -203,7 +204,7 @@ namespace CI.DAL
         /// <param name="version">The version.</param>
 		/// <param name="conn">The database connection to use.</param>
 		/// <returns>A new instance populated from the database based upon project id.</returns>
-		public static IntegrationHistory GetResult(int projectId, string version, IDbConnection conn)
+		public static IntegrationHistory GetResult(int projectId, string version, IDbConnection conn = null)
 		{
 			// Only successful builds match. When several successful builds share a version, the
 			// highest HistoryId wins, and dependencies are not loaded.
@@ -237,7 +238,7 @@ namespace CI.DAL
 		/// <param name="projectId">The project id.</param>
 		/// <param name="conn">The database connection to use.</param>
 		/// <returns>The last integration history.</returns>
-		public static IntegrationHistory GetLast(int projectId, IDbConnection conn)
+		public static IntegrationHistory GetLast(int projectId, IDbConnection conn = null)
 		{
 			// "Last" means the highest HistoryId, not the latest StartTime. Returns null when the
 			// project has no builds.
@@ -268,7 +269,7 @@ namespace CI.DAL
 		/// <param name="projectId">The project id.</param>
 		/// <param name="conn">The database connection to use.</param>
 		/// <returns>The last integration history for the project.</returns>
-		public static IntegrationHistory GetLastNotDeleted(int projectId, IDbConnection conn)
+		public static IntegrationHistory GetLastNotDeleted(int projectId, IDbConnection conn = null)
 		{
 			// Skips builds marked deleted. Returns null when every build is deleted or none exist.
 			return Database.Call(db =>
@@ -298,7 +299,7 @@ namespace CI.DAL
 		/// </summary>
 		/// <param name="integrationResult">The integration result.</param>
 		/// <param name="conn">The database connection to use.</param>
-		public static void Add(IntegrationHistory integrationResult, IDbConnection conn)
+		public static void Add(IntegrationHistory integrationResult, IDbConnection conn = null)
 		{
 			// The history row and its dependency rows share one transaction, so a failing
 			// dependency save leaves no history row without its dependencies.
@@ -340,7 +341,7 @@ namespace CI.DAL
 		/// </summary>
 		/// <param name="integrationResult">The integration result.</param>
 		/// <param name="conn">The database connection to use.</param>
-		public static void SaveChanges(IntegrationHistory integrationResult, IDbConnection conn)
+		public static void SaveChanges(IntegrationHistory integrationResult, IDbConnection conn = null)
 		{
 			// Only the listed fields are copied. ProjectId and BuildOutput keep their stored
 			// values.
@@ -422,7 +423,7 @@ namespace CI.DAL
         /// <param name="conn">The database connection to use.</param>
 		public static List<DependencyResult> GetDependencyList(
 			IntegrationHistory integrationHistory,
-			IDbConnection conn)
+			IDbConnection conn = null)
 		{
 			// Lists the builds this build recorded as dependencies, oldest first. HistoryId in
 			// each result is the dependency's id, not the id that was passed in.

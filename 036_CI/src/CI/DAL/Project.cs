@@ -1,4 +1,5 @@
 using System;
+using CI.Shared;
 using System.Collections.Generic;
 using CI.DAL.Entities;
 using System.Data.SqlClient;
@@ -178,7 +179,7 @@ namespace CI.DAL {
 		/// Returns the project tree.
 		/// </summary>
 		/// <returns>Only the projects of the project tree</returns>
-		public static List<Project> GetTree(IDbConnection conn) {
+		public static List<Project> GetTree(IDbConnection conn = null) {
 			// Branches are left out of the top level. They are reachable only through the
 			// BranchList of their parent.
 			var projectList = GetListInternal(conn)
@@ -191,7 +192,7 @@ namespace CI.DAL {
 		/// Returns a simple project list (no subprojects or branches).
 		/// </summary>
 		/// <returns>All projects</returns>
-		public static List<Project> GetSimpleList(IDbConnection conn) {
+		public static List<Project> GetSimpleList(IDbConnection conn = null) {
 			return Database.Call(db => {
 				// select Project(s)
 				List<Project> projectList = (from p in db.Projects
@@ -227,7 +228,7 @@ namespace CI.DAL {
 		/// Returns null when the id is missing or the project is soft-deleted. Builds the full tree
 		/// just to pick one entry.
 		/// </summary>
-		public static Project GetProject(int projectId, IDbConnection conn) {
+		public static Project GetProject(int projectId, IDbConnection conn = null) {
 			return GetListInternal(conn).Where(p => p.ProjectId == projectId).SingleOrDefault();
 		}
 
@@ -300,7 +301,7 @@ namespace CI.DAL {
 		/// Updates only the status and version columns, under a serializable transaction. This
 		/// leaves other settings edited concurrently untouched.
 		/// </summary>
-		public static void SaveStatus(Project project, IDbConnection conn) {
+		public static void SaveStatus(Project project, IDbConnection conn = null) {
 			Database.CallWithTransaction(db => {
 				var p = (from pr in db.Projects
 						 where pr.ProjectId == project.ProjectId
@@ -513,7 +514,7 @@ namespace CI.DAL {
 		/// The whole cascade runs in one transaction, so a failure partway leaves no project of the
 		/// tree flagged.
 		/// </summary>
-		public static void Remove(int projectId, IDbConnection conn) {
+		public static void Remove(int projectId, IDbConnection conn = null) {
 			Database.CallWithTransaction(db => {
 				RemoveInternal(projectId, db.Connection);
 			}, conn);

@@ -1,4 +1,5 @@
 using System;
+using CI.Shared;
 using System.Data;
 using System.Linq;
 using CI.DAL.Entities;
