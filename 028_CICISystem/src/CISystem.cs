@@ -445,7 +445,7 @@ namespace CI.CISystem
                 IPHostEntry configEntry = Dns.GetHostEntry(new Uri(streaming ? buildServer.StreamingUrl : buildServer.Url).Host);
 
                 RemoteEndpointMessageProperty requestInfo = OperationContext.Current.IncomingMessageProperties[RemoteEndpointMessageProperty.Name] as RemoteEndpointMessageProperty;
-                IPHostEntry requestEntry = Dns.GetHostEntry(requestInfo.Address);
+                IPHostEntry requestEntry = Dns.GetHostEntry(requestInfo != null ? requestInfo.Address : OperationContext.Current.Channel.RemoteAddress.Uri.Host);
 
                 if (string.Compare(requestEntry.HostName, configEntry.HostName, true) == 0)
                     return true;

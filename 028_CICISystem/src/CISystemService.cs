@@ -24,6 +24,7 @@ namespace CI.CISystem
 
         public CISystemService()
         {
+            InitializeComponent();
         }
 
         protected override void OnStart(string[] args)
@@ -65,7 +66,7 @@ namespace CI.CISystem
         private void InitializeComponent()
         {
             this.components = new System.ComponentModel.Container();
-            this.ServiceName = "Service1";
+            this.ServiceName = serviceName;
         }
     }
 }

@@ -61,10 +61,13 @@ namespace CI.CISystem
 
         public static void Invalidate()
         {
+            int index = OperationContext.Current.IncomingMessageHeaders.FindHeader("session", "CI");
+            string sessionId = index < 0 ? string.Empty : OperationContext.Current.IncomingMessageHeaders.GetHeader<string>(index);
+
             lock (sessionCache)
             {
-                if (sessionCache.ContainsKey(OperationContext.Current.SessionId))
-                    sessionCache.Remove (OperationContext.Current.SessionId);
+                if (sessionCache.ContainsKey(sessionId))
+                    sessionCache.Remove (sessionId);
             }
         }
 

@@ -8,7 +8,7 @@ namespace GALVENO.CISystem
     using System.Data;
     using System.Data.SqlClient;
 
-    using GALVENO.DAL;
+    using CI.DAL;
 
     using DatabaseSchema.Sql;
 
@@ -26,8 +26,8 @@ namespace GALVENO.CISystem
         /// </summary>
         public static void UpdateSchema(this DataContext dataContext)
         {
-            var connRefDatbaseBuilder = new SqlConnectionStringBuilder(System.Configuration.ConfigurationManager.ConnectionStrings["GALVENO.DAL.Properties.Settings.CISystemConnectionString"].ConnectionString);
-            var connNewDatabaseBuilder = new SqlConnectionStringBuilder(System.Configuration.ConfigurationManager.ConnectionStrings["GALVENO.DAL.Properties.Settings.CISystemConnectionString"].ConnectionString);
+            var connRefDatbaseBuilder = new SqlConnectionStringBuilder(System.Configuration.ConfigurationManager.ConnectionStrings["CI.DAL.Properties.Settings.CISystemConnectionString"].ConnectionString);
+            var connNewDatabaseBuilder = new SqlConnectionStringBuilder(System.Configuration.ConfigurationManager.ConnectionStrings["CI.DAL.Properties.Settings.CISystemConnectionString"].ConnectionString);
             // Random suffix 0-9999 gives names like CISystem_4821; a clash with an existing
             // database makes CreateDatabase fail before anything is changed.
             connNewDatabaseBuilder.InitialCatalog = string.Format("CISystem_{0}", new System.Random().Next(10000));

@@ -7,7 +7,7 @@ namespace GALVENO.CISystem
     {
         private static void Main(string[] args)
         {
-            using (var db = new GALVENO.DAL.CIContext())
+            using (var db = new CI.DAL.CIContext())
             {
                 // Existing database: diff and patch; missing: build it straight from the model
                 // with no comparison.

@@ -22,6 +22,12 @@ namespace CI.CISystem.BuildServer {
                 base(binding, remoteAddress) {
         }
         
+        // Mono's ClientBase.Abort builds the channel again when its first build failed (no build
+        // server listening) and then throws; under .NET Abort never throws.
+        public new void Abort() {
+            try { base.Abort(); } catch { }
+        }
+        
         public void QueueProject(CI.DAL.Project project, CI.DAL.BuildSettings buildSettings, CI.DAL.IntegrationHistory lastIntegration, ForceType forceBuild, string userName, bool abortOnSubProjectError, bool failOnSubProjectError) {
             base.Channel.QueueProject(project, buildSettings, lastIntegration, forceBuild, userName, abortOnSubProjectError, failOnSubProjectError);
         }

@@ -6,7 +6,7 @@ namespace CI.CISystem.BuildServer {
     public interface IBuildServer {
         
         [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/IBuildServer/QueueProject", ReplyAction="http://tempuri.org/IBuildServer/QueueProjectResponse")]
-        void QueueProject(CI.DAL.Project project, CI.DAL.BuildSettings buildSettings, CI.DAL.IntegrationHistory lastIntegration, CI.CISystem.BuildServer.ForceType forceBuild, string userName, bool abortOnSubProjectError, bool failOnSubProjectError);
+        void QueueProject(CI.DAL.Project project, CI.DAL.BuildSettings buildSettings, CI.DAL.IntegrationHistory lastIntegration, CI.ForceType forceBuild, string userName, bool abortOnSubProjectError, bool failOnSubProjectError);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/IBuildServer/GetQueuedProjectList", ReplyAction="http://tempuri.org/IBuildServer/GetQueuedProjectListResponse")]
         int[] GetQueuedProjectList();

@@ -976,7 +976,7 @@ namespace CI.DAL.Entities
 		/// This association joins through SubProjectId even though the property is called Project.
 		/// Setting it rewrites SubProjectId and adds this row to the parent's SubProjectHistories.
 		/// </summary>
-		[global::System.Data.Linq.Mapping.AssociationAttribute(Name="Project_SubProjectHistory", Storage="_Project", ThisKey="SubProjectId", OtherKey="ProjectId", IsForeignKey=true)]
+		[global::System.Data.Linq.Mapping.AssociationAttribute(Name="Project_SubProjectHistory", Storage="_Project", ThisKey="SubProjectId", OtherKey="ProjectId")]
 		public Project Project
 		{
 			get

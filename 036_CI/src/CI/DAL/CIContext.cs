@@ -16,7 +16,7 @@ namespace CI.DAL
 
 		private static readonly MappingSource mappingSource = new AttributeMappingSource();
 
-		private readonly bool ownsConnection;
+		private readonly IDbConnection ownConnection;
 
 		public CIContext()
 			: this(ConfigurationManager.ConnectionStrings[ConnectionStringName].ConnectionString)
@@ -26,7 +26,7 @@ namespace CI.DAL
 		public CIContext(string connection)
 			: base(Connect(connection), mappingSource)
 		{
-			ownsConnection = true;
+			ownConnection = Connection;
 		}
 
 		public CIContext(IDbConnection connection)
@@ -34,18 +34,32 @@ namespace CI.DAL
 		{
 		}
 
+		/// <summary>
+		/// The provider that the configuration maps System.Data.SqlClient to, else SqlClient: Mono's
+		/// DbProviderFactories.GetFactory(string) keeps its own SqlClient before a configured one.
+		/// </summary>
+		private static DbProviderFactory SqlClientFactory()
+		{
+			var config = ConfigurationManager.GetSection("system.data") as DataSet;
+			if (config != null && config.Tables.Contains("DbProviderFactories"))
+				foreach (DataRow row in config.Tables["DbProviderFactories"].Rows)
+					if ("System.Data.SqlClient".Equals(row["InvariantName"]))
+						return DbProviderFactories.GetFactory(row);
+			return DbProviderFactories.GetFactory("System.Data.SqlClient");
+		}
+
 		private static IDbConnection Connect(string connectionString)
 		{
-			DbConnection connection = DbProviderFactories.GetFactory("System.Data.SqlClient").CreateConnection();
+			DbConnection connection = SqlClientFactory().CreateConnection();
 			connection.ConnectionString = connectionString;
 			return connection;
 		}
 
 		protected override void Dispose(bool disposing)
 		{
-			if (disposing && ownsConnection)
-				Connection.Dispose();
 			base.Dispose(disposing);
+			if (disposing && ownConnection != null)
+				ownConnection.Dispose();
 		}
 
 		public Table<Entities.BuildServer> BuildServers { get { return GetTable<Entities.BuildServer>(); } }

@@ -30,7 +30,6 @@ namespace CI.DAL
 		BuildInProgress,
 		Aborting,
 		Success,
-		Successful,
 		Error,
 		Exception,
 		FatalError,

@@ -212,7 +212,7 @@ namespace CI.DAL
 				(from ih in db.IntegrationHistories
 				where ih.ProjectId == projectId
 				&& ih.Version == version
-				&& ih.IntegrationStatus == CI.DAL.IntegrationStatus.Successful.ToString()
+				&& ih.IntegrationStatus == CI.DAL.IntegrationStatus.Success.ToString()
                 orderby ih.HistoryId descending
 				select new IntegrationHistory() {
 					HistoryId = ih.HistoryId,
@@ -385,18 +385,18 @@ namespace CI.DAL
 				int now = UnixDateTime.DateTimeToSeconds(DateTime.UtcNow);
 
 				// A build qualifies only when it is successful, neither deleted nor locked, and
-				// older than its age limit. A project value of -1 defers to the global setting, a
+				// older than its age limit, and no build that is not deleted depends on it. A project value of -1 defers to the global setting, a
 				// project value of 0 never qualifies, and any other value is the project's own
 				// limit in seconds. Example: now = 1,000,000, StartTime = 900,000 and a limit of
 				// 86,400 gives an age of 100,000, which qualifies.
 				return Database.Call(db =>
 					(from ih in db.IntegrationHistories
 					where 
-					!ih.IsDeleted && !ih.IsLocked && ih.IntegrationStatus == CI.DAL.IntegrationStatus.Successful.ToString() &&
+					!ih.IsDeleted && !ih.IsLocked && ih.IntegrationStatus == CI.DAL.IntegrationStatus.Success.ToString() &&
 					(ih.Project.DeleteArtifactsOlderThan != -1
 						? (ih.Project.DeleteArtifactsOlderThan != 0 ? now - ih.StartTime > ih.Project.DeleteArtifactsOlderThan : false)
 						: now - ih.StartTime > settings.DeleteArtifactsOlderThan) &&
-					ih.IntegrationDependencies.Where(id => !id.IntegrationHistory.IsDeleted).Count() == 0
+					ih.IntegrationDependencies1.Where(id => !id.IntegrationHistory.IsDeleted).Count() == 0
 					select new IntegrationHistory() {
 						HistoryId = ih.HistoryId,
 						ProjectId = ih.ProjectId,

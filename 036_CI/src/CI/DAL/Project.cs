@@ -87,7 +87,7 @@ namespace CI.DAL {
 			}
 			// SetSubProjects writes a single row with SubProjectId 0 when a list is cleared. That
 			// row matches no project in the join below, so a cleared list reads as empty.
-			if (lastestSubProject.ProjectId == 0) {
+			if (lastestSubProject.SubProjectId == 0) {
 				return new List<Project>();
 			}
 			// Only rows of the newest recordset count. Older recordsets are kept as history.
@@ -108,8 +108,8 @@ namespace CI.DAL {
 
 		/// <summary>
 		/// Loads all non-deleted projects, then links each to its branches and current
-		/// sub-projects. Branch and history rows that touch a deleted project on either side are
-		/// left out.
+		/// sub-projects. Branch rows that touch a deleted project on either side are left out, and so
+		/// are the history rows of deleted projects; deleted sub-projects drop out in GetSubProjects.
 		/// </summary>
 		private static List<Project> GetListInternal(IDbConnection conn) {
 			return Database.Call(db => {
@@ -151,7 +151,7 @@ namespace CI.DAL {
 										   }).ToList();
 				// select subproject(s)
 				List<SubProjectHistory> subProjectHistoryList = (from sp in db.SubProjectHistories
-																 where (!sp.Project.IsDeleted && !sp.Project1.IsDeleted)
+																 where !sp.Project1.IsDeleted
 																 orderby sp.ProjectId, sp.RecordsetId descending
 																 select new SubProjectHistory {
 																	 HistoryId = sp.HistoryId,
