@@ -11,7 +11,7 @@ using System.Web.Script.Serialization;
 using System.Web.Script.Services;
 using CISystem;
 
-public class BasePage : System.Web.UI.Page
+public partial class BasePage : System.Web.UI.Page
 {
     protected override void OnInit(EventArgs e)
     {

@@ -55,7 +55,7 @@ namespace Types
                 {
                     controls.Add(new LiteralControl("<div style=\"width: 500px;\" class=\"separationLine\"></div>"));
                 }
-                controls.Add(new LiteralControl(String.Format("<h2>{0}</h2>",Resources.Resource.mstestResults)));
+                controls.Add(new LiteralControl(string.Format("<h2>{0}</h2>",Resources.Resource.mstestResults)));
                 // Any outcome other than Completed is shown as an error and triggers the failure
                 // list.
                 controls.Add(new LiteralControl(string.Format("<h3 style='margin-top: 6px;'>{0}: {1}</h3>",

@@ -8,9 +8,10 @@ using CI;
 using System.Linq;
 using CI.DAL;
 using System.Collections;
-using CI.DAL.Types;
+using Types;
 using CI.DAL.Entities;
-using CI.Shared.Types;
+using CI.Shared;
+using BuildServer = CI.DAL.BuildServer;
 
 public partial class Charts : BasePage
 {

@@ -120,7 +120,7 @@ public partial class IntegrationDetails : BasePage
             BuildLogHyperLink.NavigateUrl = Url.AddToQueryString(BuildLogHyperLink.NavigateUrl, string.Format("historyid={0}", HistoryId));
             BuildLogXmlHyperLink.NavigateUrl = Url.AddToQueryString(BuildLogXmlHyperLink.NavigateUrl, string.Format("historyid={0}", HistoryId));
 
-            IntegrationHistory result = IntegrationHistory.GetResult(HistoryId);
+            CI.DAL.IntegrationHistory result = CI.DAL.IntegrationHistory.GetResult(HistoryId);
             Project project = Project.GetProject(result.ProjectId);
             ProjectDetailsHyperLink.Text = HttpUtility.HtmlEncode(project.Name);
             // The markup's NavigateUrl is used as a format string with the project id as {0}.
@@ -238,7 +238,7 @@ public partial class IntegrationDetails : BasePage
                 }
             }
 
-            List<IntegrationHistory.DependencyResult> dependencyList = IntegrationHistory.GetDependencyList(result);
+            List<CI.DAL.IntegrationHistory.DependencyResult> dependencyList = CI.DAL.IntegrationHistory.GetDependencyList(result);
             SubProjectsRepeater.DataSource = dependencyList;
             SubProjectsRepeater.DataBind();
         }
@@ -246,7 +246,7 @@ public partial class IntegrationDetails : BasePage
 
     protected void LockLinkButton_Click(object sender, EventArgs e)
     {
-        IntegrationHistory result = IntegrationHistory.GetResult(HistoryId);
+        CI.DAL.IntegrationHistory result = CI.DAL.IntegrationHistory.GetResult(HistoryId);
         result.IsLocked = true;
 
         // The record is loaded and changed before the demo check, but SaveChanges is skipped in
@@ -259,7 +259,7 @@ public partial class IntegrationDetails : BasePage
         }
         else
         {
-            IntegrationHistory.SaveChanges(result);
+            CI.DAL.IntegrationHistory.SaveChanges(result);
             // Passing false to Redirect with CompleteRequest ends the request without a
             // ThreadAbortException; the page reloads with the same query string and shows the new
             // lock state.
@@ -270,7 +270,7 @@ public partial class IntegrationDetails : BasePage
 
     protected void UnlockLinkButton_Click(object sender, EventArgs e)
     {
-        IntegrationHistory result = IntegrationHistory.GetResult(HistoryId);
+        CI.DAL.IntegrationHistory result = CI.DAL.IntegrationHistory.GetResult(HistoryId);
         result.IsLocked = false;
 
         if (DemoOnly)
@@ -281,7 +281,7 @@ public partial class IntegrationDetails : BasePage
         }
         else
         {
-            IntegrationHistory.SaveChanges(result);
+            CI.DAL.IntegrationHistory.SaveChanges(result);
             Response.Redirect(Request.Url.ToString(), false);
             HttpContext.Current.ApplicationInstance.CompleteRequest();
         }
@@ -289,7 +289,7 @@ public partial class IntegrationDetails : BasePage
 
     protected void TagButton_Click(object sender, EventArgs e)
     {
-        IntegrationHistory result = IntegrationHistory.GetResult(HistoryId);
+        CI.DAL.IntegrationHistory result = CI.DAL.IntegrationHistory.GetResult(HistoryId);
         // The tag is saved as typed; Page_Load HTML-encodes it when it is shown.
         result.Tag = TagTextBox.Text;
         
@@ -301,7 +301,7 @@ public partial class IntegrationDetails : BasePage
         }
         else
         {
-            IntegrationHistory.SaveChanges(result);
+            CI.DAL.IntegrationHistory.SaveChanges(result);
             Response.Redirect(Request.Url.ToString(), false);
             HttpContext.Current.ApplicationInstance.CompleteRequest();
         }

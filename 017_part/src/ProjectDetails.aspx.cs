@@ -7,6 +7,7 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using Types;
+using String = System.String;
 using System.Collections.Generic;
 
 using System.Configuration.Provider;
@@ -140,7 +141,7 @@ public partial class ProjectDetails : BasePage
             DependenciesHyperLink.NavigateUrl = Types.Url.AddToQueryString(DependenciesHyperLink.NavigateUrl, String.Format("projectid={0}", p.ProjectId));
 
             CI.DAL.IntegrationStatus s = CI.Enum<CI.DAL.IntegrationStatus>.Parse(p.IntegrationStatus);
-            if ((s == CI.DAL.IntegrationStatus.QuickIntegrationPending) || (s == CI.DAL.IntegrationStatus.Pending))
+            if (s == CI.DAL.IntegrationStatus.BuildQueued)
             {
                 MultiView2.SetActiveView(PendingView);
             }

@@ -16,7 +16,6 @@ using System.Transactions;
 using AjaxControlToolkit;
 using CI;
 using CI.DAL;
-using CI.VersionControlProvider;
 using CI.Shared;
 using System.Net.Mail;
 

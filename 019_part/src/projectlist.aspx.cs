@@ -6,6 +6,7 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using CI.DAL;
 using Types;
+using String = System.String;
 using System.Web.Services;
 using System.Web.Script.Services;
 using System.Web.Script.Serialization;

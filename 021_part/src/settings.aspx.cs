@@ -13,6 +13,9 @@ using AjaxControlToolkit;
 using System.Xml.Linq;
 using System.Transactions;
 using Types;
+using String = System.String;
+using IntegrationType = CI.DAL.IntegrationType;
+using IntegrationStatus = CI.DAL.IntegrationStatus;
 
 public partial class Settings : BasePage, System.Web.SessionState.IRequiresSessionState {
     private List<Project> currentProjectList;

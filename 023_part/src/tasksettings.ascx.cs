@@ -6,6 +6,7 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using CI.DAL;
+using MSTestSettings = Controls.MSTestSettings;
 
 public class TaskSettings : System.Web.UI.UserControl
 {

@@ -90,10 +90,10 @@ public partial class Users : BasePage
                 var joinedUsers = users.Select(u => new
                                             {
                                                 UserName = u,
-                                                Roles = ((admins.Contains(u) ? Types.User.RolesEnum.Administrator : Types.User.RolesEnum.None) |
-                                                         ( managers.Contains(u) ? Types.User.RolesEnum.Manager : Types.User.RolesEnum.None) |
-                                                         (developers.Contains(u) ? Types.User.RolesEnum.Developer : Types.User.RolesEnum.None) |
-                                                         (testers.Contains(u) ? Types.User.RolesEnum.Tester : Types.User.RolesEnum.None) 
+                                                Roles = ((admins.Contains(u) ? Types.User.RolesEnum.Administrators : Types.User.RolesEnum.None) |
+                                                         ( managers.Contains(u) ? Types.User.RolesEnum.Managers : Types.User.RolesEnum.None) |
+                                                         (developers.Contains(u) ? Types.User.RolesEnum.Developers : Types.User.RolesEnum.None) |
+                                                         (testers.Contains(u) ? Types.User.RolesEnum.Testers : Types.User.RolesEnum.None) 
                                                         )
                                             });
                 Repeater1.DataSource = joinedUsers;
@@ -222,7 +222,7 @@ public partial class Users : BasePage
         var newPassword =  user.ResetPassword();
         if (CheckBox1.Checked)
         {
-            var email = Settings.GetLast(null).Email;
+            var email = CI.DAL.Settings.GetLast(null).Email;
             var client = new SmtpClient();
             client.Send(string.IsNullOrEmpty(email) ? user.Email : email, user.Email, (string) GetLocalResourceObject("passwordResetEmailTitle"), string.Format((string)GetLocalResourceObject("passwordResetEmailBody"), newPassword));
         }

@@ -11,6 +11,7 @@ public partial class VersionNumberPrototype : System.Web.UI.UserControl
     protected DropDownList DropDownList2;
     protected DropDownList DropDownList3;
     protected DropDownList DropDownList4;
+    private CI.VersionNumberPrototype prototype;
 
     protected void Page_Load(object sender, EventArgs e)
     {

@@ -48,7 +48,7 @@ namespace CI.Build
             get
             {
                 if (resultsDir == string.Empty)
-                    resultsDir = Path.Combine(Settings.Default.WorkingDir, "results");
+                    resultsDir = Path.Combine(Properties.Settings.Default.WorkingDir, "results");
 
                 // The directory is recreated if it was deleted after first use.
                 if (!Directory.Exists(resultsDir))

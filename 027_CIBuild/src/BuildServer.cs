@@ -192,13 +192,15 @@ namespace CI.Build
 					bool subProjectTreeChanged = bt.CheckSubProjectsVersions();
 
 					// The abort check comes after the checkout, so an abort raised during checkout
-					// ends the task here, with status Unknown. Such a task is not passed on and
-					// FinishResult is not called here.
+					// ends the task here, with status Unknown. Such a task is not passed on.
 					if (bt.abort)
 					{
 						// project has been aborted
 						if (log.IsInfoEnabled) log.InfoFormat("Build of project {0} aborted", bt.project.Name);
 						bt.currentStatus = IntegrationStatus.Unknown;
+
+						bt.FinishResult();
+						SetBuildResults();
 					}
 					else if (hasChanges || subProjectTreeChanged || bt.forceBuild != ForceType.No || Enum<IntegrationStatus>.Parse(bt.project.InitialStatus) == IntegrationStatus.Unknown || bt.project.SettingsChanged)
 					{
@@ -287,6 +289,9 @@ namespace CI.Build
 						{
 							waitingList.Remove(bt);
 						}
+
+						bt.FinishResult();
+						SetBuildResults();
 
 						continue;
 					}
@@ -583,6 +588,7 @@ namespace CI.Build
 				}
 
 				bt = new BuildTask(project, buildSettings, lastIntegration, forceBuild, userName, abortOnSubProjectError, failOnSubProjectError);
+				bt.currentStatus = IntegrationStatus.BuildInProgress;
 
 				// add to sourceCheckQueue
 				if (log.IsInfoEnabled) log.InfoFormat("Queuing project {0} for source files check", bt.project.Name);

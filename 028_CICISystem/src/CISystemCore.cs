@@ -369,15 +369,14 @@ namespace CI.CISystem
 			{
 				try 
 				{
-					// Reloads the project from the database so the build server gets current data.
-					// As a result, the in-memory indexed instance is not the one updated in the
-					// catch below.
-					project = Project.GetProject(project.ProjectId);
+					// Reloads the project from the database so the build server gets current data;
+					// the in-memory indexed instance stays the one the catch below reschedules.
+					Project storedProject = Project.GetProject(project.ProjectId);
 					BuildSettings buildSettings = BuildSettings.GetLast(project.ProjectId);
 					
 					IntegrationHistory lastIntegrationResult = null;
 					lastIntegrationResult = IntegrationHistory.GetLast(project.ProjectId);
-					buildServerClient.QueueProject(project, buildSettings, lastIntegrationResult, force, userName, settings.AbortOnSubProjectError, settings.FailOnSubProjectError);
+					buildServerClient.QueueProject(storedProject, buildSettings, lastIntegrationResult, force, userName, settings.AbortOnSubProjectError, settings.FailOnSubProjectError);
 
 					if (log.IsInfoEnabled) 
 					{

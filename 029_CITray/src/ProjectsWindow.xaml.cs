@@ -9,6 +9,7 @@ namespace CI.Tray
 	using System.Windows.Controls;
 	using System.Windows.Interop;
 	using System.Windows.Media;
+	using CI.DAL;
 	using CI.Tray.CISystem;
 	using CI.Tray.Properties;
 	using TF = System.Timers;
@@ -213,7 +214,7 @@ namespace CI.Tray
 
 					// A project that is pending or aborting offers only Abort. Every other status
 					// offers the two force options.
-					if ((project.IntegrationStatus == "Pending") || (project.IntegrationStatus == "Aborting"))
+					if ((project.IntegrationStatus == "BuildQueued") || (project.IntegrationStatus == "Aborting"))
 					{
 						forceIntegrateMenuItem.Visibility = Visibility.Collapsed;
 						forceIntegrateAllMenuItem.Visibility = Visibility.Collapsed;
@@ -376,10 +377,10 @@ namespace CI.Tray
 				displayList = GetProjectListForDisplay(true);
 
 				bool isPending = displayList
-					.Where(p => ((p.IntegrationStatus == "Pending") || (p.IntegrationStatus == "Aborting")))
+					.Where(p => ((p.IntegrationStatus == "BuildQueued") || (p.IntegrationStatus == "Aborting")))
 					.FirstOrDefault() != null;
 				bool isError = displayList
-					.Where(p => p.IntegrationStatus == "Error")
+					.Where(p => (p.IntegrationStatus == "Error") || (p.IntegrationStatus == "FatalError") || (p.IntegrationStatus == "Exception"))
 					.FirstOrDefault() != null;
 
 				IntegrationStatusConverter converter = new IntegrationStatusConverter();
@@ -390,7 +391,7 @@ namespace CI.Tray
 					notifyIcon.Text = string.Format(
 						"{0}: {1}",
 						ProjectWindow.title,
-						(string)converter.Convert("Pending", null, null, null));
+						(string)converter.Convert("BuildQueued", null, null, null));
 				}
 				else if (isError)
 				{

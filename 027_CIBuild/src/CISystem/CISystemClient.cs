@@ -60,7 +60,7 @@ namespace CI.Build.CISystem
             return base.Channel.GetStatus();
         }
 
-        public void Integrate(int projectId, CI.Build.ForceType force)
+        public void Integrate(int projectId, CI.ForceType force)
         {
             base.Channel.Integrate(projectId, force);
         }

@@ -71,6 +71,7 @@ namespace CI.Build.VersionControl
 			arguments.Add(QuoteArgument(String.Format("-u:{0}", userName)));
 			arguments.Add(QuoteArgument(String.Format("-p:{0}", password)));
 
+			System.IO.Directory.CreateDirectory(localPath);
 			Process process = new Process(tfscExe, String.Join(" ", arguments.ToArray()), localPath);
 			process.Start();
 

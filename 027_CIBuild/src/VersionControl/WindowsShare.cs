@@ -302,7 +302,7 @@ namespace CI.Build.VersionControl
 				if (!destPath.EndsWith(System.IO.Path.DirectorySeparatorChar.ToString()))
 					destPath += System.IO.Path.DirectorySeparatorChar;
 
-				Process process = new Process(xcopyExe, String.Format("{0} {1} /Q /K /Y", QuoteArgument(sourceItem.FullName), QuoteArgument(destPath)), sourceItem.FullName);
+				Process process = new Process(xcopyExe, String.Format("{0} {1} /Q /K /Y", QuoteArgument(sourceItem.FullName), QuoteArgument(destPath)), sourceItem.DirectoryName);
 				process.Start();
 
 				int index = WaitHandle.WaitAny(new WaitHandle[] { abortHandle, process.exitHandle });

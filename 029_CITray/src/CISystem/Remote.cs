@@ -1,4 +1,5 @@
 namespace CI.Tray.CISystem {
+    using CI.DAL;
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "3.0.0.0")]
     [System.ServiceModel.MessageContractAttribute(WrapperName="DownloadArtifactsMessage", WrapperNamespace="http://tempuri.org/", IsWrapped=true)]
@@ -25,23 +26,6 @@ namespace CI.Tray.CISystem {
             this.version = version;
             this.stream = stream;
         }
-    }
-    
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "3.0.0.0")]
-    [System.Runtime.Serialization.DataContractAttribute(Name="IntegrationType", Namespace="http://schemas.datacontract.org/2004/07/CI.DAL")]
-    public enum IntegrationType : int {
-        
-        [System.Runtime.Serialization.EnumMemberAttribute()]
-        Continuous = 0,
-        
-        [System.Runtime.Serialization.EnumMemberAttribute()]
-        Nightly = 1,
-        
-        [System.Runtime.Serialization.EnumMemberAttribute()]
-        Periodicaly = 2,
-        
-        [System.Runtime.Serialization.EnumMemberAttribute()]
-        Manually = 3,
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "3.0.0.0")]

@@ -1,0 +1,2 @@
+// Imported by IBuildServer.cs; it holds no type.
+namespace CI.Build.IntegratorPlugins { }

@@ -1,0 +1,116 @@
+namespace CI.Tray
+{
+	using System;
+	using System.ServiceModel;
+	using System.ServiceModel.Channels;
+	using CI.Tray.CISystem;
+
+	/// <summary>
+	/// The tray's connection to the CI service at the stored address. The first call signs in with
+	/// the stored user name and password (ValidateUser); that call and every later one carry the
+	/// session id the service handed back.
+	/// </summary>
+	public static class CISystemClient
+	{
+		private static readonly object syncRoot = new object();
+		private static ChannelFactory<ICISystem> factory;
+		private static ICISystem client;
+		private static string session;
+
+		public delegate void Operations(ICISystem client);
+
+		/// <summary>
+		/// Calls are made one at a time. Any failure drops the channel and is rethrown. A session the
+		/// service no longer knows ("Incorrect login", e.g. after it restarted) is dropped too, and
+		/// the call is made once more with a new sign-in.
+		/// </summary>
+		public static void CISystemServerCall(Operations operations)
+		{
+			lock (syncRoot)
+			{
+				for (int i = 0; ; i++)
+				{
+					bool hadSession = session != null;
+					try
+					{
+						Call(operations);
+						return;
+					}
+					catch (Exception exception)
+					{
+						Close();
+						if (!(exception is FaultException) || exception.Message != "Incorrect login" || !hadSession || i > 0)
+						{
+							throw;
+						}
+						session = null;
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// Ends the session on the service (errors are ignored) and drops the channel, so the next
+		/// call signs in anew with the stored address, user name and password.
+		/// </summary>
+		public static void Disconnect()
+		{
+			lock (syncRoot)
+			{
+				if (session != null)
+				{
+					try
+					{
+						Call(c => c.InvalidateSession());
+					}
+					catch
+					{
+					}
+					session = null;
+				}
+				Close();
+			}
+		}
+
+		private static void Call(Operations operations)
+		{
+			if (client == null)
+			{
+				factory = new ChannelFactory<ICISystem>("Default_ICISystem", new EndpointAddress(Properties.Settings.Default.url));
+				client = factory.CreateChannel();
+			}
+
+			// Headers added in this scope go with every call made in it.
+			using (new OperationContextScope((IContextChannel)client))
+			{
+				if (session == null)
+				{
+					OperationContext.Current.OutgoingMessageHeaders.Add(new MessageHeader<string>(Properties.Settings.Default.userName).GetUntypedHeader("userName", "CI"));
+					OperationContext.Current.OutgoingMessageHeaders.Add(new MessageHeader<string>(Properties.Settings.Default.password).GetUntypedHeader("password", "CI"));
+					session = client.ValidateUser();
+				}
+				OperationContext.Current.OutgoingMessageHeaders.Add(new MessageHeader<string>(session).GetUntypedHeader("session", "CI"));
+				operations(client);
+			}
+		}
+
+		private static void Close()
+		{
+			if (client != null)
+			{
+				try
+				{
+					((IClientChannel)client).Close();
+					factory.Close();
+				}
+				catch
+				{
+					((IClientChannel)client).Abort();
+					factory.Abort();
+				}
+				client = null;
+				factory = null;
+			}
+		}
+	}
+}

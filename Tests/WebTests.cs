@@ -1,0 +1,128 @@
+extern alias web;
+
+using System;
+using System.Collections.Specialized;
+using System.IO;
+using System.Linq;
+using System.Runtime.Serialization;
+using System.Web.Security;
+using System.Xml.Linq;
+using SignIn;
+using Xunit;
+using SiteStatus = web::CISystem.CISystemStatus;
+
+namespace Tests
+{
+	public class WebTests
+	{
+		private static string WebFolder
+		{
+			get
+			{
+				string root = AppDomain.CurrentDomain.BaseDirectory;
+				while (!File.Exists(Path.Combine(root, "CI.sln")))
+					root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
+				return Path.Combine(root, "Web");
+			}
+		}
+
+		[Fact]
+		public void LanguageSwitchTakesOnlyTheLangKeyOutOfTheAddress()
+		{
+			Assert.Equal("http://h/ProjectDetails.aspx?projectid=2&language=x",
+				web::Types.Url.RemoveFromQueryString("http://h/ProjectDetails.aspx?projectid=2&lang=en-US&language=x", "lang"));
+			Assert.Equal("http://h/ProjectList.aspx", web::Types.Url.RemoveFromQueryString("http://h/ProjectList.aspx?lang=en-GB", "lang"));
+		}
+
+		/// <summary>
+		/// The service's status as it travels, read by the site's client: an idle service is shown as
+		/// Failing (servers answer), a building one as Working.
+		/// </summary>
+		[Theory]
+		[InlineData(CI.CISystem.CISystemStatus.CISystemStatusEnum.Idle, SiteStatus.CISystemStatusEnum.Failing)]
+		[InlineData(CI.CISystem.CISystemStatus.CISystemStatusEnum.Working, SiteStatus.CISystemStatusEnum.Working)]
+		[InlineData(CI.CISystem.CISystemStatus.CISystemStatusEnum.NotAvailable, SiteStatus.CISystemStatusEnum.NotAvailable)]
+		public void ServiceStatusReadsAsTheSiteStatus(CI.CISystem.CISystemStatus.CISystemStatusEnum sent, SiteStatus.CISystemStatusEnum shown)
+		{
+			var stream = new MemoryStream();
+			new DataContractSerializer(typeof(CI.CISystem.CISystemStatus)).WriteObject(stream,
+				new CI.CISystem.CISystemStatus { Status = sent, BuildServers = 3, WorkingBuildServers = 1 });
+			stream.Position = 0;
+
+			var read = (SiteStatus)new DataContractSerializer(typeof(SiteStatus)).ReadObject(stream);
+
+			Assert.Equal(shown, read.Status);
+			Assert.Equal(3, read.BuildServers);
+			Assert.Equal(1, read.WorkingBuildServers);
+		}
+
+		/// <summary>
+		/// A project's status is shown by its stored name, the service's (Success, not the data
+		/// layer's older Successful).
+		/// </summary>
+		[Theory]
+		[InlineData("Success", "Successful")]
+		[InlineData("BuildQueued", "Queued")]
+		[InlineData("Exception", "Exception")]
+		public void StoredStatusShowsItsText(string stored, string text)
+		{
+			Assert.Equal(text, web::Types.IntegrationStatus.Display((object)stored));
+		}
+
+		/// <summary>
+		/// The installer's -web step on the site's web.config: every value it writes has its place.
+		/// </summary>
+		[Fact]
+		public void InstallerSetsTheWebConfig()
+		{
+			string file = Path.Combine(Path.GetTempPath(), "web-" + Guid.NewGuid().ToString("N") + ".config");
+			File.Copy(Path.Combine(WebFolder, "web.config"), file);
+			try
+			{
+				new CI.ConfigurationHelper.ConfigurationHelper().ConfigureCISystemWeb(file, "127.0.0.1", "u", "p", "localhost", "localhost", "mailer", "secret", "/srv/site", "KEY", false);
+
+				XElement config = XDocument.Load(file).Root;
+				Func<string, string> connection = name => config.Element("connectionStrings").Elements("add").Single(a => (string)a.Attribute("name") == name).Attribute("connectionString").Value;
+				Assert.Equal("net.tcp://localhost:25600/CISystem/CISystemWCF", config.Element("appSettings").Elements("add").Single(a => (string)a.Attribute("key") == "CISystemServerUrl").Attribute("value").Value);
+				Assert.Contains("Initial Catalog=aspnetdb", connection("LocalSqlServer"));
+				Assert.Contains("Initial Catalog=CISystem;", connection("CI.DAL.Properties.Settings.CISystemConnectionString"));
+				Assert.Contains("User ID=u", connection("CI.DAL.Properties.Settings.CISystemConnectionString"));
+				XElement network = config.Element("system.net").Element("mailSettings").Element("smtp").Element("network");
+				Assert.Equal(new[] { "localhost", "mailer", "secret" }, new[] { "host", "userName", "password" }.Select(a => network.Attribute(a).Value));
+				Assert.Equal("KEY", config.Element("applicationSettings").Element("License.Properties.Settings").Element("setting").Element("value").Value);
+			}
+			finally
+			{
+				File.Delete(file);
+			}
+		}
+
+		/// <summary>
+		/// The site's start code creates admin/admin through the membership provider web.config names.
+		/// </summary>
+		[Fact]
+		public void WebConfigLetsTheStartCodeCreateAdmin()
+		{
+			XElement add = XDocument.Load(Path.Combine(WebFolder, "web.config")).Root.Element("system.web").Element("membership").Element("providers").Element("add");
+			var settings = new NameValueCollection();
+			foreach (XAttribute attribute in add.Attributes().Where(a => a.Name != "name" && a.Name != "type"))
+				settings[attribute.Name.LocalName] = attribute.Value;
+			string file = Path.Combine(Path.GetTempPath(), "users-" + Guid.NewGuid().ToString("N") + ".xml");
+			settings["userFile"] = file;
+			var provider = new XmlMembershipProvider();
+			provider.Initialize("SignIn", settings);
+			try
+			{
+				MembershipCreateStatus status;
+				provider.CreateUser("admin", "admin", null, null, null, true, null, out status);
+
+				Assert.Equal(MembershipCreateStatus.Success, status);
+				Assert.True(provider.ValidateUser("admin", "admin"));
+			}
+			finally
+			{
+				File.Delete(file);
+			}
+		}
+	}
+}
