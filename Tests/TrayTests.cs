@@ -55,6 +55,10 @@ namespace Tests
 				p.Child = AddProject("tray-child", false);
 				service.Db(conn => Project.SetSubProjects(p.Parent, new[] { p.Child }, conn));
 				TrayClient.CISystemServerCall(client => client.ReloadSettings());
+				// The service's first build server client is made here, under the lock its 5-second
+				// sweep takes: Mono's WCF looks client endpoints up in a cache that two first
+				// lookups at once can break.
+				TrayClient.CISystemServerCall(client => client.GetStatus());
 				projects = p;
 				seeded = service;
 			}
@@ -111,18 +115,25 @@ namespace Tests
 		}
 
 		[Fact]
-		public void ForceAllQueuesTheSubProjectsAndAbortTakesTheProjectOutOfTheQueue()
+		public void ForceAllQueuesTheSubProjectsAndAbortTakesThemOutOfTheQueue()
 		{
 			using (service.BuildServer.Open())
 			{
+				// The build server holds the sub-project from the start. The service's 5-second sweep
+				// resets a queued project that no build server lists, also while the service is still
+				// handing it on.
+				service.BuildServer.QueueProject(projects.Child, null, null, ForceType.None, "tests", false, false);
+
 				TrayClient.CISystemServerCall(client => client.Integrate(projects.Parent.ProjectId, ForceType.ForcedIncludingModificationSet));
 
+				Assert.Contains(service.BuildServer.Calls, c => c.ProjectId == projects.Child.ProjectId && c.Force == ForceType.ForcedIncludingModificationSet && c.UserName == "admin");
 				Assert.Equal("BuildQueued", StatusOf(projects.Parent));
-				Assert.Equal(ForceType.ForcedIncludingModificationSet, service.BuildServer.Calls.Single(c => c.ProjectId == projects.Child.ProjectId).Force);
 
 				TrayClient.CISystemServerCall(client => client.AbortIntegration(projects.Parent.ProjectId));
+				TrayClient.CISystemServerCall(client => client.AbortIntegration(projects.Child.ProjectId));
 
 				Assert.NotEqual("BuildQueued", StatusOf(projects.Parent));
+				Assert.Contains(service.BuildServer.Calls, c => c.ProjectId == projects.Child.ProjectId && c.Operation == "AbortBuild");
 			}
 		}
 

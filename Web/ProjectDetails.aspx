@@ -22,7 +22,7 @@
     <asp:HyperLink ID="EditProjectHyperLink" runat="server" NavigateUrl="~/ProjectEdit.aspx" Text="Edit project" /><br />
     <asp:HyperLink ID="CreateBranchHyperLink" runat="server" NavigateUrl="~/ProjectEdit.aspx?branch=true" Text="Create branch" /><br />
     <asp:HyperLink ID="DependenciesHyperLink" runat="server" NavigateUrl="~/ProjectDependencies.aspx" Text="Dependencies" /><br />
-    <asp:HyperLink ID="FeedHyperLink" runat="server" Visible="false" />
+    <asp:HyperLink ID="FeedHyperLink" runat="server" NavigateUrl="~/Feed.ashx" Text="RSS feed" /><br />
 </asp:Content>
 <asp:Content ContentPlaceHolderID="rightPanel" runat="server">
     <asp:Label ID="IntegrationDisabledAlertLabel" runat="server" CssClass="alert" Text="Integration is disabled for this project." />

@@ -56,10 +56,10 @@ public class AspNet2_0Settings : System.Web.UI.UserControl
                 settings = new CI.DAL.TaskSettings.AspNet2_0Settings()
                 {
                     debug = RadioButton1.Checked,
-                    deployType = RadioButton3.Checked ? CI.DAL.TaskSettings.AspNet2_0Settings.DeployTypeEnum.Xcopy :
-                        RadioButton4.Checked ? CI.DAL.TaskSettings.AspNet2_0Settings.DeployTypeEnum.Updatable :
-                        RadioButton5.Checked ? CI.DAL.TaskSettings.AspNet2_0Settings.DeployTypeEnum.NotUpdatable :
-                        CI.DAL.TaskSettings.AspNet2_0Settings.DeployTypeEnum.Merge,
+                    deployType = RadioButton3.Checked ? CI.DAL.TaskSettings.AspNet2_0Settings.DeployTypeEnum.deployExe :
+                        RadioButton4.Checked ? CI.DAL.TaskSettings.AspNet2_0Settings.DeployTypeEnum.deployNetTermSrv :
+                        RadioButton5.Checked ? CI.DAL.TaskSettings.AspNet2_0Settings.DeployTypeEnum.deployWebService :
+                        CI.DAL.TaskSettings.AspNet2_0Settings.DeployTypeEnum.deployLibrary,
                     solutionSubDir = TextBox1.Text,
                     artifactSubDir = TextBox2.Text,
                 };
@@ -76,11 +76,11 @@ public class AspNet2_0Settings : System.Web.UI.UserControl
             {
                 if (settings.debug) RadioButton1.Checked = true;
                 else RadioButton2.Checked = true;
-                if (settings.deployType == CI.DAL.TaskSettings.AspNet2_0Settings.DeployTypeEnum.Xcopy)
+                if (settings.deployType == CI.DAL.TaskSettings.AspNet2_0Settings.DeployTypeEnum.deployExe)
                     RadioButton3.Checked = true;
-                else if (settings.deployType == CI.DAL.TaskSettings.AspNet2_0Settings.DeployTypeEnum.Updatable)
+                else if (settings.deployType == CI.DAL.TaskSettings.AspNet2_0Settings.DeployTypeEnum.deployNetTermSrv)
                     RadioButton4.Checked = true;
-                else if (settings.deployType == CI.DAL.TaskSettings.AspNet2_0Settings.DeployTypeEnum.NotUpdatable)
+                else if (settings.deployType == CI.DAL.TaskSettings.AspNet2_0Settings.DeployTypeEnum.deployWebService)
                     RadioButton5.Checked = true;
                 else
                     RadioButton6.Checked = true;
@@ -94,7 +94,7 @@ public class AspNet2_0Settings : System.Web.UI.UserControl
     {
         CI.DAL.TaskSettings.AspNet2_0Settings s = new CI.DAL.TaskSettings.AspNet2_0Settings();
         s.debug = false;
-        s.deployType = CI.DAL.TaskSettings.AspNet2_0Settings.DeployTypeEnum.Merge;
+        s.deployType = CI.DAL.TaskSettings.AspNet2_0Settings.DeployTypeEnum.deployLibrary;
         // "." keeps both folders at the job's base folder unless the user changes them.
         s.solutionSubDir = ".";
         s.artifactSubDir = ".";

@@ -48,9 +48,9 @@ public class CustomSettings : System.Web.UI.UserControl
             if (this.ViewState["initialized"] != null)
 			{
 				this.settings = new CI.DAL.TaskSettings.CustomSettings();
-                // Anything other than RadioButton1 being checked counts as MSBuild.
+                // Anything other than RadioButton1 being checked counts as Shell.
                 this.settings.buildTool =
-                    RadioButton1.Checked ? CI.DAL.TaskSettings.CustomSettings.BuildToolEnum.NAnt : CI.DAL.TaskSettings.CustomSettings.BuildToolEnum.MSBuild;
+                    RadioButton1.Checked ? CI.DAL.TaskSettings.CustomSettings.BuildToolEnum.DOS : CI.DAL.TaskSettings.CustomSettings.BuildToolEnum.Shell;
                 this.settings.buildScript = this.TextBox1.Text;
                 this.settings.targetFileName = this.TextBox2.Text;
 			}
@@ -59,13 +59,13 @@ public class CustomSettings : System.Web.UI.UserControl
         }
         set
         {
-            // A null value falls back to the NAnt defaults, so the getter never returns null.
+            // A null value falls back to the DOS defaults, so the getter never returns null.
             this.settings = (value != null ? value : DefaultSettings());
             // Before initialization only the field is kept; Page_Load pushes it into the controls
             // later.
             if (this.ViewState["initialized"] != null)
             {
-                if (this.settings.buildTool == CI.DAL.TaskSettings.CustomSettings.BuildToolEnum.NAnt)
+                if (this.settings.buildTool == CI.DAL.TaskSettings.CustomSettings.BuildToolEnum.DOS)
                     RadioButton1.Checked = true;
                 else
                     this.RadioButton2.Checked = true;
@@ -81,7 +81,7 @@ public class CustomSettings : System.Web.UI.UserControl
     CI.DAL.TaskSettings.CustomSettings DefaultSettings()
     {
         CI.DAL.TaskSettings.CustomSettings dt = new CI.DAL.TaskSettings.CustomSettings();
-        dt.buildTool = CI.DAL.TaskSettings.CustomSettings.BuildToolEnum.NAnt;
+        dt.buildTool = CI.DAL.TaskSettings.CustomSettings.BuildToolEnum.DOS;
 
         return dt;
     }

@@ -403,6 +403,7 @@ public partial class Settings : BasePage, System.Web.SessionState.IRequiresSessi
         foreach (XElement element in doc.Root.Elements("project")) {
             ImportProject(element, null, selectedServerId);
         }
+        CISystemClient.ReloadSettings();
     }
 
     /// <summary>

@@ -127,6 +127,7 @@ public partial class Users : BasePage
 
     protected void EditUserButton_Click(object sender, EventArgs e)
     {
+        if (!Page.IsValid) return;
         var user  = Membership.GetUser(UserName);
         if (DemoOnly)
         {

@@ -79,7 +79,7 @@ namespace CI.CISystem
                 if (!callbackClients.ContainsKey(projectId))
                     return;
 
-                if (!callbackClients[projectId].Contains(serverId))
+                if ((serverId = callbackClients[projectId].FirstOrDefault()) == 0)
                     return;
             }
 

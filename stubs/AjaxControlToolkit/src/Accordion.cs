@@ -87,6 +87,17 @@ namespace AjaxControlToolkit
 			ChildControlsCreated = true;
 		}
 
+		/// <summary>
+		/// The panes of the last request are made again as soon as their number is known, so that
+		/// the posted values and the events of the controls in them reach those controls.
+		/// </summary>
+		protected override void LoadViewState(object savedState)
+		{
+			base.LoadViewState(savedState);
+			ChildControlsCreated = false;
+			EnsureChildControls();
+		}
+
 		protected override void CreateChildControls()
 		{
 			Controls.Clear();
@@ -142,9 +153,21 @@ namespace AjaxControlToolkit
 
 		public AccordionContentPanel Content { get; private set; }
 
+		/// <summary>
+		/// Also finds the controls at the top of the header and of the content, which name their
+		/// own controls as data item containers. (Their FindControl would ask this pane again.)
+		/// </summary>
 		public override Control FindControl(string id)
 		{
-			return base.FindControl(id) ?? Header.FindControl(id) ?? Content.FindControl(id);
+			return base.FindControl(id) ?? TopControl(Header, id) ?? TopControl(Content, id);
+		}
+
+		private static Control TopControl(Control panel, string id)
+		{
+			foreach (Control control in panel.Controls)
+				if (control.ID == id)
+					return control;
+			return null;
 		}
 	}
 

@@ -56,14 +56,18 @@ namespace CI.DAL.TaskSettings
 
 		/// <summary>
 		/// Values are stored in the XML by name, so renaming a member breaks settings already
-		/// saved.
+		/// saved. The web's names are aliases and are written under the first name.
 		/// </summary>
 		public enum DeployTypeEnum
 		{
 			Xcopy,
 			Updatable,
 			NotUpdatable,
-			Merge
+			Merge,
+			deployExe = Xcopy,
+			deployNetTermSrv = Updatable,
+			deployWebService = NotUpdatable,
+			deployLibrary = Merge
 		}
 	}
 }

@@ -50,12 +50,15 @@ namespace CI.DAL.TaskSettings
 		}
 
 		/// <summary>
-		/// Stored in the XML by name, so renaming a member breaks existing settings.
+		/// Stored in the XML by name, so renaming a member breaks existing settings. The web's
+		/// names are aliases and are written under the first name.
 		/// </summary>
 		public enum BuildToolEnum
 		{
 			NAnt,
-			MSBuild
+			MSBuild,
+			DOS = NAnt,
+			Shell = MSBuild
 		}
 	}
 }

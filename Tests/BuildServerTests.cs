@@ -1,0 +1,508 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.ServiceModel;
+using System.Threading;
+using System.Xml.Linq;
+using CI;
+using CI.DAL;
+using CI.DAL.TaskSettings;
+using Xunit;
+
+namespace Tests
+{
+	/// <summary>
+	/// The CI service's side of the build server's calls (027's ICISystem client contract), hosted
+	/// in the test process on 127.0.0.1: it keeps the results it is sent and answers the artifact
+	/// requests as the test sets.
+	/// </summary>
+	[ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple)]
+	public class CISystemSide : CI.Build.CISystem.ICISystem
+	{
+		public readonly List<IntegrationHistory> Results = new List<IntegrationHistory>();
+		public readonly List<string> DownloadRequests = new List<string>();
+		public string LatestVersion;
+		/// <summary>
+		/// Called for a download request (project id, version), as the CI service relays the zip.
+		/// </summary>
+		public Action<int, string> Relay;
+
+		public void SetBuildResult(IntegrationHistory result, int callbackServerId)
+		{
+			lock (Results)
+				Results.Add(result);
+		}
+
+		public string GetLatestAvailableVersion(int projectId, int callbackServerId)
+		{
+			return LatestVersion;
+		}
+
+		public void DownloadArtifacts(int projectId, string version, bool abort, int callbackServerId)
+		{
+			lock (DownloadRequests)
+				DownloadRequests.Add(string.Format("{0} {1} {2}", projectId, version, abort ? "abort" : "get"));
+			if (!abort && Relay != null)
+				ThreadPool.QueueUserWorkItem(s => Relay(projectId, version));
+		}
+
+		public Project[] GetProjectList(bool onlyMain) { throw new NotSupportedException(); }
+		public Project[] GetSubProjectList(int projectId) { throw new NotSupportedException(); }
+		public Project GetProject(int projectId, bool flat) { throw new NotSupportedException(); }
+		public CI.Build.CISystem.CISystemStatus GetStatus() { throw new NotSupportedException(); }
+		public void Integrate(int projectId, ForceType force) { throw new NotSupportedException(); }
+		public void AbortIntegration(int projectId) { throw new NotSupportedException(); }
+		public void OnDownloadArtifactsCompleted(CI.Build.CISystem.DownloadArtifactsMessage request) { throw new NotSupportedException(); }
+		public void ReloadSettings() { throw new NotSupportedException(); }
+		public void DeleteArtifacts(int integrationHistoryId) { throw new NotSupportedException(); }
+		public string ValidateUser() { throw new NotSupportedException(); }
+		public void InvalidateSession() { throw new NotSupportedException(); }
+	}
+
+	/// <summary>
+	/// The build server's engine started in this process, its settings pointed at a folder of its
+	/// own, the outside programs laid out as 027_CIBuild/start.sh lays them out (Debian's svn and
+	/// nunit-console, Mono's xbuild and the stand-ins in stubs/BuildTools), and the CI service's
+	/// side on a free port of 127.0.0.1.
+	/// </summary>
+	public class BuildServerFixture : IDisposable
+	{
+		public readonly string Root = Path.Combine(Path.GetTempPath(), "BuildServerTests-" + Guid.NewGuid().ToString("N"));
+		public readonly CISystemSide CISystem = new CISystemSide();
+		public readonly string Url;
+		private ServiceHost host;
+
+		public BuildServerFixture()
+		{
+			string repo = AppDomain.CurrentDomain.BaseDirectory;
+			while (!File.Exists(Path.Combine(repo, "CI.sln")))
+				repo = Path.GetDirectoryName(repo.TrimEnd(Path.DirectorySeparatorChar));
+			string stubs = Path.Combine(repo, "stubs", "BuildTools");
+			string buildTools = Path.Combine(stubs, "bin", new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.Name, "net48", "BuildTools.exe");
+
+			string tools = Path.Combine(Root, "tools");
+			Tool(Path.Combine(stubs, "MSBuild.sh"), tools, "windows", "Microsoft.NET", "Framework", "v3.5", "MSBuild.exe");
+			Tool(Path.Combine(stubs, "nunit-console.sh"), tools, "NUnit", "bin", "nunit-console.exe");
+			Tool(Path.Combine(stubs, "xcopy.sh"), tools, "path", "xcopy.exe");
+			Tool(buildTools, tools, "path", "tfsc.exe");
+			Run("ln", string.Format("-s /usr/bin/svn \"{0}\"", Path.Combine(tools, "path", "svn.exe")));
+			Environment.SetEnvironmentVariable("PATH", Path.Combine(tools, "path") + ":" + Environment.GetEnvironmentVariable("PATH"));
+			Environment.SetEnvironmentVariable("windir", Path.Combine(tools, "windows"));
+
+			int port;
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			Url = string.Format("net.tcp://127.0.0.1:{0}/CISystem/CISystemWCF", port);
+			StartCISystem();
+
+			Setting("WorkingDir", Path.Combine(Root, "work"));
+			Setting("ArtifactDir", Path.Combine(Root, "artifacts"));
+			Setting("NUnitInstallationDir", Path.Combine(tools, "NUnit"));
+			Setting("NAntInstallationDir", Path.Combine(tools, "NAnt"));
+			Setting("CISystemServerUrl", Url);
+
+			CI.Build.BuildServer.Instance.Start();
+		}
+
+		public void StartCISystem()
+		{
+			host = new ServiceHost(CISystem);
+			host.AddServiceEndpoint(typeof(CI.Build.CISystem.ICISystem), new NetTcpBinding(SecurityMode.None), Url);
+			host.Open();
+		}
+
+		public void StopCISystem()
+		{
+			host.Close();
+		}
+
+		private static void Setting(string name, string value)
+		{
+			Type settings = typeof(CI.Build.BuildServer).Assembly.GetType("CI.Build.Properties.Settings");
+			object instance = settings.GetProperty("Default").GetValue(null, null);
+			settings.GetProperty("Item", new[] { typeof(string) }).SetValue(instance, value, new object[] { name });
+		}
+
+		private static void Tool(string source, params string[] path)
+		{
+			string target = Path.Combine(path);
+			Directory.CreateDirectory(Path.GetDirectoryName(target));
+			File.Copy(source, target);
+			Run("chmod", string.Format("+x \"{0}\"", target));
+		}
+
+		public static string Run(string fileName, string arguments, string workingDirectory = null)
+		{
+			ProcessStartInfo info = new ProcessStartInfo(fileName, arguments) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+			if (workingDirectory != null)
+				info.WorkingDirectory = workingDirectory;
+			using (Process process = Process.Start(info))
+			{
+				string output = process.StandardOutput.ReadToEnd() + process.StandardError.ReadToEnd();
+				process.WaitForExit();
+				if (process.ExitCode != 0)
+					throw new InvalidOperationException(fileName + " " + arguments + ": " + output);
+				return output;
+			}
+		}
+
+		public void Dispose()
+		{
+			CI.Build.BuildServer.Instance.Stop();
+			try { host.Close(); } catch { host.Abort(); }
+			try { Directory.Delete(Root, true); } catch { }
+		}
+	}
+
+	[CollectionDefinition("Build server")]
+	public class BuildServerCollection : ICollectionFixture<BuildServerFixture>
+	{
+	}
+
+	[Collection("Build server")]
+	public class BuildServerTests
+	{
+		private static int lastProjectId = 900;
+		private readonly BuildServerFixture fixture;
+		private readonly CI.Build.BuildServerWCF service = new CI.Build.BuildServerWCF();
+
+		public BuildServerTests(BuildServerFixture fixture)
+		{
+			this.fixture = fixture;
+		}
+
+		private static Project NewProject(string name, params Project[] subProjects)
+		{
+			return new Project
+			{
+				ProjectId = Interlocked.Increment(ref lastProjectId),
+				Name = name,
+				Version = "1.0.0.0",
+				VersionPrototype = VersionNumberPrototype.Default,
+				IntegrationStatus = "BuildQueued",
+				InitialStatus = "None",
+				BuildServerId = 1,
+				SubProjectList = subProjects.ToList(),
+				BranchList = new List<Project>()
+			};
+		}
+
+		private static BuildSettings Settings(VersionControlType type, string url, Dictionary<int, string> subProjectsDirectories, params CI.DAL.BuildTask[] tasks)
+		{
+			return new BuildSettings { VersionControlType = type, VersionControlUrl = url, VersionControlUserName = string.Empty, VersionControlPassword = string.Empty, BuildTasks = tasks, SubProjectsDirectories = subProjectsDirectories ?? new Dictionary<int, string>() };
+		}
+
+		private static CI.DAL.BuildTask Task(BuildTaskTypeEnum type, TaskSettings settings)
+		{
+			return new CI.DAL.BuildTask { TaskType = type, TypeSettings = settings };
+		}
+
+		/// <summary>
+		/// A Subversion repository made with svnadmin, holding the given files; returns its URL.
+		/// </summary>
+		private string Repository(string name, Dictionary<string, string> files)
+		{
+			string repository = Path.Combine(fixture.Root, "svn", name);
+			string import = Path.Combine(fixture.Root, "import", name);
+			Directory.CreateDirectory(Path.GetDirectoryName(repository));
+			BuildServerFixture.Run("svnadmin", string.Format("create \"{0}\"", repository));
+			foreach (var file in files)
+			{
+				Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(import, file.Key)));
+				File.WriteAllText(Path.Combine(import, file.Key), file.Value);
+			}
+			string url = new Uri(repository).AbsoluteUri;
+			BuildServerFixture.Run("svn", string.Format("import -q -m import \"{0}\" {1}", import, url));
+			return url;
+		}
+
+		private IntegrationHistory Queue(Project project, BuildSettings settings, ForceType force)
+		{
+			int before = Results(project).Length;
+			service.QueueProject(project, settings, null, force, "tester", true, true);
+			return WaitForResult(project, before);
+		}
+
+		private IntegrationHistory[] Results(Project project)
+		{
+			lock (fixture.CISystem.Results)
+				return fixture.CISystem.Results.Where(r => r.ProjectId == project.ProjectId).ToArray();
+		}
+
+		private IntegrationHistory WaitForResult(Project project, int before)
+		{
+			Stopwatch watch = Stopwatch.StartNew();
+			while (watch.Elapsed < TimeSpan.FromSeconds(60))
+			{
+				IntegrationHistory[] results = Results(project);
+				if (results.Length > before)
+					return results.Last();
+				Thread.Sleep(100);
+			}
+			throw new TimeoutException("No result for project " + project.Name);
+		}
+
+		private static void WaitFor(Func<bool> condition)
+		{
+			Stopwatch watch = Stopwatch.StartNew();
+			while (!condition())
+			{
+				if (watch.Elapsed > TimeSpan.FromSeconds(30))
+					throw new TimeoutException();
+				Thread.Sleep(50);
+			}
+		}
+
+		private string ArtifactDir(Project project, string version)
+		{
+			return Path.Combine(fixture.Root, "artifacts", string.Format("{0}_ID{1}", project.Name, project.ProjectId), version);
+		}
+
+		private const string GreeterProject =
+			"<Project xmlns=\"http://schemas.microsoft.com/developer/msbuild/2003\" DefaultTargets=\"Build\">" +
+			"<Target Name=\"Build\">" +
+			"<MakeDir Directories=\"bin;$(CISystemArtifactDir)\" />" +
+			"<Csc Sources=\"Greeter.cs\" TargetType=\"library\" OutputAssembly=\"bin/Greeter.dll\" />" +
+			"<Csc Sources=\"GreeterTests.cs\" TargetType=\"library\" References=\"bin/Greeter.dll;/usr/lib/cli/nunit.framework-2.6.3/nunit.framework.dll\" OutputAssembly=\"bin/GreeterTests.dll\" />" +
+			"<Copy SourceFiles=\"/usr/lib/cli/nunit.framework-2.6.3/nunit.framework.dll\" DestinationFolder=\"bin\" />" +
+			"<Copy SourceFiles=\"bin/Greeter.dll\" DestinationFolder=\"$(CISystemArtifactDir)\" />" +
+			"</Target></Project>";
+
+		private static readonly CI.DAL.BuildTask msBuild = Task(BuildTaskTypeEnum.Custom, new CustomSettings { buildTool = CustomSettings.BuildToolEnum.MSBuild, targetFileName = "greeter.proj" });
+		private static readonly CI.DAL.BuildTask nUnit = Task(BuildTaskTypeEnum.NUnit, new NUnitSettings { targetFileName = "bin/GreeterTests.dll" });
+
+		[Fact]
+		public void ForcedIntegrationChecksOutBuildsTestsAndKeepsTheArtifacts()
+		{
+			string url = Repository("greeter", new Dictionary<string, string> {
+				{ "greeter.proj", GreeterProject },
+				{ "Greeter.cs", "public class Greeter { public static string Greet(string n) { return \"Hello, \" + n; } }" },
+				{ "GreeterTests.cs", "using NUnit.Framework; [TestFixture] public class GreeterTests { [Test] public void Greets() { Assert.AreEqual(\"Hello, Bob\", Greeter.Greet(\"Bob\")); } }" } });
+			Project project = NewProject("Greeter");
+			BuildSettings settings = Settings(VersionControlType.Subversion, url, null, msBuild, nUnit);
+
+			IntegrationHistory result = Queue(project, settings, ForceType.Manual);
+
+			Assert.Equal("Success", result.IntegrationStatus);
+			Assert.Equal("1", result.Revision);
+			Assert.Equal("1.0.1.1", result.Version);
+			Assert.Equal(url, result.VersionControlUrl);
+			XElement output = XElement.Parse(result.BuildOutput);
+			Assert.Equal("1", (string)output.Element("VersionControl").Element("Modifications").Element("log").Element("logentry").Attribute("revision"));
+			Assert.Contains(output.Element("Build").Element("msbuild").Elements("line"), l => l.Value.Contains("Build succeeded"));
+			Assert.Contains("test-results", output.Element("Build").Element("NUnit").Value);
+			Assert.True(File.Exists(Path.Combine(ArtifactDir(project, "1.0.1.1"), "Greeter.dll")));
+
+			// The next scheduled integration finds nothing new: no build, only the status is reported.
+			project.Version = result.Version;
+			project.InitialStatus = result.IntegrationStatus;
+			IntegrationHistory again = Queue(project, settings, ForceType.None);
+			Assert.Equal(0, again.EndTime);
+			Assert.Equal("NotRunning", again.IntegrationStatus);
+		}
+
+		[Fact]
+		public void FailingCompileEndsInAnExceptionWithTheCompilerErrors()
+		{
+			string url = Repository("broken", new Dictionary<string, string> {
+				{ "greeter.proj", GreeterProject },
+				{ "Greeter.cs", "public class Greeter { public static string Greet(string n) { return n } }" },
+				{ "GreeterTests.cs", string.Empty } });
+			Project project = NewProject("Broken");
+
+			IntegrationHistory result = Queue(project, Settings(VersionControlType.Subversion, url, null, msBuild, nUnit), ForceType.Manual);
+
+			Assert.Equal("Exception", result.IntegrationStatus);
+			XElement output = XElement.Parse(result.BuildOutput);
+			Assert.Contains(output.Element("Build").Element("msbuild").Elements("line"), l => l.Value.Contains("error CS1525"));
+			Assert.Null(output.Element("Build").Element("NUnit"));
+			Assert.False(Directory.Exists(ArtifactDir(project, result.Version)));
+		}
+
+		[Fact]
+		public void BuildWaitsForAndUnpacksTheSubProjectArtifacts()
+		{
+			Project library = NewProject("Library");
+			Project application = NewProject("Application", library);
+			string package = Path.Combine(fixture.Root, "library-artifacts");
+			Directory.CreateDirectory(package);
+			File.WriteAllText(Path.Combine(package, "Library.txt"), "built library");
+			string zip = Path.Combine(fixture.Root, "library.zip");
+			CI.Build.FileSystem.ZipDirectory(package, zip, new EventWaitHandle(false, EventResetMode.AutoReset));
+			fixture.CISystem.LatestVersion = "2.0.0.7";
+			fixture.CISystem.Relay = (projectId, version) => {
+				using (Stream stream = File.OpenRead(zip))
+					CI.Build.ArtifactDownloader.OnDownloadArtifacts(projectId, version, stream);
+			};
+			BuildSettings settings = Settings(VersionControlType.None, string.Empty, new Dictionary<int, string> { { library.ProjectId, "deps" } },
+				Task(BuildTaskTypeEnum.StaticData, new StaticDataSettings { workSubDir = "deps", artifactSubDir = "lib" }));
+
+			try
+			{
+				IntegrationHistory result = Queue(application, settings, ForceType.Manual);
+
+				Assert.Equal("Success", result.IntegrationStatus);
+				Assert.Contains(string.Format("{0} 2.0.0.7 get", library.ProjectId), fixture.CISystem.DownloadRequests);
+				IntegrationDependency dependency = Assert.Single(result.IntegrationDependencies);
+				Assert.Equal(library.ProjectId, dependency.ProjectId);
+				Assert.Equal("2.0.0.7", dependency.Version);
+				Assert.Equal("Library", XElement.Parse(result.BuildOutput).Element("SubProjectsModifications").Element("project").Element("name").Value);
+				Assert.Equal("built library", File.ReadAllText(Path.Combine(ArtifactDir(application, result.Version), "lib", "Library.txt")));
+			}
+			finally
+			{
+				fixture.CISystem.Relay = null;
+			}
+		}
+
+		[Fact]
+		public void AbortReachesAWaitingBuildAndItsStatusIsRestored()
+		{
+			Project library = NewProject("Pending");
+			Project application = NewProject("Waiting", library);
+			fixture.CISystem.LatestVersion = "3.0.0.1";
+			BuildSettings settings = Settings(VersionControlType.None, string.Empty, new Dictionary<int, string> { { library.ProjectId, "deps" } },
+				Task(BuildTaskTypeEnum.StaticData, new StaticDataSettings { workSubDir = "deps", artifactSubDir = "lib" }));
+			int before = Results(application).Length;
+
+			service.QueueProject(application, settings, null, ForceType.Manual, "tester", true, true);
+			WaitFor(() => fixture.CISystem.DownloadRequests.Contains(string.Format("{0} 3.0.0.1 get", library.ProjectId)));
+
+			Assert.Contains(application.ProjectId, service.GetQueuedProjectList());
+			Assert.True(service.IsBuildInProgress());
+			// A project being built is not queued a second time.
+			Assert.Throws<ApplicationException>(() => service.QueueProject(application, settings, null, ForceType.Manual, "tester", true, true));
+
+			service.AbortBuild(application);
+
+			IntegrationHistory result = WaitForResult(application, before);
+			Assert.Equal(0, result.EndTime);
+			Assert.Contains(string.Format("{0} 3.0.0.1 abort", library.ProjectId), fixture.CISystem.DownloadRequests);
+			WaitFor(() => !service.GetQueuedProjectList().Contains(application.ProjectId));
+		}
+
+		[Fact]
+		public void AbortStopsARunningBuildAndKeepsNoArtifacts()
+		{
+			string url = Repository("slow", new Dictionary<string, string> {
+				{ "greeter.proj", "<Project xmlns=\"http://schemas.microsoft.com/developer/msbuild/2003\" DefaultTargets=\"Build\"><Target Name=\"Build\">" +
+					"<MakeDir Directories=\"$(CISystemArtifactDir)\" /><WriteLinesToFile File=\"$(CISystemArtifactDir)/partial.txt\" Lines=\"started\" />" +
+					"<Exec Command=\"sleep 20\" /></Target></Project>" } });
+			Project project = NewProject("Slow");
+			int before = Results(project).Length;
+
+			service.QueueProject(project, Settings(VersionControlType.Subversion, url, null, msBuild), null, ForceType.Manual, "tester", true, true);
+			string partial = Path.Combine(ArtifactDir(project, "1.0.1.1"), "partial.txt");
+			WaitFor(() => File.Exists(partial));
+			service.AbortBuild(project);
+
+			IntegrationHistory result = WaitForResult(project, before);
+			Assert.Equal("NotRunning", result.IntegrationStatus);
+			Assert.Contains("Project build was aborted", XElement.Parse(result.BuildOutput).Element("exception").Value);
+			Assert.False(Directory.Exists(ArtifactDir(project, "1.0.1.1")));
+		}
+
+		[Fact]
+		public void DeleteArtifactsLeavesOnlyTheNoteOfWhoDeletedThem()
+		{
+			Project project = NewProject("Kept");
+			string version = ArtifactDir(project, "1.2.3.4");
+			Directory.CreateDirectory(Path.Combine(version, "bin"));
+			File.WriteAllText(Path.Combine(version, "bin", "App.exe"), "app");
+
+			service.DeleteArtifacts(project, new IntegrationHistory { ProjectId = project.ProjectId, Version = "1.2.3.4" }, "admin");
+
+			Assert.Equal(new[] { Path.Combine(version, "deleted.txt") }, Directory.GetFileSystemEntries(version));
+			Assert.StartsWith("deleted at admin's request on ", File.ReadAllText(Path.Combine(version, "deleted.txt")));
+		}
+
+		[Fact]
+		public void DeleteArtifactsRefusesAVersionOutsideTheProject()
+		{
+			Project project = NewProject("Guarded");
+			Project other = NewProject("Other");
+			string otherVersion = ArtifactDir(other, "1.0.0.0");
+			Directory.CreateDirectory(otherVersion);
+			Directory.CreateDirectory(ArtifactDir(project, "1.0.0.0"));
+
+			string version = Path.Combine("..", string.Format("{0}_ID{1}", other.Name, other.ProjectId), "1.0.0.0");
+			Assert.Throws<ArgumentException>(() => service.DeleteArtifacts(project, new IntegrationHistory { ProjectId = project.ProjectId, Version = version }, "admin"));
+			Assert.True(Directory.Exists(otherVersion));
+		}
+
+		[Fact]
+		public void ResultKeptWhileTheCIServiceIsDownIsSentWhenItIsBack()
+		{
+			string url = Repository("offline", new Dictionary<string, string> { { "readme.txt", "text" } });
+			Project project = NewProject("Offline");
+			BuildSettings settings = Settings(VersionControlType.Subversion, url, null,
+				Task(BuildTaskTypeEnum.StaticData, new StaticDataSettings { workSubDir = "readme.txt", artifactSubDir = "doc" }));
+			string results = Path.Combine(fixture.Root, "work", "results");
+			int before = Results(project).Length;
+
+			fixture.StopCISystem();
+			try
+			{
+				service.QueueProject(project, settings, null, ForceType.Manual, "tester", true, true);
+				WaitFor(() => Directory.Exists(results) && Directory.GetFiles(results, project.ProjectId + "_1.0.1.1_*").Length == 1);
+				Thread.Sleep(500);
+				Assert.Contains(project.ProjectId, service.GetQueuedProjectList());
+			}
+			finally
+			{
+				fixture.StartCISystem();
+			}
+
+			// What the ten-second timer does: upload the stored results.
+			typeof(CI.Build.BuildServer).GetMethod("SetBuildResults", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(CI.Build.BuildServer.Instance, null);
+
+			IntegrationHistory result = WaitForResult(project, before);
+			Assert.Equal("Success", result.IntegrationStatus);
+			WaitFor(() => Directory.GetFiles(results, project.ProjectId + "_*").Length == 0);
+			Assert.DoesNotContain(project.ProjectId, service.GetQueuedProjectList());
+		}
+
+		[Fact]
+		public void WindowsShareCheckoutCopiesLargeFilesWithXcopy()
+		{
+			string share = Path.Combine(fixture.Root, "share");
+			Directory.CreateDirectory(Path.Combine(share, "data"));
+			using (FileStream big = File.Create(Path.Combine(share, "data", "big.bin")))
+				big.SetLength(10 * 1000 * 1000);
+			File.WriteAllText(Path.Combine(share, "readme.txt"), "text");
+			Project project = NewProject("Share");
+
+			IntegrationHistory result = Queue(project, Settings(VersionControlType.WindowsShare, new Uri(share).AbsoluteUri, null,
+				Task(BuildTaskTypeEnum.StaticData, new StaticDataSettings { workSubDir = "data", artifactSubDir = "copy" })), ForceType.Manual);
+
+			Assert.Equal("Success", result.IntegrationStatus);
+			Assert.Equal(10 * 1000 * 1000, new FileInfo(Path.Combine(ArtifactDir(project, result.Version), "copy", "big.bin")).Length);
+			Assert.Contains(XElement.Parse(result.BuildOutput).Element("VersionControl").Element("Modifications").Elements("item"), i => i.Value.EndsWith("big.bin added"));
+		}
+
+		[Fact]
+		public void TfsCheckoutGetsTheItemIntoANewWorkFolder()
+		{
+			string server = Path.Combine(fixture.Root, "tfs");
+			Directory.CreateDirectory(Path.Combine(server, "Team", "src"));
+			File.WriteAllText(Path.Combine(server, "Team", "src", "T.cs"), "class T { }");
+			Project project = NewProject("Tfs");
+
+			IntegrationHistory result = Queue(project, Settings(VersionControlType.TFS, new Uri(server).AbsoluteUri + "/$/Team", null,
+				Task(BuildTaskTypeEnum.StaticData, new StaticDataSettings { workSubDir = "src", artifactSubDir = "src" })), ForceType.Manual);
+
+			Assert.Equal("Success", result.IntegrationStatus);
+			XElement tfsc = XElement.Parse(result.BuildOutput).Element("VersionControl").Element("Modifications").Element("tfsc");
+			Assert.Equal(tfsc.Element("id").Value, result.Revision);
+			Assert.Equal("Add", tfsc.Element("items").Element("item").Element("type").Value);
+			Assert.True(File.Exists(Path.Combine(ArtifactDir(project, result.Version), "src", "T.cs")));
+		}
+	}
+}
