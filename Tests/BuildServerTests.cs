@@ -114,7 +114,7 @@ namespace Tests
 		public void StartCISystem()
 		{
 			host = new ServiceHost(CISystem);
-			host.AddServiceEndpoint(typeof(CI.Build.CISystem.ICISystem), new NetTcpBinding(SecurityMode.None), Url);
+			host.AddServiceEndpoint(typeof(CI.Build.CISystem.ICISystem), ServiceClient.Binding(), Url);
 			host.Open();
 		}
 

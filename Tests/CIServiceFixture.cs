@@ -299,12 +299,12 @@ namespace Tests
 		public static string Address = "net.tcp://127.0.0.1:25600/CISystem/CISystemWCF";
 
 		/// <summary>
-		/// The service's binding: net.tcp, binary, no security (App.config "Default").
+		/// The service's binding: net.tcp, text, no security (App.config "Default").
 		/// </summary>
 		public static Binding Binding()
 		{
 			return new CustomBinding(
-				new BinaryMessageEncodingBindingElement { ReaderQuotas = XmlDictionaryReaderQuotas.Max },
+				new TextMessageEncodingBindingElement { ReaderQuotas = XmlDictionaryReaderQuotas.Max },
 				new TcpTransportBindingElement { MaxReceivedMessageSize = int.MaxValue, MaxBufferSize = int.MaxValue });
 		}
 

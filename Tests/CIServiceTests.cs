@@ -257,7 +257,7 @@ namespace Tests
 				WaitForSchedulerPass();
 				Assert.DoesNotContain(service.BuildServer.Calls, c => c.ProjectId == parent.ProjectId);
 
-				var result = new IntegrationHistory { ProjectId = sub.ProjectId, StartTime = Now - 30, EndTime = Now, IntegrationStatus = "Success", Version = "7.7.3.99", Revision = "99", BuildOutput = "built", UserName = "admin", Tag = "", IntegrationDependencies = new IntegrationDependency[0] };
+				var result = new IntegrationHistory { ProjectId = sub.ProjectId, StartTime = Now - 30, EndTime = Now, IntegrationStatus = "Success", Version = "7.7.3.99", Revision = "99", BuildOutput = new string('x', 10000), UserName = "admin", Tag = "", IntegrationDependencies = new IntegrationDependency[0] };
 				Assert.Equal("service unavailable", FaultReason(() => ServiceClient.Call(c => c.SetBuildResult(result, service.BuildServerId + 100), null)));
 				Assert.Null(service.Db(conn => IntegrationHistory.GetLast(sub.ProjectId, conn)));
 				ServiceClient.Call(c => c.SetBuildResult(result, service.BuildServerId), null);
@@ -265,10 +265,12 @@ namespace Tests
 
 				IntegrationHistory stored = service.Db(conn => IntegrationHistory.GetLast(sub.ProjectId, conn));
 				Assert.Equal(new object[] { "Success", "7.7.3.99", "99" }, new object[] { stored.IntegrationStatus, stored.Version, stored.Revision });
+				// An output longer than the 8192 characters a reader takes by default.
+				Assert.Equal(10000, service.Db(conn => IntegrationHistory.GetResult(stored.HistoryId, conn)).BuildOutput.Length);
 				Project read = service.Read(sub.ProjectId);
 				Assert.Equal("Success", read.IntegrationStatus);
 				// Fixed and branch parts stay the project's; build and revision come from the build.
-				Assert.Equal("1.0.3.99", read.Version);
+				Assert.Equal("1.0.3", read.Version);
 				Assert.Equal(result.StartTime, read.TimeOfLastIntegration);
 
 				Assert.True(WaitUntil(() => service.BuildServer.Calls.Any(c => c.Operation == "QueueProject" && c.ProjectId == parent.ProjectId)));

@@ -105,13 +105,13 @@ namespace Tests
 		[Fact]
 		public void BranchesTakeTheNextBranchNumberOfTheirTreeAndAreRemovedWithIt()
 		{
-			Project trunk = NewProject("trunk", "1.0.3.17");
+			Project trunk = NewProject("trunk", "1.0.3");
 
 			Project first = Project.CreateBranch(trunk, "-b1", null);
 			Project second = Project.CreateBranch(first, "-b2", null);
 
-			Assert.Equal("1.1.0.17", first.Version);
-			Assert.Equal("1.2.0.17", second.Version);
+			Assert.Equal("1.1.0", first.Version);
+			Assert.Equal("1.2.0", second.Version);
 			Assert.Equal("trunk-b1", Project.GetProject(trunk.ProjectId).BranchList.Single().Name);
 			Assert.NotNull(BuildSettings.GetLast(second.ProjectId));
 

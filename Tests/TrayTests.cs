@@ -38,6 +38,11 @@ namespace Tests
 		{
 			this.service = service;
 			WpfTypes.Install();
+			Seed();
+		}
+
+		private void Seed()
+		{
 			SetTraySetting("url", ServiceClient.Address);
 			SetTraySetting("userName", "admin");
 			SetTraySetting("password", "admin");
@@ -119,9 +124,9 @@ namespace Tests
 		{
 			using (service.BuildServer.Open())
 			{
-				// The build server holds the sub-project from the start. The service's 5-second sweep
-				// resets a queued project that no build server lists, also while the service is still
-				// handing it on.
+				// The build server lists both from the start: the service's 5-second sweep resets a
+				// queued project that no build server lists, also while the service is still queuing it.
+				service.BuildServer.QueueProject(projects.Parent, null, null, ForceType.None, "tests", false, false);
 				service.BuildServer.QueueProject(projects.Child, null, null, ForceType.None, "tests", false, false);
 
 				TrayClient.CISystemServerCall(client => client.Integrate(projects.Parent.ProjectId, ForceType.ForcedIncludingModificationSet));
@@ -194,9 +199,10 @@ namespace Tests
 	/// <summary>
 	/// Mono has no WPF. The tray's classes name four of its types (base types, an interface and the
 	/// window state setting's type); they are made here, empty, when the tray's assembly asks for
-	/// them, so that its non-WPF classes load. Nothing of WPF runs. Install must run before a test
-	/// method that names a tray type is compiled (a test class's constructor), because Mono keeps a
-	/// reference it could not resolve as missing.
+	/// them, so that its non-WPF classes load (also for Mono's WCF, which reads every loaded
+	/// assembly's types to find a configured contract). Nothing of WPF runs. Install runs before a
+	/// method that names a tray type is compiled, because Mono keeps a reference it could not
+	/// resolve as missing.
 	/// </summary>
 	internal static class WpfTypes
 	{

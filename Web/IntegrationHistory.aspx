@@ -17,10 +17,10 @@
         <FooterTemplate></table></FooterTemplate>
     </asp:Repeater>
     <p>
-        <asp:HyperLink ID="previousHyperLink" runat="server" NavigateUrl="~/IntegrationHistory.aspx" Text="&laquo; Newer" />
+        <asp:HyperLink ID="previousHyperLink" runat="server" NavigateUrl="~/IntegrationHistory.aspx" Text="Newer" />
         <asp:Repeater ID="pagingRepeater" runat="server">
-            <ItemTemplate><asp:HyperLink runat="server" NavigateUrl='<%# "~/IntegrationHistory.aspx?projectid=" + ProjectId + "&pageid=" + Container.DataItem %>' Text='<%# Container.DataItem %>' Enabled='<%# (int)Container.DataItem != PageId %>' /></ItemTemplate>
+            <ItemTemplate> <asp:HyperLink runat="server" NavigateUrl='<%# "~/IntegrationHistory.aspx?projectid=" + ProjectId + "&pageid=" + Container.DataItem %>' Text='<%# Container.DataItem %>' Enabled='<%# (int)Container.DataItem != PageId %>' /> </ItemTemplate>
         </asp:Repeater>
-        <asp:HyperLink ID="nextHyperLink" runat="server" NavigateUrl="~/IntegrationHistory.aspx" Text="Older &raquo;" />
+        <asp:HyperLink ID="nextHyperLink" runat="server" NavigateUrl="~/IntegrationHistory.aspx" Text="Older" />
     </p>
 </asp:Content>

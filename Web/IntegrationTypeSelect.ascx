@@ -6,7 +6,7 @@
     <asp:ListItem Text="Periodically" />
     <asp:ListItem Text="Manually" />
 </asp:DropDownList>
-<asp:MultiView ID="MultiView1" runat="server" ActiveViewIndex="0">
+<asp:MultiView ID="MultiView1" runat="server">
     <asp:View ID="Continuous" runat="server">
         <asp:Literal ID="Literal1" runat="server" Text="Check for changes every" />
         <%-- The value is the selected index + 1 minutes. --%>

@@ -20,7 +20,8 @@
     <asp:ListItem Text="NUnit tests" />
     <asp:ListItem Text="MSTest tests" />
 </asp:DropDownList>
-<asp:MultiView ID="ProjectTypeMultiView" runat="server" ActiveViewIndex="0">
+<%-- The control sets the view; a view set here would win over the one a pane made again on a postback reads back. --%>
+<asp:MultiView ID="ProjectTypeMultiView" runat="server">
     <asp:View ID="VS2003View" runat="server"><ci:VS2003Settings ID="vs2003Settings" runat="server" /></asp:View>
     <asp:View ID="VS2005View" runat="server"><ci:VS2005Settings ID="vs2005Settings" runat="server" /></asp:View>
     <asp:View ID="VS2008View" runat="server"><ci:VS2008Settings ID="vs2008Settings" runat="server" /></asp:View>

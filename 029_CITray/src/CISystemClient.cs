@@ -1,6 +1,7 @@
 namespace CI.Tray
 {
 	using System;
+	using System.Net.Sockets;
 	using System.ServiceModel;
 	using System.ServiceModel.Channels;
 	using CI.Tray.CISystem;
@@ -20,9 +21,10 @@ namespace CI.Tray
 		public delegate void Operations(ICISystem client);
 
 		/// <summary>
-		/// Calls are made one at a time. Any failure drops the channel and is rethrown. A session the
-		/// service no longer knows ("Incorrect login", e.g. after it restarted) is dropped too, and
-		/// the call is made once more with a new sign-in.
+		/// Calls are made one at a time. Any failure aborts the channel and is rethrown, except that
+		/// the call is made once more, as the web's client does: after a socket error with a new
+		/// connection, and after "Incorrect login" on a session the service no longer knows (e.g.
+		/// after it restarted) with a new sign-in.
 		/// </summary>
 		public static void CISystemServerCall(Operations operations)
 		{
@@ -39,11 +41,18 @@ namespace CI.Tray
 					catch (Exception exception)
 					{
 						Close();
-						if (!(exception is FaultException) || exception.Message != "Incorrect login" || !hadSession || i > 0)
+						bool socketError = false;
+						for (Exception e = exception; e != null; e = e.InnerException)
+							socketError |= e is SocketException;
+						bool sessionRefused = exception is FaultException && exception.Message == "Incorrect login" && hadSession;
+						if (i > 0 || !(socketError || sessionRefused))
 						{
 							throw;
 						}
-						session = null;
+						if (sessionRefused)
+						{
+							session = null;
+						}
 					}
 				}
 			}
@@ -98,16 +107,8 @@ namespace CI.Tray
 		{
 			if (client != null)
 			{
-				try
-				{
-					((IClientChannel)client).Close();
-					factory.Close();
-				}
-				catch
-				{
-					((IClientChannel)client).Abort();
-					factory.Abort();
-				}
+				((IClientChannel)client).Abort();
+				factory.Abort();
 				client = null;
 				factory = null;
 			}

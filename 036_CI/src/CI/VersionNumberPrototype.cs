@@ -24,7 +24,8 @@ namespace CI
 
 	/// <summary>
 	/// The form of a project's version number: one VersionNumberType for each of its four parts.
-	/// Versions are written as the parts joined by dots, e.g. 1.2.17.4711.
+	/// Versions are written as the parts joined by dots. A project's version holds the parts before
+	/// the dynamic ones (e.g. 1.2.17), a build's version all of them (e.g. 1.2.17.4711).
 	/// </summary>
 	[DataContract]
 	public class VersionNumberPrototype
@@ -58,10 +59,15 @@ namespace CI
 			return numberTypes.Select((t, i) => i < given.Length && given[i].Trim().Length > 0 ? given[i].Trim() : "0").ToArray();
 		}
 
+		private string Join(string[] parts, bool withDynamic)
+		{
+			return string.Join(".", parts.Where((p, i) => withDynamic || numberTypes[i] != VersionNumberType.Dynamic).ToArray());
+		}
+
 		/// <summary>
 		/// The version of a new project (isNew, from the parts the user typed) or of a new build
-		/// of a project at the given version: the counters go up by one, and the dynamic parts
-		/// take the revision.
+		/// of a project at the given version: the counters go up by one, and the build's dynamic
+		/// parts take the revision.
 		/// </summary>
 		public string NewVersion(string version, string revision, bool isNew)
 		{
@@ -73,12 +79,12 @@ namespace CI
 				else if (!isNew && (numberTypes[i] == VersionNumberType.Build || numberTypes[i] == VersionNumberType.UIDNumber))
 					parts[i] = (int.Parse(parts[i]) + 1).ToString();
 			}
-			return string.Join(".", parts);
+			return Join(parts, !isNew);
 		}
 
 		/// <summary>
 		/// Takes a version reported by a build into the project's current one: the parts the user
-		/// sets stay as they are now, the others come from the build.
+		/// sets stay as they are now, the counters come from the build.
 		/// </summary>
 		public string SetVersion(string current, string reported)
 		{
@@ -87,7 +93,7 @@ namespace CI
 			for (int i = 0; i < parts.Length; i++)
 				if (numberTypes[i] != VersionNumberType.Fixed && numberTypes[i] != VersionNumberType.Branch)
 					parts[i] = builtParts[i];
-			return string.Join(".", parts);
+			return Join(parts, false);
 		}
 
 		/// <summary>
@@ -126,7 +132,7 @@ namespace CI
 				else if (numberTypes[i] == VersionNumberType.Build)
 					parts[i] = "0";
 			}
-			return string.Join(".", parts);
+			return Join(parts, false);
 		}
 	}
 }

@@ -80,8 +80,7 @@ namespace AjaxControlToolkit
 			if (DataSource != null)
 				foreach (object item in (IEnumerable)DataSource)
 				{
-					AccordionPane pane = AddPane(index++, item);
-					pane.DataBind();
+					AddPane(index++, item, true);
 				}
 			PaneCount = index;
 			ChildControlsCreated = true;
@@ -103,12 +102,12 @@ namespace AjaxControlToolkit
 			Controls.Clear();
 			panes.Clear();
 			for (int i = 0; i < PaneCount; i++)
-				AddPane(i, null);
+				AddPane(i, null, false);
 		}
 
-		private AccordionPane AddPane(int index, object dataItem)
+		private AccordionPane AddPane(int index, object dataItem, bool bind)
 		{
-			var pane = new AccordionPane(index, dataItem) { ID = "Pane" + index };
+			var pane = new AccordionPane(index, dataItem, bind) { ID = "Pane" + index };
 			if (HeaderTemplate != null)
 				HeaderTemplate.InstantiateIn(pane.Header);
 			if (ContentTemplate != null)
@@ -120,15 +119,37 @@ namespace AjaxControlToolkit
 			return pane;
 		}
 
+		/// <summary>
+		/// The pane the user opened in the browser stays open after a postback.
+		/// </summary>
+		protected override void OnLoad(EventArgs e)
+		{
+			base.OnLoad(e);
+			int open;
+			if (Page.IsPostBack && int.TryParse(Page.Request.Form[OpenFieldName], out open))
+				SelectedIndex = open;
+		}
+
+		private string OpenFieldName
+		{
+			get { return UniqueID + "$open"; }
+		}
+
 		protected override void RenderContents(HtmlTextWriter writer)
 		{
 			foreach (AccordionPane pane in panes)
 				pane.Content.Style["display"] = pane.Index == SelectedIndex ? "block" : "none";
 			base.RenderContents(writer);
+		}
+
+		protected override void Render(HtmlTextWriter writer)
+		{
+			base.Render(writer);
+			writer.Write("<input type=\"hidden\" name=\"" + OpenFieldName + "\" value=\"" + SelectedIndex + "\" />");
 			writer.Write("<script type=\"text/javascript\">(function(){var a=document.getElementById(" +
-				System.Web.HttpUtility.JavaScriptStringEncode(ClientID, true) + ");" +
-				"var panes=a.children;for(var i=0;i<panes.length;i++)(function(pane){pane.children[0].addEventListener('click',function(){" +
-				"for(var j=0;j<panes.length;j++)panes[j].children[1].style.display=panes[j]==pane?'block':'none';});})(panes[i]);})();</script>");
+				System.Web.HttpUtility.JavaScriptStringEncode(ClientID, true) + ");var open=a.nextSibling;" +
+				"var panes=a.children;for(var i=0;i<panes.length;i++)(function(pane,i){pane.children[0].addEventListener('click',function(){open.value=i;" +
+				"for(var j=0;j<panes.length;j++)panes[j].children[1].style.display=panes[j]==pane?'block':'none';});})(panes[i],i);})();</script>");
 		}
 	}
 
@@ -137,9 +158,12 @@ namespace AjaxControlToolkit
 	/// </summary>
 	public class AccordionPane : WebControl, INamingContainer
 	{
-		public AccordionPane(int index, object dataItem)
+		private readonly bool bind;
+
+		public AccordionPane(int index, object dataItem, bool bind)
 			: base(HtmlTextWriterTag.Div)
 		{
+			this.bind = bind;
 			Index = index;
 			Header = new AccordionContentPanel(dataItem, index);
 			Content = new AccordionContentPanel(dataItem, index);
@@ -152,6 +176,18 @@ namespace AjaxControlToolkit
 		public AccordionContentPanel Header { get; private set; }
 
 		public AccordionContentPanel Content { get; private set; }
+
+		/// <summary>
+		/// A pane made from a data item binds its controls as soon as it is initialized, before they
+		/// load, also when it is made after the page has loaded: each control then takes all its
+		/// bound values before its Load uses them, whatever order they are set in.
+		/// </summary>
+		protected override void OnInit(EventArgs e)
+		{
+			base.OnInit(e);
+			if (bind)
+				DataBind();
+		}
 
 		/// <summary>
 		/// Also finds the controls at the top of the header and of the content, which name their

@@ -1,0 +1,230 @@
+extern alias web;
+
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Text.RegularExpressions;
+using System.Transactions;
+using System.Web.UI.WebControls;
+using CI;
+using CI.DAL;
+using CI.DAL.TaskSettings;
+using Xunit;
+using ProjectEdit = web::ProjectEdit;
+
+namespace Tests
+{
+	/// <summary>
+	/// The project page's rules (create, branch) and the texts and names its controls store, called
+	/// as the page calls them.
+	/// </summary>
+	[Collection("Database")]
+	public class WebEditTests
+	{
+		private static string WebFolder
+		{
+			get
+			{
+				string root = AppDomain.CurrentDomain.BaseDirectory;
+				while (!File.Exists(Path.Combine(root, "CI.sln")))
+					root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
+				return Path.Combine(root, "Web");
+			}
+		}
+
+		private static void Set(object target, string field, object value)
+		{
+			for (Type type = target.GetType(); type != null; type = type.BaseType)
+			{
+				FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+				if (info != null)
+				{
+					info.SetValue(target, value);
+					return;
+				}
+			}
+			throw new MissingFieldException(target.GetType().Name, field);
+		}
+
+		private static object Call(object target, string method, params object[] arguments)
+		{
+			return target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, arguments);
+		}
+
+		/// <summary>
+		/// The page without its constructor: a Page made outside a web application turns this
+		/// process's configuration to the web's, and the data layer loses its connection string.
+		/// </summary>
+		private static ProjectEdit NewPage()
+		{
+			return (ProjectEdit)FormatterServices.GetUninitializedObject(typeof(ProjectEdit));
+		}
+
+		private static bool Valid(ProjectEdit page, string handler)
+		{
+			var args = new ServerValidateEventArgs(string.Empty, true);
+			Call(page, handler, null, args);
+			return args.IsValid;
+		}
+
+		/// <summary>
+		/// The version-number control as the page reads it: the part chosen in each of its four lists.
+		/// </summary>
+		private static web::VersionNumberPrototype Prototype(params VersionNumberType[] parts)
+		{
+			var control = new web::VersionNumberPrototype();
+			for (int i = 0; i < 4; i++)
+			{
+				var list = new DropDownList();
+				foreach (string item in new[] { "Fixed", "Branch", "Build", "Revision", "Build in tree" })
+					list.Items.Add(item);
+				// The lists hold the part types 1 to 4, then 0.
+				list.SelectedIndex = ((int)parts[i] + 4) % 5;
+				Set(control, "DropDownList" + (i + 1), list);
+			}
+			return control;
+		}
+
+		private static Project NewProject(string name)
+		{
+			var server = new BuildServer { Name = name, Url = "net.tcp://127.0.0.1:25601/", StreamingUrl = "net.tcp://127.0.0.1:25611/" };
+			BuildServer.Add(server);
+			var project = new Project {
+				Name = name, BussinessName = name, Version = "1.0.0.0", VersionPrototype = VersionNumberPrototype.Default, IsMain = true,
+				IntegrationType = IntegrationType.Continuous, IntegrationValue = 5, IntegrationStatus = "Unknown", InitialStatus = "Unknown",
+				BuildServerId = server.ServerId, IntegrationEnabled = true, DeleteArtifactsOlderThan = -1 };
+			Project.Add(project, null);
+			BuildSettings.Save(new BuildSettings { ProjectId = project.ProjectId, VersionControlType = VersionControlType.None, BuildTasks = new BuildTask[0] }, null);
+			return project;
+		}
+
+		private static void SetSubProject(Project project, Project subProject, string directory)
+		{
+			Project.SetSubProjects(project, new[] { subProject }, null);
+			BuildSettings settings = BuildSettings.GetLast(project.ProjectId);
+			settings.SubProjectsDirectories.Add(subProject.ProjectId, directory);
+			BuildSettings.Save(settings, null);
+		}
+
+		[Fact]
+		public void NewProjectRefusesARevisionBeforeAnotherPartAndAVersionOfOtherParts()
+		{
+			var page = NewPage();
+			var version = new TextBox();
+			Set(page, "TextBox3", version);
+
+			Set(page, "VersionNumberPrototype1", Prototype(VersionNumberType.Fixed, VersionNumberType.Dynamic, VersionNumberType.Build, VersionNumberType.Dynamic));
+			Assert.False(Valid(page, "VersionNumberPrototype1Validator_ServerValidate"));
+
+			Set(page, "VersionNumberPrototype1", Prototype(VersionNumberType.Fixed, VersionNumberType.Build, VersionNumberType.Dynamic, VersionNumberType.Dynamic));
+			Assert.True(Valid(page, "VersionNumberPrototype1Validator_ServerValidate"));
+			// One number for each part before the revision.
+			version.Text = "1.0.0";
+			Assert.False(Valid(page, "TextBox3Validator_ServerValidate"));
+			version.Text = "1.0";
+			Assert.True(Valid(page, "TextBox3Validator_ServerValidate"));
+		}
+
+		/// <summary>
+		/// Each field's validator checks that field, in the group of the button that sends it, so an
+		/// empty name or postfix stops the page.
+		/// </summary>
+		[Theory]
+		[InlineData("TextBox1Validator", "TextBox1", "AddButton")]
+		[InlineData("TextBox3Validator", "TextBox3", "AddButton")]
+		[InlineData("VersionNumberPrototype1Validator", null, "AddButton")]
+		[InlineData("TextBox6Validator", "TextBox6", "EditButton")]
+		[InlineData("VersionNumberPrototype2Validator", null, "EditButton")]
+		[InlineData("TextBox7Validator", "TextBox7", "BranchButton")]
+		[InlineData("TreeView1Validator", null, "BranchButton")]
+		public void FieldValidatorsAreInTheGroupOfTheirButton(string validator, string field, string button)
+		{
+			string markup = File.ReadAllText(Path.Combine(WebFolder, "ProjectEdit.aspx"));
+			Func<string, string> tag = id => Regex.Match(markup, "<[^<>]* ID=\"" + id + "\"[^<>]*>").Value;
+			Func<string, string, string> attribute = (t, name) => Regex.Match(t, " " + name + "=\"([^\"]*)\"").Groups[1].Value;
+
+			Assert.Equal(field ?? string.Empty, attribute(tag(validator), "ControlToValidate"));
+			Assert.NotEqual(string.Empty, attribute(tag(button), "ValidationGroup"));
+			Assert.Equal(attribute(tag(button), "ValidationGroup"), attribute(tag(validator), "ValidationGroup"));
+		}
+
+		[Fact]
+		public void BranchRefusesASubProjectWhoseProjectIsNotBranched()
+		{
+			var page = NewPage();
+			var tree = new TreeView();
+			var lib = new TreeNode("lib", "2") { Checked = false };
+			lib.ChildNodes.Add(new TreeNode("base", "1") { Checked = true });
+			tree.Nodes.Add(lib);
+			Set(page, "TreeView1", tree);
+
+			Assert.False(Valid(page, "TreeView1Validator_ServerValidate"));
+			lib.Checked = true;
+			Assert.True(Valid(page, "TreeView1Validator_ServerValidate"));
+		}
+
+		/// <summary>
+		/// The page's tree of sub-projects: the checked ones are branched with the project, the others
+		/// are used as they are, and the branch checks its sub-projects out to the same directories.
+		/// </summary>
+		[Fact]
+		public void BranchTakesTheCheckedSubProjectsAlong()
+		{
+			Project library = NewProject("we-base");
+			Project module = NewProject("we-lib");
+			Project app = NewProject("we-app");
+			SetSubProject(module, library, "base");
+			SetSubProject(app, module, "lib");
+			var page = NewPage();
+			Project project = Project.GetProject(app.ProjectId);
+			var tree = new TreeView();
+			foreach (TreeNode node in (TreeNode[])Call(page, "GetSubprojectsAsNodes", project))
+				tree.Nodes.Add(node);
+			tree.Nodes[0].ChildNodes[0].Checked = false;
+
+			Project branch;
+			using (var context = new CIContext())
+			using (var transaction = new TransactionScope())
+			{
+				branch = (Project)Call(page, "BranchProject", project, new Dictionary<Project, Project>(), tree.Nodes, "-1", context);
+				transaction.Complete();
+			}
+
+			Project read = Project.GetProject(branch.ProjectId);
+			Assert.Equal(new object[] { "we-app-1", true }, new object[] { read.Name, read.IsBranch });
+			Project moduleBranch = Assert.Single(read.SubProjectList);
+			Assert.Equal(new object[] { "we-lib-1", true }, new object[] { moduleBranch.Name, moduleBranch.IsBranch });
+			Assert.Equal(library.ProjectId, Assert.Single(moduleBranch.SubProjectList).ProjectId);
+			Assert.Equal("lib", BuildSettings.GetLast(branch.ProjectId).SubProjectsDirectories[moduleBranch.ProjectId]);
+			Assert.Equal("base", BuildSettings.GetLast(moduleBranch.ProjectId).SubProjectsDirectories[library.ProjectId]);
+			Assert.Contains(Project.GetProject(app.ProjectId).BranchList, b => b.ProjectId == branch.ProjectId);
+		}
+
+		/// <summary>
+		/// The custom-task and web-site controls' names are the build server's: the settings are
+		/// stored under the names it reads.
+		/// </summary>
+		[Fact]
+		public void ControlsNamesOfToolsAndDeployTypesAreStoredAsTheBuildServerReadsThem()
+		{
+			string custom = new CustomSettings { buildTool = CustomSettings.BuildToolEnum.Shell }.ToString();
+			Assert.Contains("<buildTool>MSBuild</buildTool>", custom);
+			Assert.Equal(CustomSettings.BuildToolEnum.MSBuild, CustomSettings.Parse(custom).buildTool);
+			Assert.Contains("<buildTool>NAnt</buildTool>", new CustomSettings { buildTool = CustomSettings.BuildToolEnum.DOS }.ToString());
+
+			string site = new AspNet2_0Settings { deployType = AspNet2_0Settings.DeployTypeEnum.deployNetTermSrv }.ToString();
+			Assert.Contains("<deployType>Updatable</deployType>", site);
+			Assert.Equal(AspNet2_0Settings.DeployTypeEnum.Updatable, AspNet2_0Settings.Parse(site).deployType);
+		}
+
+		[Fact]
+		public void EveryTaskSettingsTextIsInTheSite()
+		{
+			foreach (PropertyInfo text in typeof(web::Resources.TaskSettings).GetProperties(BindingFlags.Static | BindingFlags.Public).Where(p => p.PropertyType == typeof(string)))
+				Assert.False(string.IsNullOrEmpty((string)text.GetValue(null, null)), text.Name);
+		}
+	}
+}

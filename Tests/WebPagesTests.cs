@@ -1,0 +1,331 @@
+extern alias web;
+
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Security.Principal;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Xml.Linq;
+using CI;
+using CI.DAL;
+using CI.Shared;
+using Xunit;
+
+namespace Tests
+{
+	/// <summary>
+	/// The build history, build details' neighbours (dependency diagram, feed), settings, users and
+	/// account pages, run in this process on the test database: each page's handlers with the
+	/// controls its markup gives it.
+	/// </summary>
+	[Collection("Database")]
+	public class WebPagesTests
+	{
+		/// <summary>
+		/// Makes a page. Mono's web runtime, started by the first page, puts the web site's
+		/// configuration system in place of this process's, which outside a web site holds only
+		/// machine.config; the tests' own (the database's connection string) is put back.
+		/// </summary>
+		private static T NewPage<T>() where T : new()
+		{
+			object own = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+			T page = new T();
+			typeof(ConfigurationManager).GetMethod("ChangeConfigurationSystem", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new[] { own });
+			return page;
+		}
+
+		private static void Set(object page, string field, object value)
+		{
+			for (Type type = page.GetType(); type != null; type = type.BaseType)
+			{
+				FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+				if (info != null)
+				{
+					info.SetValue(page, value);
+					return;
+				}
+			}
+			throw new MissingFieldException(page.GetType().Name, field);
+		}
+
+		private static T Get<T>(object page, string field)
+		{
+			return (T)page.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(page);
+		}
+
+		private static void Call(object page, string method, params object[] args)
+		{
+			try
+			{
+				page.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(page, args);
+			}
+			catch (TargetInvocationException e)
+			{
+				throw e.InnerException;
+			}
+		}
+
+		/// <summary>
+		/// A request to the site's page or handler by a signed-in user, with its response written to
+		/// the given writer.
+		/// </summary>
+		private static HttpContext Request(string page, string query, TextWriter output = null)
+		{
+			var context = new HttpContext(new HttpRequest(page, "http://localhost/" + page, query), new HttpResponse(output ?? TextWriter.Null));
+			context.User = new GenericPrincipal(new GenericIdentity("admin"), new[] { "Administrators", "Developers" });
+			return context;
+		}
+
+		/// <summary>
+		/// Gives the page the request as ASP.NET does (not through HttpContext.Current, which would
+		/// turn this process's configuration into a web site's).
+		/// </summary>
+		private static void Request(Page page, string query)
+		{
+			HttpContext context = Request(page.GetType().Name + ".aspx", query);
+			Set(page, "_context", context);
+			Set(page, "_request", context.Request);
+		}
+
+		private static BuildServer NewServer()
+		{
+			var server = new BuildServer { Name = "web-pages", Url = "net.tcp://127.0.0.1:25601/", StreamingUrl = "net.tcp://127.0.0.1:25611/" };
+			BuildServer.Add(server);
+			return server;
+		}
+
+		private static Project NewProject(string name, int builds)
+		{
+			var project = new Project {
+				Name = name, BussinessName = name + " business", Version = "1.0.0.0", VersionPrototype = VersionNumberPrototype.Default,
+				IntegrationType = IntegrationType.Manually, IntegrationStatus = "Unknown", InitialStatus = "Unknown",
+				BuildServerId = NewServer().ServerId, IntegrationEnabled = true, DeleteArtifactsOlderThan = -1 };
+			Project.Add(project, null);
+			int start = UnixDateTime.DateTimeToSeconds(DateTime.UtcNow) - builds * 100;
+			for (int i = 1; i <= builds; i++)
+				IntegrationHistory.Add(new IntegrationHistory { ProjectId = project.ProjectId, StartTime = start + i * 100, EndTime = start + i * 100 + 50,
+					IntegrationStatus = "Success", Version = "1.0.0." + i, Revision = i.ToString(), BuildOutput = "<r />", UserName = "", Tag = "",
+					IntegrationDependencies = new IntegrationDependency[0] });
+			return project;
+		}
+
+		private static web::IntegrationHistory HistoryPage(Project project, int pageId)
+		{
+			var page = NewPage<web::IntegrationHistory>();
+			Set(page, "projectCaption", new Literal { Text = "{0}" });
+			Set(page, "resultsCaption", new Literal { Text = "{0}" });
+			Set(page, "previousHyperLink", new HyperLink { NavigateUrl = "~/IntegrationHistory.aspx" });
+			Set(page, "nextHyperLink", new HyperLink { NavigateUrl = "~/IntegrationHistory.aspx" });
+			Set(page, "IntegrationHistoryRepeater", new Repeater());
+			Set(page, "pagingRepeater", new Repeater());
+			Request(page, string.Format("projectid={0}&pageid={1}", project.ProjectId, pageId));
+			Call(page, "Page_Load", page, EventArgs.Empty);
+			return page;
+		}
+
+		[Fact]
+		public void HistoryShowsTwentyBuildsAPageAndThePageBeyondTheLastAsTheLast()
+		{
+			Project project = NewProject("paged", 21);
+
+			web::IntegrationHistory first = HistoryPage(project, 1);
+			Assert.Equal(20, Get<Repeater>(first, "IntegrationHistoryRepeater").Items.Count);
+			Assert.Equal(2, Get<Repeater>(first, "pagingRepeater").Items.Count);
+			Assert.False(Get<HyperLink>(first, "previousHyperLink").Visible);
+			Assert.EndsWith("pageid=2", Get<HyperLink>(first, "nextHyperLink").NavigateUrl);
+
+			web::IntegrationHistory beyond = HistoryPage(project, 99);
+			Assert.Single(Get<Repeater>(beyond, "IntegrationHistoryRepeater").Items.Cast<RepeaterItem>());
+			Assert.EndsWith("pageid=1", Get<HyperLink>(beyond, "previousHyperLink").NavigateUrl);
+			Assert.False(Get<HyperLink>(beyond, "nextHyperLink").Visible);
+		}
+
+		[Fact]
+		public void FeedListsTheProjectsBuildsNewestFirstAndNoUnknownProject()
+		{
+			Project project = NewProject("fed", 3);
+			var output = new StringWriter();
+
+			new web::ProjectFeed().ProcessRequest(Request("Feed.ashx", "projectid=" + project.ProjectId, output));
+
+			XElement channel = XDocument.Parse(output.ToString()).Root.Element("channel");
+			Assert.Equal("fed", (string)channel.Element("title"));
+			Assert.Equal(new[] { "fed 1.0.0.3: Successful", "fed 1.0.0.2: Successful", "fed 1.0.0.1: Successful" }, channel.Elements("item").Select(i => (string)i.Element("title")));
+			int newest = IntegrationHistory.GetLast(project.ProjectId).HistoryId;
+			Assert.Equal("http://localhost/IntegrationDetails.aspx?historyid=" + newest, (string)channel.Element("item").Element("link"));
+
+			HttpContext unknown = Request("Feed.ashx", "projectid=-5");
+			new web::ProjectFeed().ProcessRequest(unknown);
+			Assert.Equal(404, unknown.Response.StatusCode);
+		}
+
+		[Fact]
+		public void DiagramDrawsTheCurrentTreeWithoutAHistoryIdAndNothingForAnUnknownBuild()
+		{
+			Project project = NewProject("drawn", 1);
+
+			HttpContext tree = Request("DependencyDiagram.ashx", "projectid=" + project.ProjectId);
+			new web::DependencyDiagram().ProcessRequest(tree);
+			Assert.Equal("image/png", tree.Response.ContentType);
+			Assert.Equal(200, tree.Response.StatusCode);
+
+			HttpContext unknown = Request("DependencyDiagram.ashx", "projectid=" + project.ProjectId + "&historyId=999999");
+			new web::DependencyDiagram().ProcessRequest(unknown);
+			Assert.Equal(404, unknown.Response.StatusCode);
+		}
+
+		private const string ImportFile =
+			@"<projectList>
+				<project id='1'><name>{0}-lib</name><bussinessName>Library</bussinessName><isMain>false</isMain><currentVersion>1.0.0.0</currentVersion>
+					<buildSettings><versionPrototype>1234</versionPrototype><integrationType>Manually</integrationType><integrationRate>0</integrationRate>
+						<versionControl><type>Subversion</type><url>file:///lib</url><userName /><password /></versionControl>
+						<buildTasks><task><type>NUnit</type><settings /></task></buildTasks></buildSettings>
+					<subProjects>{1}</subProjects><branches /></project>
+				<project id='2'><name>{0}-app</name><bussinessName>Application</bussinessName><isMain>true</isMain><currentVersion>2.0.0.0</currentVersion>
+					<buildSettings><versionPrototype>1234</versionPrototype><integrationType>Manually</integrationType><integrationRate>0</integrationRate>
+						<versionControl><type>Subversion</type><url>file:///app</url><userName /><password /></versionControl>
+						<buildTasks /></buildSettings>
+					<subProjects><project id='1'><directory>lib</directory></project></subProjects>
+					<branches>
+						<project id='3'><name>{0}-app-1</name><bussinessName>Application 1</bussinessName><isMain>true</isMain><currentVersion>1.0.0.0</currentVersion>
+							<buildSettings><versionPrototype>1234</versionPrototype><integrationType>Manually</integrationType><integrationRate>0</integrationRate>
+								<versionControl><type>Subversion</type><url>file:///app-1</url><userName /><password /></versionControl>
+								<buildTasks /></buildSettings>
+							<subProjects /><branches /></project>
+					</branches></project>
+			</projectList>";
+
+		private static void Import(string file)
+		{
+			var page = NewPage<web::Settings>();
+			var servers = new DropDownList();
+			servers.Items.Add(new ListItem("server", NewServer().ServerId.ToString()));
+			Set(page, "DropDownList2", servers);
+			((StateBag)typeof(Control).GetProperty("ViewState", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(page))["projectList"] = file;
+			Call(page, "ImportProjectsWizardStep3_OnActivate", page, EventArgs.Empty);
+		}
+
+		[Fact]
+		public void ImportedProjectsKeepTheirSubProjectsDirectoriesAndBranches()
+		{
+			string name = "imp" + Guid.NewGuid().ToString("N").Substring(0, 6);
+
+			Import(string.Format(ImportFile, name, string.Empty));
+
+			List<Project> tree = Project.GetTree();
+			Project app = tree.Single(p => p.Name == name + "-app");
+			Assert.Equal(new[] { name + "-lib" }, app.SubProjectList.Select(p => p.Name));
+			Assert.Equal(new[] { name + "-app-1" }, app.BranchList.Select(p => p.Name));
+			Assert.True(app.BranchList[0].IsBranch);
+			Assert.Equal("lib", BuildSettings.GetLast(app.ProjectId, null).SubProjectsDirectories[app.SubProjectList[0].ProjectId]);
+			Assert.Equal(BuildTaskTypeEnum.NUnit, BuildSettings.GetLast(app.SubProjectList[0].ProjectId, null).BuildTasks.Single().TaskType);
+		}
+
+		[Fact]
+		public void ImportStopsAtASubProjectThatLeadsBackToItself()
+		{
+			string name = "cyc" + Guid.NewGuid().ToString("N").Substring(0, 6);
+
+			var e = Assert.Throws<ApplicationException>(() => Import(string.Format(ImportFile, name, "<project id='2'><directory>app</directory></project>")));
+
+			Assert.Contains("Circular dependency", e.Message);
+			Assert.DoesNotContain(Project.GetSimpleList(), p => p.Name.StartsWith(name));
+		}
+
+		/// <summary>
+		/// The trial licence allows one build server: the settings page's licence validator takes the
+		/// first and refuses a second.
+		/// </summary>
+		[Fact]
+		public void TrialLicenceAllowsOneBuildServer()
+		{
+			// The other servers in the test database are put aside, and back afterwards.
+			List<int> others = Database.Call(db => {
+				var servers = db.BuildServers.Where(s => !s.IsDeleted).ToList();
+				servers.ForEach(s => s.IsDeleted = true);
+				db.SubmitChanges();
+				return servers.Select(s => s.ServerId).ToList();
+			});
+			BuildServer added = null;
+			try
+			{
+				var page = NewPage<web::Settings>();
+				var first = new ServerValidateEventArgs(string.Empty, true);
+				Call(page, "LicenseValidator1_ServerValidate", null, first);
+				Assert.True(first.IsValid);
+
+				added = NewServer();
+				var second = new ServerValidateEventArgs(string.Empty, true);
+				Call(page, "LicenseValidator1_ServerValidate", null, second);
+				Assert.False(second.IsValid);
+			}
+			finally
+			{
+				if (added != null)
+					BuildServer.Remove(added);
+				Database.Call(db => {
+					db.BuildServers.Where(s => others.Contains(s.ServerId)).ToList().ForEach(s => s.IsDeleted = false);
+					db.SubmitChanges();
+				});
+			}
+		}
+
+		[Theory]
+		[InlineData("build1.example.org", true)]
+		[InlineData("127.0.0.1", true)]
+		[InlineData("bad host", false)]
+		public void BuildServerNameMustMakeAnAddress(string name, bool valid)
+		{
+			var page = NewPage<web::Settings>();
+			Set(page, "TextBox2", new TextBox { Text = name });
+			var args = new ServerValidateEventArgs(name, true);
+
+			Call(page, "TextBox2Validator_ServerValidate", null, args);
+
+			Assert.Equal(valid, args.IsValid);
+		}
+
+		[Fact]
+		public void MismatchedNewPasswordsShowTheirErrorAndChangeNothing()
+		{
+			var page = NewPage<web::MyAccount>();
+			Set(page, "OldPasswordTextBox", new TextBox { Text = "admin" });
+			Set(page, "NewPasswordTextBox1", new TextBox { Text = "secret1" });
+			Set(page, "NewPasswordTextBox2", new TextBox { Text = "secret2" });
+			Set(page, "ChangeErrorLiteral", new Literal());
+			Set(page, "DoesntMatchErrorLiteral", new Literal { Visible = false });
+			Set(page, "ModalPopupExtender3", new AjaxControlToolkit.ModalPopupExtender());
+			page.Validate();
+
+			// Reaching the membership provider (none is configured here) would throw.
+			Call(page, "ChangeButton_Click", null, EventArgs.Empty);
+
+			Assert.True(Get<Literal>(page, "DoesntMatchErrorLiteral").Visible);
+			Assert.False(Get<Literal>(page, "ChangeErrorLiteral").Visible);
+		}
+
+		/// <summary>
+		/// A user needs a role: with none ticked the roles validator fails and the user is not saved
+		/// (reaching the membership provider, none here, would throw).
+		/// </summary>
+		[Fact]
+		public void UserWithoutARoleIsNotSaved()
+		{
+			var page = NewPage<web::Users>();
+			foreach (string box in new[] { "AdmininstratorCheckBox", "ManagerCheckBox", "DeveloperCheckBox", "TesterCheckBox" })
+				Set(page, box, new CheckBox());
+			var validator = new CustomValidator();
+			validator.ServerValidate += (source, args) => Call(page, "RolesValidator_ServerValidate", source, args);
+			page.Validators.Add(validator);
+			page.Validate();
+
+			Assert.False(page.IsValid);
+			Call(page, "EditUserButton_Click", null, EventArgs.Empty);
+		}
+	}
+}
