@@ -4,6 +4,10 @@ using System.Reflection;
 using CI.DAL;
 using Xunit;
 
+// The collections share process-wide state (the configuration that the web tests swap, the
+// databases, the services' ports), so they run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests
 {
 	/// <summary>
