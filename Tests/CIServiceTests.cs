@@ -54,7 +54,8 @@ namespace Tests
 		}
 
 		/// <summary>
-		/// Waits until the scheduler has begun a pass after now and has had time to end it.
+		/// Waits until the scheduler has begun a pass after now and has had time to end it; a call
+		/// made then has the five seconds until the next pass to itself.
 		/// </summary>
 		private void WaitForSchedulerPass()
 		{
@@ -208,6 +209,7 @@ namespace Tests
 
 			using (service.BuildServer.Open())
 			{
+				WaitForSchedulerPass();
 				ServiceClient.Call(c => c.Integrate(project.ProjectId, ForceType.Manual));
 
 				BuildServerCall queued = service.BuildServer.Calls.Single(c => c.Operation == "QueueProject" && c.ProjectId == project.ProjectId);
@@ -230,6 +232,10 @@ namespace Tests
 		{
 			Project project = service.AddProject(Unique("unanswered"), p => { p.IntegrationType = IntegrationType.Interval; p.IntegrationValue = 60; p.TimeOfNextIntegration = Now + 3000; });
 			Reload();
+			// The call starts just after a scheduler pass, so the pass that resets the project
+			// comes after it: both write the project's row.
+			using (service.BuildServer.Open())
+				WaitForSchedulerPass();
 
 			ServiceClient.Call(c => c.Integrate(project.ProjectId, ForceType.Normal));
 
@@ -250,6 +256,7 @@ namespace Tests
 
 			using (service.BuildServer.Open())
 			{
+				WaitForSchedulerPass();
 				ServiceClient.Call(c => c.Integrate(parent.ProjectId, ForceType.Manual));
 
 				Assert.Contains(service.BuildServer.Calls, c => c.Operation == "QueueProject" && c.ProjectId == sub.ProjectId && c.Force == ForceType.Manual);
