@@ -21,10 +21,10 @@ namespace CI.Tray
 		public delegate void Operations(ICISystem client);
 
 		/// <summary>
-		/// Calls are made one at a time. Any failure aborts the channel and is rethrown, except that
+		/// Calls are made one at a time. Any failure drops the channel and is rethrown, except that
 		/// the call is made once more, as the web's client does: after a socket error with a new
 		/// connection, and after "Incorrect login" on a session the service no longer knows (e.g.
-		/// after it restarted) with a new sign-in.
+		/// after it restarted) with a new sign-in on the same connection.
 		/// </summary>
 		public static void CISystemServerCall(Operations operations)
 		{
@@ -40,11 +40,14 @@ namespace CI.Tray
 					}
 					catch (Exception exception)
 					{
-						Close();
 						bool socketError = false;
 						for (Exception e = exception; e != null; e = e.InnerException)
 							socketError |= e is SocketException;
 						bool sessionRefused = exception is FaultException && exception.Message == "Incorrect login" && hadSession;
+						if (!sessionRefused)
+						{
+							Close();
+						}
 						if (i > 0 || !(socketError || sessionRefused))
 						{
 							throw;
