@@ -334,8 +334,19 @@ namespace Tests
 			{
 				((IClientChannel)channel).Abort();
 				factory.Abort();
+				AfterAbort();
 				throw;
 			}
+		}
+
+		/// <summary>
+		/// Mono's net.tcp listener can lose a connection that comes in while it still closes one that
+		/// ended abruptly: that client then waits for an answer that never comes. A test that opens a
+		/// new connection right after an aborted one gives the service this moment first.
+		/// </summary>
+		public static void AfterAbort()
+		{
+			Thread.Sleep(300);
 		}
 
 		public static void Call(Action<ICISystem> call, string userName = "admin", string password = "admin", string session = null)

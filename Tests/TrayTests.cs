@@ -152,6 +152,7 @@ namespace Tests
 				GetProjectList(true);
 
 				TrayClient.Disconnect();
+				ServiceClient.AfterAbort();
 
 				var fault = Assert.ThrowsAny<FaultException>(() => GetProjectList(true));
 				Assert.Equal("Incorrect login", fault.Message);
@@ -160,6 +161,7 @@ namespace Tests
 			{
 				SetTraySetting("password", "admin");
 				TrayClient.Disconnect();
+				ServiceClient.AfterAbort();
 			}
 			Assert.NotNull(GetProjectList(true));
 		}
