@@ -253,6 +253,7 @@ namespace Tests
 			{
 				using (var client = new TcpClient())
 					client.Connect("127.0.0.1", port);
+				ServiceClient.LetTheServiceCloseTheConnection();
 				return true;
 			}
 			catch (SocketException)
@@ -334,19 +335,22 @@ namespace Tests
 			{
 				((IClientChannel)channel).Abort();
 				factory.Abort();
-				AfterAbort();
 				throw;
+			}
+			finally
+			{
+				LetTheServiceCloseTheConnection();
 			}
 		}
 
 		/// <summary>
-		/// Mono's net.tcp listener can lose a connection that comes in while it still closes one that
-		/// ended abruptly: that client then waits for an answer that never comes. A test that opens a
-		/// new connection right after an aborted one gives the service this moment first.
+		/// Mono's net.tcp listener can lose a connection that comes in while it still closes an earlier
+		/// one: that client then waits for an answer that never comes, or is reset. The tests give the
+		/// service this moment after each connection they end, before they open the next.
 		/// </summary>
-		public static void AfterAbort()
+		public static void LetTheServiceCloseTheConnection()
 		{
-			Thread.Sleep(300);
+			Thread.Sleep(250);
 		}
 
 		public static void Call(Action<ICISystem> call, string userName = "admin", string password = "admin", string session = null)

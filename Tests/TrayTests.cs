@@ -152,7 +152,7 @@ namespace Tests
 				GetProjectList(true);
 
 				TrayClient.Disconnect();
-				ServiceClient.AfterAbort();
+				ServiceClient.LetTheServiceCloseTheConnection();
 
 				var fault = Assert.ThrowsAny<FaultException>(() => GetProjectList(true));
 				Assert.Equal("Incorrect login", fault.Message);
@@ -161,7 +161,7 @@ namespace Tests
 			{
 				SetTraySetting("password", "admin");
 				TrayClient.Disconnect();
-				ServiceClient.AfterAbort();
+				ServiceClient.LetTheServiceCloseTheConnection();
 			}
 			Assert.NotNull(GetProjectList(true));
 		}
