@@ -35,6 +35,15 @@ namespace Tests
 		public string ConnectionString { get; private set; }
 		public readonly FakeBuildServer BuildServer = new FakeBuildServer();
 		public int BuildServerId { get; private set; }
+
+		/// <summary>
+		/// The scheduler's passes that found no build server answering: each logs its failed poll.
+		/// </summary>
+		public int UnansweredPasses
+		{
+			get { return service.Output.Split('\n').Count(line => line.Contains("Exception caught when updating projects statuses")); }
+		}
+
 		private readonly MonoService service;
 
 		public CIServiceFixture()

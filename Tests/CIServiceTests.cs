@@ -54,8 +54,7 @@ namespace Tests
 		}
 
 		/// <summary>
-		/// Waits until the scheduler has begun a pass after now and has had time to end it; a call
-		/// made then has the five seconds until the next pass to itself.
+		/// Waits until the scheduler has begun a pass after now and has had time to end it.
 		/// </summary>
 		private void WaitForSchedulerPass()
 		{
@@ -209,7 +208,6 @@ namespace Tests
 
 			using (service.BuildServer.Open())
 			{
-				WaitForSchedulerPass();
 				ServiceClient.Call(c => c.Integrate(project.ProjectId, ForceType.Manual));
 
 				BuildServerCall queued = service.BuildServer.Calls.Single(c => c.Operation == "QueueProject" && c.ProjectId == project.ProjectId);
@@ -234,8 +232,9 @@ namespace Tests
 			Reload();
 			// The call starts just after a scheduler pass, so the pass that resets the project
 			// comes after it: both write the project's row.
-			using (service.BuildServer.Open())
-				WaitForSchedulerPass();
+			int passes = service.UnansweredPasses;
+			Assert.True(WaitUntil(() => service.UnansweredPasses > passes));
+			Thread.Sleep(1000);
 
 			ServiceClient.Call(c => c.Integrate(project.ProjectId, ForceType.Normal));
 
@@ -256,7 +255,6 @@ namespace Tests
 
 			using (service.BuildServer.Open())
 			{
-				WaitForSchedulerPass();
 				ServiceClient.Call(c => c.Integrate(parent.ProjectId, ForceType.Manual));
 
 				Assert.Contains(service.BuildServer.Calls, c => c.Operation == "QueueProject" && c.ProjectId == sub.ProjectId && c.Force == ForceType.Manual);
