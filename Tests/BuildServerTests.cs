@@ -79,9 +79,7 @@ namespace Tests
 
 		public BuildServerFixture()
 		{
-			string repo = AppDomain.CurrentDomain.BaseDirectory;
-			while (!File.Exists(Path.Combine(repo, "CI.sln")))
-				repo = Path.GetDirectoryName(repo.TrimEnd(Path.DirectorySeparatorChar));
+			string repo = Checkout.Root;
 			string stubs = Path.Combine(repo, "stubs", "BuildTools");
 			string buildTools = Path.Combine(stubs, "bin", new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.Name, "net48", "BuildTools.exe");
 

@@ -50,9 +50,7 @@ namespace Tests
 		{
 			if (MonoService.Listening(25600))
 				throw new InvalidOperationException("Another program listens on the CI service's port 25600.");
-			string root = AppDomain.CurrentDomain.BaseDirectory;
-			while (!File.Exists(Path.Combine(root, "CI.sln")))
-				root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
+			string root = Checkout.Root;
 			// Tests/bin/<configuration>/<framework>/: the other programs are built the same way.
 			string build = Path.Combine("bin", new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.Name, "net48");
 

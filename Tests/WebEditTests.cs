@@ -24,31 +24,6 @@ namespace Tests
 	[Collection("Database")]
 	public class WebEditTests
 	{
-		private static string WebFolder
-		{
-			get
-			{
-				string root = AppDomain.CurrentDomain.BaseDirectory;
-				while (!File.Exists(Path.Combine(root, "CI.sln")))
-					root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
-				return Path.Combine(root, "Web");
-			}
-		}
-
-		private static void Set(object target, string field, object value)
-		{
-			for (Type type = target.GetType(); type != null; type = type.BaseType)
-			{
-				FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-				if (info != null)
-				{
-					info.SetValue(target, value);
-					return;
-				}
-			}
-			throw new MissingFieldException(target.GetType().Name, field);
-		}
-
 		private static object Call(object target, string method, params object[] arguments)
 		{
 			return target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, arguments);
@@ -83,7 +58,7 @@ namespace Tests
 					list.Items.Add(item);
 				// The lists hold the part types 1 to 4, then 0.
 				list.SelectedIndex = ((int)parts[i] + 4) % 5;
-				Set(control, "DropDownList" + (i + 1), list);
+				Checkout.Set(control, "DropDownList" + (i + 1), list);
 			}
 			return control;
 		}
@@ -114,12 +89,12 @@ namespace Tests
 		{
 			var page = NewPage();
 			var version = new TextBox();
-			Set(page, "TextBox3", version);
+			Checkout.Set(page, "TextBox3", version);
 
-			Set(page, "VersionNumberPrototype1", Prototype(VersionNumberType.Fixed, VersionNumberType.Dynamic, VersionNumberType.Build, VersionNumberType.Dynamic));
+			Checkout.Set(page, "VersionNumberPrototype1", Prototype(VersionNumberType.Fixed, VersionNumberType.Dynamic, VersionNumberType.Build, VersionNumberType.Dynamic));
 			Assert.False(Valid(page, "VersionNumberPrototype1Validator_ServerValidate"));
 
-			Set(page, "VersionNumberPrototype1", Prototype(VersionNumberType.Fixed, VersionNumberType.Build, VersionNumberType.Dynamic, VersionNumberType.Dynamic));
+			Checkout.Set(page, "VersionNumberPrototype1", Prototype(VersionNumberType.Fixed, VersionNumberType.Build, VersionNumberType.Dynamic, VersionNumberType.Dynamic));
 			Assert.True(Valid(page, "VersionNumberPrototype1Validator_ServerValidate"));
 			// One number for each part before the revision.
 			version.Text = "1.0.0";
@@ -142,7 +117,7 @@ namespace Tests
 		[InlineData("TreeView1Validator", null, "BranchButton")]
 		public void FieldValidatorsAreInTheGroupOfTheirButton(string validator, string field, string button)
 		{
-			string markup = File.ReadAllText(Path.Combine(WebFolder, "ProjectEdit.aspx"));
+			string markup = File.ReadAllText(Path.Combine(Checkout.WebFolder, "ProjectEdit.aspx"));
 			Func<string, string> tag = id => Regex.Match(markup, "<[^<>]* ID=\"" + id + "\"[^<>]*>").Value;
 			Func<string, string, string> attribute = (t, name) => Regex.Match(t, " " + name + "=\"([^\"]*)\"").Groups[1].Value;
 
@@ -159,7 +134,7 @@ namespace Tests
 			var lib = new TreeNode("lib", "2") { Checked = false };
 			lib.ChildNodes.Add(new TreeNode("base", "1") { Checked = true });
 			tree.Nodes.Add(lib);
-			Set(page, "TreeView1", tree);
+			Checkout.Set(page, "TreeView1", tree);
 
 			Assert.False(Valid(page, "TreeView1Validator_ServerValidate"));
 			lib.Checked = true;

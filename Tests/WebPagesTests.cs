@@ -39,20 +39,6 @@ namespace Tests
 			return page;
 		}
 
-		private static void Set(object page, string field, object value)
-		{
-			for (Type type = page.GetType(); type != null; type = type.BaseType)
-			{
-				FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-				if (info != null)
-				{
-					info.SetValue(page, value);
-					return;
-				}
-			}
-			throw new MissingFieldException(page.GetType().Name, field);
-		}
-
 		private static T Get<T>(object page, string field)
 		{
 			return (T)page.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(page);
@@ -88,8 +74,8 @@ namespace Tests
 		private static void Request(Page page, string query)
 		{
 			HttpContext context = Request(page.GetType().Name + ".aspx", query);
-			Set(page, "_context", context);
-			Set(page, "_request", context.Request);
+			Checkout.Set(page, "_context", context);
+			Checkout.Set(page, "_request", context.Request);
 		}
 
 		private static BuildServer NewServer()
@@ -117,12 +103,12 @@ namespace Tests
 		private static web::IntegrationHistory HistoryPage(Project project, int pageId)
 		{
 			var page = NewPage<web::IntegrationHistory>();
-			Set(page, "projectCaption", new Literal { Text = "{0}" });
-			Set(page, "resultsCaption", new Literal { Text = "{0}" });
-			Set(page, "previousHyperLink", new HyperLink { NavigateUrl = "~/IntegrationHistory.aspx" });
-			Set(page, "nextHyperLink", new HyperLink { NavigateUrl = "~/IntegrationHistory.aspx" });
-			Set(page, "IntegrationHistoryRepeater", new Repeater());
-			Set(page, "pagingRepeater", new Repeater());
+			Checkout.Set(page, "projectCaption", new Literal { Text = "{0}" });
+			Checkout.Set(page, "resultsCaption", new Literal { Text = "{0}" });
+			Checkout.Set(page, "previousHyperLink", new HyperLink { NavigateUrl = "~/IntegrationHistory.aspx" });
+			Checkout.Set(page, "nextHyperLink", new HyperLink { NavigateUrl = "~/IntegrationHistory.aspx" });
+			Checkout.Set(page, "IntegrationHistoryRepeater", new Repeater());
+			Checkout.Set(page, "pagingRepeater", new Repeater());
 			Request(page, string.Format("projectid={0}&pageid={1}", project.ProjectId, pageId));
 			Call(page, "Page_Load", page, EventArgs.Empty);
 			return page;
@@ -205,7 +191,7 @@ namespace Tests
 			var page = NewPage<web::Settings>();
 			var servers = new DropDownList();
 			servers.Items.Add(new ListItem("server", NewServer().ServerId.ToString()));
-			Set(page, "DropDownList2", servers);
+			Checkout.Set(page, "DropDownList2", servers);
 			((StateBag)typeof(Control).GetProperty("ViewState", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(page))["projectList"] = file;
 			Call(page, "ImportProjectsWizardStep3_OnActivate", page, EventArgs.Empty);
 		}
@@ -282,7 +268,7 @@ namespace Tests
 		public void BuildServerNameMustMakeAnAddress(string name, bool valid)
 		{
 			var page = NewPage<web::Settings>();
-			Set(page, "TextBox2", new TextBox { Text = name });
+			Checkout.Set(page, "TextBox2", new TextBox { Text = name });
 			var args = new ServerValidateEventArgs(name, true);
 
 			Call(page, "TextBox2Validator_ServerValidate", null, args);
@@ -294,12 +280,12 @@ namespace Tests
 		public void MismatchedNewPasswordsShowTheirErrorAndChangeNothing()
 		{
 			var page = NewPage<web::MyAccount>();
-			Set(page, "OldPasswordTextBox", new TextBox { Text = "admin" });
-			Set(page, "NewPasswordTextBox1", new TextBox { Text = "secret1" });
-			Set(page, "NewPasswordTextBox2", new TextBox { Text = "secret2" });
-			Set(page, "ChangeErrorLiteral", new Literal());
-			Set(page, "DoesntMatchErrorLiteral", new Literal { Visible = false });
-			Set(page, "ModalPopupExtender3", new AjaxControlToolkit.ModalPopupExtender());
+			Checkout.Set(page, "OldPasswordTextBox", new TextBox { Text = "admin" });
+			Checkout.Set(page, "NewPasswordTextBox1", new TextBox { Text = "secret1" });
+			Checkout.Set(page, "NewPasswordTextBox2", new TextBox { Text = "secret2" });
+			Checkout.Set(page, "ChangeErrorLiteral", new Literal());
+			Checkout.Set(page, "DoesntMatchErrorLiteral", new Literal { Visible = false });
+			Checkout.Set(page, "ModalPopupExtender3", new AjaxControlToolkit.ModalPopupExtender());
 			page.Validate();
 
 			// Reaching the membership provider (none is configured here) would throw.
@@ -318,7 +304,7 @@ namespace Tests
 		{
 			var page = NewPage<web::Users>();
 			foreach (string box in new[] { "AdmininstratorCheckBox", "ManagerCheckBox", "DeveloperCheckBox", "TesterCheckBox" })
-				Set(page, box, new CheckBox());
+				Checkout.Set(page, box, new CheckBox());
 			var validator = new CustomValidator();
 			validator.ServerValidate += (source, args) => Call(page, "RolesValidator_ServerValidate", source, args);
 			page.Validators.Add(validator);

@@ -15,17 +15,6 @@ namespace Tests
 {
 	public class WebTests
 	{
-		private static string WebFolder
-		{
-			get
-			{
-				string root = AppDomain.CurrentDomain.BaseDirectory;
-				while (!File.Exists(Path.Combine(root, "CI.sln")))
-					root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
-				return Path.Combine(root, "Web");
-			}
-		}
-
 		[Fact]
 		public void LanguageSwitchTakesOnlyTheLangKeyOutOfTheAddress()
 		{
@@ -76,7 +65,7 @@ namespace Tests
 		public void InstallerSetsTheWebConfig()
 		{
 			string file = Path.Combine(Path.GetTempPath(), "web-" + Guid.NewGuid().ToString("N") + ".config");
-			File.Copy(Path.Combine(WebFolder, "web.config"), file);
+			File.Copy(Path.Combine(Checkout.WebFolder, "web.config"), file);
 			try
 			{
 				new CI.ConfigurationHelper.ConfigurationHelper().ConfigureCISystemWeb(file, "127.0.0.1", "u", "p", "localhost", "localhost", "mailer", "secret", "/srv/site", "KEY", false);
@@ -103,7 +92,7 @@ namespace Tests
 		[Fact]
 		public void WebConfigLetsTheStartCodeCreateAdmin()
 		{
-			XElement add = XDocument.Load(Path.Combine(WebFolder, "web.config")).Root.Element("system.web").Element("membership").Element("providers").Element("add");
+			XElement add = XDocument.Load(Path.Combine(Checkout.WebFolder, "web.config")).Root.Element("system.web").Element("membership").Element("providers").Element("add");
 			var settings = new NameValueCollection();
 			foreach (XAttribute attribute in add.Attributes().Where(a => a.Name != "name" && a.Name != "type"))
 				settings[attribute.Name.LocalName] = attribute.Value;
