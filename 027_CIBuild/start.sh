@@ -6,7 +6,7 @@
 #   windir     Microsoft.NET\Framework\v2.0.50727 and \v3.5: MSBuild.exe (Mono's xbuild),
 #              aspnet_compiler.exe
 #   NAnt       bin/NAnt.exe             NUnit   bin/nunit-console.exe (Debian's nunit-console)
-#   registry   Visual Studio 8.0 and 9.0 InstallDir (devenv.exe, MSTest.exe), MONO_REGISTRY_PATH
+#   registry   Visual Studio 8.0 and 9.0 InstallDir (devenv.exe; MSTest.exe in 9.0), MONO_REGISTRY_PATH
 # and runs the configuration helper (030) -build on CIBuild.exe.config, which sets the working,
 # artifact, NUnit and NAnt folders and the CI service's URLs (127.0.0.1).
 #

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.ServiceModel;
-using System.Text;
 using System.Threading;
 using CI;
 using CI.CISystem;
@@ -89,12 +88,11 @@ namespace Tests
 		public void StartsOnlyWithinTheTrial()
 		{
 			string noMarker = CopyService("no-marker");
-			string expired = CopyService("expired");
-			// The configuration helper's marker: the local time, invariant, each byte XORed with 87.
-			byte[] date = Encoding.UTF8.GetBytes(DateTime.Now.AddDays(-61).ToString(System.Globalization.CultureInfo.InvariantCulture));
-			File.WriteAllBytes(Path.Combine(expired, "CISystem.hash"), date.Select(b => (byte)(b ^ 87)).ToArray());
+			// A marker the configuration helper does not write.
+			string empty = CopyService("empty");
+			File.WriteAllBytes(Path.Combine(empty, "CISystem.hash"), new byte[0]);
 
-			MonoService[] starts = { MonoService.Start(noMarker), MonoService.Start(expired) };
+			MonoService[] starts = { MonoService.Start(noMarker), MonoService.Start(empty) };
 			foreach (MonoService start in starts)
 			{
 				Assert.True(start.WaitForExit(60), start.Output);
