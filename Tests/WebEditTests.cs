@@ -195,6 +195,63 @@ namespace Tests
 			Assert.Equal(AspNet2_0Settings.DeployTypeEnum.Updatable, AspNet2_0Settings.Parse(site).deployType);
 		}
 
+		/// <summary>
+		/// A pane that the accordion rebuilt after Up, Down or Remove can get another pane's active
+		/// view back from Mono's control state: on a postback the posted task type chooses the view.
+		/// </summary>
+		[Fact]
+		public void TaskSettingsShowTheViewOfTheirPostedTypeOnAPostback()
+		{
+			var control = (web::TaskSettings)FormatterServices.GetUninitializedObject(typeof(web::TaskSettings));
+			var list = new DropDownList();
+			var views = new MultiView();
+			foreach (string view in new[] { "VS2003View", "VS2005View", "VS2008View", "AspNet2_0View", "StaticDataView", "CustomView", "NUnitView", "MSTestView" })
+			{
+				list.Items.Add(view);
+				var item = new View();
+				views.Views.Add(item);
+				Checkout.Set(control, view, item);
+			}
+			Checkout.Set(control, "ProjectTypeDropDownList", list);
+			Checkout.Set(control, "ProjectTypeMultiView", views);
+			var page = (System.Web.UI.Page)FormatterServices.GetUninitializedObject(typeof(System.Web.UI.Page));
+			Checkout.Set(page, "isPostBack", true);
+			Checkout.Set(control, "_page", page);
+			Call(control, "TrackViewState");
+			((System.Web.UI.StateBag)typeof(System.Web.UI.Control).GetProperty("ViewState", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(control))["initialized"] = "true";
+			list.SelectedIndex = (int)BuildTaskTypeEnum.NUnit;
+			views.ActiveViewIndex = (int)BuildTaskTypeEnum.CopyDirectory;
+
+			Call(control, "Page_Load", null, EventArgs.Empty);
+
+			Assert.Equal((int)BuildTaskTypeEnum.NUnit, views.ActiveViewIndex);
+		}
+
+		/// <summary>
+		/// A custom task's inline build script is markup: the project page takes it as posted.
+		/// </summary>
+		[Fact]
+		public void ProjectPageTakesMarkupInItsFields()
+		{
+			Assert.Contains("ValidateRequest=\"false\"", File.ReadLines(Path.Combine(Checkout.WebFolder, "ProjectEdit.aspx")).First());
+			var runtime = System.Xml.Linq.XDocument.Load(Path.Combine(Checkout.WebFolder, "web.config")).Root.Element("system.web").Element("httpRuntime");
+			Assert.Equal("2.0", (string)runtime.Attribute("requestValidationMode"));
+		}
+
+		/// <summary>
+		/// An extender's script looks its target up when it runs, so it stands after the target.
+		/// </summary>
+		[Fact]
+		public void ExtendersStandAfterTheirTargets()
+		{
+			foreach (string file in Directory.GetFiles(Checkout.WebFolder, "*.as?x").Concat(Directory.GetFiles(Checkout.WebFolder, "*.master")))
+			{
+				string markup = File.ReadAllText(file);
+				foreach (Match extender in Regex.Matches(markup, "<ajaxToolkit:\\w+Extender [^>]*TargetControlID=\"(\\w+)\""))
+					Assert.True(markup.IndexOf("ID=\"" + extender.Groups[1].Value + "\"") < extender.Index, Path.GetFileName(file) + ": " + extender.Value);
+			}
+		}
+
 		[Fact]
 		public void EveryTaskSettingsTextIsInTheSite()
 		{

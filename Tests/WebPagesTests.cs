@@ -261,6 +261,36 @@ namespace Tests
 			}
 		}
 
+		/// <summary>
+		/// Saving the settings changes the four fields of the form and leaves integration as the
+		/// project list's switch set it.
+		/// </summary>
+		[Fact]
+		public void SavedSettingsKeepIntegrationOn()
+		{
+			CI.DAL.Settings.Save(new CI.DAL.Settings { AbortOnSubProjectError = true, FailOnSubProjectError = true, IntegrationEnabled = true, Email = string.Empty });
+			var page = NewPage<web::Settings>();
+			Checkout.Set(page, "CheckBox1", new CheckBox { Checked = false });
+			Checkout.Set(page, "CheckBox2", new CheckBox { Checked = true });
+			var age = new DropDownList();
+			for (int i = 0; i < 7; i++)
+				age.Items.Add(i.ToString());
+			age.SelectedIndex = 2;
+			Checkout.Set(page, "DropDownList1", age);
+			Checkout.Set(page, "TextBox7", new TextBox { Text = "ci@localhost" });
+			page.Validate();
+			Request(page, string.Empty);
+
+			// After the save the page ends the request through the running site, which is not here.
+			Assert.Throws<HttpException>(() => Call(page, "EditSettingsButton_Click", null, EventArgs.Empty));
+
+			CI.DAL.Settings saved = CI.DAL.Settings.GetLast();
+			Assert.True(saved.IntegrationEnabled);
+			Assert.False(saved.AbortOnSubProjectError);
+			Assert.Equal((int)TimeSpan.FromDays(7).TotalSeconds, saved.DeleteArtifactsOlderThan);
+			Assert.Equal("ci@localhost", saved.Email);
+		}
+
 		[Theory]
 		[InlineData("build1.example.org", true)]
 		[InlineData("127.0.0.1", true)]

@@ -1,4 +1,4 @@
-<%@ Page Language="C#" MasterPageFile="~/MasterPage.master" Inherits="ProjectEdit" Title="Project" %>
+<%@ Page Language="C#" MasterPageFile="~/MasterPage.master" Inherits="ProjectEdit" Title="Project" ValidateRequest="false" %>
 <%@ Assembly Name="Web" %>
 <%@ Register TagPrefix="ci" TagName="VersionNumberPrototype" Src="~/versionnumberprototype.ascx" %>
 <%@ Register TagPrefix="ci" TagName="IntegrationTypeSelect" Src="~/IntegrationTypeSelect.ascx" %>
@@ -101,14 +101,14 @@
                     <h2>New branch</h2>
                     <table class="form">
                         <tr><td><asp:Label ID="Label8" runat="server" CssClass="hint" Text="Added to the name of the project and of each sub-project branched with it, e.g. -1.1." />
-                                <ajaxToolkit:HoverMenuExtender ID="HoverMenuExtender8" runat="server" TargetControlID="TextBox7" PopupControlID="Label8" />
                                 <asp:Literal ID="Literal32" runat="server" Text="Name postfix" /></td>
                             <td><asp:TextBox ID="TextBox7" runat="server" />
+                                <ajaxToolkit:HoverMenuExtender ID="HoverMenuExtender8" runat="server" TargetControlID="TextBox7" PopupControlID="Label8" />
                                 <asp:RequiredFieldValidator ID="TextBox7Validator" runat="server" ControlToValidate="TextBox7" ValidationGroup="Branch" Display="Dynamic" CssClass="error" ErrorMessage="Enter the postfix of the branch's name." /></td></tr>
                         <tr><td><asp:Label ID="Label9" runat="server" CssClass="hint" Text="A checked sub-project is branched too; an unchecked one is used as it is." />
-                                <ajaxToolkit:HoverMenuExtender ID="HoverMenuExtender9" runat="server" TargetControlID="TreeView1" PopupControlID="Label9" />
                                 <asp:Literal ID="Literal33" runat="server" Text="Sub-projects to branch" /></td>
                             <td><asp:TreeView ID="TreeView1" runat="server" ShowCheckBoxes="All" ExpandDepth="FullyExpand" />
+                                <ajaxToolkit:HoverMenuExtender ID="HoverMenuExtender9" runat="server" TargetControlID="TreeView1" PopupControlID="Label9" />
                                 <asp:CustomValidator ID="TreeView1Validator" runat="server" ValidationGroup="Branch" Display="Dynamic" CssClass="error" OnServerValidate="TreeView1Validator_ServerValidate" ErrorMessage="A sub-project can only be branched with the project it belongs to." /></td></tr>
                     </table>
                     <asp:Button ID="BranchButton" runat="server" Text="Create branch" ValidationGroup="Branch" OnClick="BranchButton_Click" />

@@ -168,7 +168,7 @@ public partial class Settings : BasePage, System.Web.SessionState.IRequiresSessi
             return;
         }
 
-        var settings = new CI.DAL.Settings();
+        var settings = CI.DAL.Settings.GetLast();
         settings.AbortOnSubProjectError = CheckBox1.Checked;
         settings.FailOnSubProjectError = CheckBox2.Checked;
         // These indexes must match the drop-down order and the mapping in Page_Load. Index 6

@@ -46,6 +46,10 @@ public class TaskSettings : System.Web.UI.UserControl
             TaskType = this.taskType;
             TypeSettings = this.typeSettings;
         }
+        else
+            // Mono's Page hands control state out by registration position, so a pane the accordion
+            // rebuilt in another order can get another pane's active view: the posted type chooses.
+            SetView(ProjectTypeDropDownList.SelectedIndex);
     }
 
     protected System.Web.Profile.DefaultProfile Profile
