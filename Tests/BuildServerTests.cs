@@ -486,6 +486,55 @@ namespace Tests
 		}
 
 		[Fact]
+		public void FileDeletedFromAShareIsReportedByOneBuildOnly()
+		{
+			string share = Path.Combine(fixture.Root, "share-deleted");
+			Directory.CreateDirectory(share);
+			File.WriteAllText(Path.Combine(share, "kept.txt"), "kept");
+			File.WriteAllText(Path.Combine(share, "gone.txt"), "gone");
+			Project project = NewProject("ShareDeleted");
+			BuildSettings settings = Settings(VersionControlType.WindowsShare, new Uri(share).AbsoluteUri, null,
+				Task(BuildTaskTypeEnum.StaticData, new StaticDataSettings { workSubDir = ".", artifactSubDir = "copy" }));
+			Assert.Equal("Success", Queue(project, settings, ForceType.Manual).IntegrationStatus);
+			File.Delete(Path.Combine(share, "gone.txt"));
+
+			IntegrationHistory deleted = Queue(project, settings, ForceType.None);
+
+			Assert.Equal("Success", deleted.IntegrationStatus);
+			Assert.Contains(XElement.Parse(deleted.BuildOutput).Element("VersionControl").Element("Modifications").Elements("item"), i => i.Value.EndsWith("gone.txt deleted"));
+			// The next check finds nothing changed: no build.
+			Assert.Equal("NotRunning", Queue(project, settings, ForceType.None).IntegrationStatus);
+		}
+
+		/// <summary>
+		/// A solution as Visual Studio writes it: the project's path and its OutputPath with
+		/// backslashes.
+		/// </summary>
+		[Fact]
+		public void VisualStudio2008TaskCopiesTheOutputOfASolutionWithBackslashPaths()
+		{
+			const string guid = "{5A1D0B8E-3C2F-4E6A-9B7D-1F0E2C3D4B5A}";
+			string url = Repository("vs2008", new Dictionary<string, string> {
+				{ "All.sln", "Microsoft Visual Studio Solution File, Format Version 10.00\r\n# Visual Studio 2008\r\n" +
+					"Project(\"{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}\") = \"Lib\", \"Lib\\Lib.csproj\", \"" + guid + "\"\r\nEndProject\r\n" +
+					"Global\r\n\tGlobalSection(SolutionConfigurationPlatforms) = preSolution\r\n\t\tDebug|Any CPU = Debug|Any CPU\r\n\tEndGlobalSection\r\n" +
+					"\tGlobalSection(ProjectConfigurationPlatforms) = postSolution\r\n\t\t" + guid + ".Debug|Any CPU.ActiveCfg = Debug|Any CPU\r\n\t\t" + guid + ".Debug|Any CPU.Build.0 = Debug|Any CPU\r\n\tEndGlobalSection\r\nEndGlobal\r\n" },
+				{ "Lib/Lib.csproj", "<Project ToolsVersion=\"3.5\" DefaultTargets=\"Build\" xmlns=\"http://schemas.microsoft.com/developer/msbuild/2003\">" +
+					"<PropertyGroup><Configuration Condition=\" '$(Configuration)' == '' \">Debug</Configuration><Platform Condition=\" '$(Platform)' == '' \">AnyCPU</Platform>" +
+					"<ProjectGuid>" + guid + "</ProjectGuid><OutputType>Library</OutputType><AssemblyName>Lib</AssemblyName></PropertyGroup>" +
+					"<PropertyGroup Condition=\" '$(Configuration)|$(Platform)' == 'Debug|AnyCPU' \"><OutputPath>bin\\Debug\\</OutputPath></PropertyGroup>" +
+					"<ItemGroup><Compile Include=\"Lib.cs\" /></ItemGroup><Import Project=\"$(MSBuildBinPath)\\Microsoft.CSharp.targets\" /></Project>" },
+				{ "Lib/Lib.cs", "public class Lib { }" } });
+			Project project = NewProject("VS2008");
+
+			IntegrationHistory result = Queue(project, Settings(VersionControlType.Subversion, url, null,
+				Task(BuildTaskTypeEnum.VS2008, new VS2008Settings { solutionName = "All.sln", projectName = "Lib", buildType = "Debug", artifactSubDir = "lib" })), ForceType.Manual);
+
+			Assert.Equal("Success", result.IntegrationStatus);
+			Assert.True(File.Exists(Path.Combine(ArtifactDir(project, result.Version), "lib", "Lib.dll")), result.BuildOutput);
+		}
+
+		[Fact]
 		public void TfsCheckoutGetsTheItemIntoANewWorkFolder()
 		{
 			string server = Path.Combine(fixture.Root, "tfs");

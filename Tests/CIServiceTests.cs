@@ -248,6 +248,22 @@ namespace Tests
 			Assert.InRange(service.Read(project.ProjectId).TimeOfNextIntegration, Now + 3500, Now + 3600);
 		}
 
+		/// <summary>
+		/// The site's Periodically (the service's Hourly) counts its value in seconds: a reload pulls
+		/// a later time in to now + value, and a due project that could not start waits value seconds.
+		/// </summary>
+		[Fact]
+		public void PeriodicScheduleCountsItsValueInSeconds()
+		{
+			Project waiting = service.AddProject(Unique("periodic"), p => { p.IntegrationType = IntegrationType.Periodically; p.IntegrationValue = 600; p.TimeOfNextIntegration = Now + 3000; });
+			Project due = service.AddProject(Unique("periodic-due"), p => { p.IntegrationType = IntegrationType.Periodically; p.IntegrationValue = 600; p.TimeOfNextIntegration = Now - 5; });
+			Reload();
+
+			Assert.InRange(service.Read(waiting.ProjectId).TimeOfNextIntegration, Now + 580, Now + 600);
+			Assert.True(WaitUntil(() => service.Read(due.ProjectId).TimeOfNextIntegration > Now));
+			Assert.InRange(service.Read(due.ProjectId).TimeOfNextIntegration, Now + 560, Now + 600);
+		}
+
 		[Fact]
 		public void ParentWaitsUntilItsSubProjectReportsAndSetBuildResultRecordsTheResult()
 		{

@@ -60,8 +60,8 @@ namespace CI.Build
         private static readonly log4net.ILog log = log4net.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().Module.Assembly.GetName().Name);
         
         /// <summary>
-        /// The initial status never stays Running or Unknown; either becomes NotRunning, and the
-        /// run itself starts as Running.
+        /// The initial status never stays Running or Unknown; either becomes NotRunning. The task
+        /// is made Running, and QueueProject marks it BuildInProgress when it queues it.
         /// </summary>
         public BuildTask(Project project, BuildSettings buildSettings, IntegrationHistory lastIntegration, ForceType forceBuild, string userName, bool abortOnSubProjectError, bool failOnSubProjectError)
         {

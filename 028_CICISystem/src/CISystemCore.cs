@@ -597,8 +597,8 @@ namespace CI.CISystem
 				return;
 			}
 
-			// default is Interval
-			project.TimeOfNextIntegration = currentTime + (project.IntegrationValue * 60);
+			// What is left is Hourly (the site's Periodically), whose value is in seconds.
+			project.TimeOfNextIntegration = currentTime + project.IntegrationValue;
 		}
 
 		/// <summary>
@@ -661,10 +661,10 @@ namespace CI.CISystem
 			}
 			else 
 			{
-				// default is Interval
-				if (project.TimeOfNextIntegration > (currentTime + (project.IntegrationValue * 60)))
+				// What is left is Hourly (the site's Periodically), whose value is in seconds.
+				if (project.TimeOfNextIntegration > (currentTime + project.IntegrationValue))
 				{
-					project.TimeOfNextIntegration = currentTime + (project.IntegrationValue * 60);
+					project.TimeOfNextIntegration = currentTime + project.IntegrationValue;
 					updateDb = true;
 				}
 			}

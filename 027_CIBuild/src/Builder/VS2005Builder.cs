@@ -184,7 +184,7 @@ namespace CI.Build.Builder
                 // Takes the first PropertyGroup whose condition contains the configuration; the
                 // match is by substring, not an exact comparison.
                 outputPath = configurations.FirstOrDefault();
-                outputPath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(projectFileName), outputPath);
+                outputPath = FileSystem.ResolveRelativePath(System.IO.Path.GetDirectoryName(projectFileName), outputPath);
             }
 
             return proc.ExitCode == 0 && !abort;
@@ -231,7 +231,7 @@ namespace CI.Build.Builder
                     configuration = configuration.Substring(0, configuration.IndexOf('|'));
                 }
                 outputPath = vd.configurationOutputs[configuration];
-                outputPath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(projectFileName), outputPath);
+                outputPath = FileSystem.ResolveRelativePath(System.IO.Path.GetDirectoryName(projectFileName), outputPath);
                 // The setup output is a file path such as an .msi; its folder is what gets copied
                 // to artifacts.
                 if (File.Exists(outputPath))
@@ -245,7 +245,7 @@ namespace CI.Build.Builder
             Solution solution = Solution.Load(solutionFileName);
             // SingleOrDefault throws when two projects share the name; no match yields null.
             string project = solution.projects.Where(p => p.name == ((VS2005Settings)settings).projectName).Select(p => p.projectFile).SingleOrDefault();
-            project = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(solutionFileName), project);
+            project = FileSystem.ResolveRelativePath(System.IO.Path.GetDirectoryName(solutionFileName), project);
             return project;
         }
     }

@@ -178,7 +178,7 @@ namespace CI.Build.Builder
                 // The first PropertyGroup whose condition contains the configuration text supplies
                 // the output folder.
                 outputPath = configurations.FirstOrDefault();
-                outputPath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(projectFileName), outputPath);
+                outputPath = FileSystem.ResolveRelativePath(System.IO.Path.GetDirectoryName(projectFileName), outputPath);
             }
 
             return proc.ExitCode == 0 && !abort;
@@ -225,7 +225,7 @@ namespace CI.Build.Builder
                     configuration = configuration.Substring(0, configuration.IndexOf('|'));
                 }
                 outputPath = vd.configurationOutputs[configuration];
-                outputPath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(projectFileName), outputPath);
+                outputPath = FileSystem.ResolveRelativePath(System.IO.Path.GetDirectoryName(projectFileName), outputPath);
                 // When the output is a file, its containing folder becomes the copy source.
                 if (File.Exists(outputPath))
                     outputPath = System.IO.Path.GetDirectoryName(outputPath);
@@ -238,7 +238,7 @@ namespace CI.Build.Builder
             Solution solution = Solution.Load(solutionFileName);
             // More than one project with this name throws; no match yields null.
             string project = solution.projects.Where(p => p.name == ((VS2008Settings)settings).projectName).Select(p => p.projectFile).SingleOrDefault();
-            project = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(solutionFileName), project);
+            project = FileSystem.ResolveRelativePath(System.IO.Path.GetDirectoryName(solutionFileName), project);
             return project;
         }
     }

@@ -186,7 +186,7 @@ namespace CI.Build.VersionControl
 			}
 
 			//check old items
-			foreach (XElement destInfo in dirInfo.Element("items").Elements())
+			foreach (XElement destInfo in dirInfo.Element("items").Elements().ToList())
 			{
 				//find source item
 				var sourceInfo = sourceItems.Where(i => i.Name == destInfo.Element("name").Value).SingleOrDefault();
@@ -196,6 +196,7 @@ namespace CI.Build.VersionControl
                     string path = System.IO.Path.Combine(sourcePath, destInfo.Element("name").Value);
 					modifications.Add(new XElement("item", string.Format("{0} deleted", path)));
 					sourceChanged = true;
+					destInfo.Remove();
 
 					if (System.IO.File.Exists(path))
 						FileSystem.DeleteFile(path);

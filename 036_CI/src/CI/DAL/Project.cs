@@ -441,7 +441,7 @@ namespace CI.DAL {
 				int newSubprojectListId = lastestSubProject == null ? 1 : lastestSubProject.RecordsetId + 1;
 				List<CI.DAL.Entities.SubProjectHistory> subprojectList = new List<CI.DAL.Entities.SubProjectHistory>();
 				// An empty list would insert no rows and leave the previous recordset as the
-				// newest. A placeholder with ProjectId 0 records the clearing instead. On the
+				// newest. A placeholder row with SubProjectId 0 records the clearing instead. On the
 				// first recordset nothing needs clearing, so nothing is written.
 				if (subProjects.Length == 0 && newSubprojectListId != 1) {
 					// make insert not empty:
