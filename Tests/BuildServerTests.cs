@@ -88,6 +88,7 @@ namespace Tests
 			Tool(Path.Combine(stubs, "nunit-console.sh"), tools, "NUnit", "bin", "nunit-console.exe");
 			Tool(Path.Combine(stubs, "xcopy.sh"), tools, "path", "xcopy.exe");
 			Tool(buildTools, tools, "path", "tfsc.exe");
+			Tool(buildTools, tools, "NAnt", "bin", "NAnt.exe");
 			Run("ln", string.Format("-s /usr/bin/svn \"{0}\"", Path.Combine(tools, "path", "svn.exe")));
 			Environment.SetEnvironmentVariable("PATH", Path.Combine(tools, "path") + ":" + Environment.GetEnvironmentVariable("PATH"));
 			Environment.SetEnvironmentVariable("windir", Path.Combine(tools, "windows"));
@@ -221,10 +222,10 @@ namespace Tests
 			return url;
 		}
 
-		private IntegrationHistory Queue(Project project, BuildSettings settings, ForceType force)
+		private IntegrationHistory Queue(Project project, BuildSettings settings, ForceType force, IntegrationHistory last = null)
 		{
 			int before = Results(project).Length;
-			service.QueueProject(project, settings, null, force, "tester", true, true);
+			service.QueueProject(project, settings, last, force, "tester", true, true);
 			return WaitForResult(project, before);
 		}
 
@@ -486,6 +487,22 @@ namespace Tests
 		}
 
 		[Fact]
+		public void NAntRunsTheTasksOutsideTheTargetsFirst()
+		{
+			string share = Path.Combine(fixture.Root, "share-nant");
+			Directory.CreateDirectory(share);
+			File.WriteAllText(Path.Combine(share, "readme.txt"), "text");
+			Project project = NewProject("NAnt");
+
+			IntegrationHistory result = Queue(project, Settings(VersionControlType.WindowsShare, new Uri(share).AbsoluteUri, null,
+				Task(BuildTaskTypeEnum.Custom, new CustomSettings { buildTool = CustomSettings.BuildToolEnum.NAnt,
+					buildScript = "<project name=\"p\" default=\"b\"><property name=\"out\" value=\"bin\" /><target name=\"b\"><echo message=\"into ${out}\" /></target></project>" })), ForceType.Manual);
+
+			Assert.Equal("Success", result.IntegrationStatus);
+			Assert.Contains("into bin", result.BuildOutput);
+		}
+
+		[Fact]
 		public void FileDeletedFromAShareIsReportedByOneBuildOnly()
 		{
 			string share = Path.Combine(fixture.Root, "share-deleted");
@@ -550,6 +567,36 @@ namespace Tests
 			Assert.Equal(tfsc.Element("id").Value, result.Revision);
 			Assert.Equal("Add", tfsc.Element("items").Element("item").Element("type").Value);
 			Assert.True(File.Exists(Path.Combine(ArtifactDir(project, result.Version), "src", "T.cs")));
+		}
+
+		/// <summary>
+		/// A get with nothing changed lists no edited file and keeps the changeset; a deletion moves
+		/// the changeset on, so one build lists it and the next check finds nothing.
+		/// </summary>
+		[Fact]
+		public void TfsChangesetMovesOnWithADeletionOnly()
+		{
+			string server = Path.Combine(fixture.Root, "tfs-changes");
+			Directory.CreateDirectory(Path.Combine(server, "Team"));
+			File.WriteAllText(Path.Combine(server, "Team", "T.cs"), "class T { }");
+			File.WriteAllText(Path.Combine(server, "Team", "U.cs"), "class U { }");
+			Project project = NewProject("TfsChanges");
+			BuildSettings settings = Settings(VersionControlType.TFS, new Uri(server).AbsoluteUri + "/$/Team", null);
+			Func<IntegrationHistory, IEnumerable<string>> changes = r => XElement.Parse(r.BuildOutput).Element("VersionControl").Element("Modifications").Element("tfsc")
+				.Element("items").Elements("item").Select(i => i.Element("type").Value + " " + i.Element("name").Value);
+			IntegrationHistory first = Queue(project, settings, ForceType.Manual);
+
+			IntegrationHistory again = Queue(project, settings, ForceType.Manual, first);
+			Assert.Equal(first.Revision, again.Revision);
+			Assert.Empty(changes(again));
+
+			// The changeset id counts seconds.
+			Thread.Sleep(1100);
+			File.Delete(Path.Combine(server, "Team", "U.cs"));
+			IntegrationHistory deleted = Queue(project, settings, ForceType.None, again);
+			Assert.Equal("Success", deleted.IntegrationStatus);
+			Assert.Equal(new[] { "Delete $/Team/U.cs" }, changes(deleted));
+			Assert.Equal("NotRunning", Queue(project, settings, ForceType.None, deleted).IntegrationStatus);
 		}
 	}
 }

@@ -1,5 +1,6 @@
 // Stand-in for NAnt (bin/NAnt.exe under the NAnt installation folder), which is not served: runs
-// the default target of a build file and writes what NAnt's XmlLogger writes on standard output,
+// the tasks of a build file that stand outside any target, in order, then its default target, and
+// writes what NAnt's XmlLogger writes on standard output,
 // <buildresults> with the targets, tasks and their messages and, on failure, <failure>. Tasks:
 // property, echo, mkdir, copy, delete, exec, csc, fail and solution (builds the named projects of
 // a Visual Studio 2003 solution with Mono's C# compiler); ${name} reads a property or, failing
@@ -33,6 +34,7 @@ namespace BuildTools
 				nant.project = XElement.Load(Program.LocalPath(buildFile));
 				nant.baseDir = Path.GetDirectoryName(Path.GetFullPath(Program.LocalPath(buildFile)));
 				results.SetAttributeValue("project", (string)nant.project.Attribute("name"));
+				nant.RunTasks(nant.project.Elements().Where(e => e.Name != "target" && e.Name != "description"), results);
 				nant.RunTarget((string)nant.project.Attribute("default"), results);
 			}
 			catch (Exception ex)
@@ -60,10 +62,15 @@ namespace BuildTools
 
 			XElement targetResult = new XElement("target", new XAttribute("name", name));
 			results.Add(targetResult);
-			foreach (XElement task in target.Elements())
+			RunTasks(target.Elements(), targetResult);
+		}
+
+		private void RunTasks(IEnumerable<XElement> tasks, XElement results)
+		{
+			foreach (XElement task in tasks)
 			{
 				XElement taskResult = new XElement("task", new XAttribute("name", task.Name.LocalName));
-				targetResult.Add(taskResult);
+				results.Add(taskResult);
 				RunTask(task, taskResult);
 			}
 		}

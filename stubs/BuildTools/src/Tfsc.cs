@@ -1,8 +1,8 @@
 // Stand-in for tfsc.exe, the command-line client that gets an item of a Team Foundation Server
 // into a local folder; no such server can be had. The server is a folder here (the -s: URL,
 // file:// or a path) whose subfolders are the $/ item paths. tfsc gets the item into the -l:
-// folder and prints <tfsc> with the changeset <id> (the latest write time of the item's files in
-// Unix seconds), <date>, <commitedBy>, <note> and the <items> that the get added, edited or
+// folder and prints <tfsc> with the changeset <id> (the latest write time of the item's files and
+// folders in Unix seconds, so that a deletion moves it on too), <date>, <commitedBy>, <note> and the <items> that the get added, edited or
 // deleted; the server folder's .workspaces keeps what each workspace (-w:) got. An error goes to
 // standard error with exit code 1.
 using System;
@@ -47,8 +47,9 @@ namespace BuildTools
 				if (written > latest)
 					latest = written;
 
+				// Mono sets a write time to the microsecond: times less than a millisecond apart are equal.
 				string change = !File.Exists(local) ? "Add" :
-					File.GetLastWriteTimeUtc(local) != written || new FileInfo(local).Length != new FileInfo(file).Length ? "Edit" : null;
+					Math.Abs((File.GetLastWriteTimeUtc(local) - written).TotalMilliseconds) >= 1 || new FileInfo(local).Length != new FileInfo(file).Length ? "Edit" : null;
 				if (change == null)
 					continue;
 
@@ -57,6 +58,10 @@ namespace BuildTools
 				File.SetLastWriteTimeUtc(local, written);
 				items.Add(Item(item + "/" + relative.Replace(Path.DirectorySeparatorChar, '/'), change));
 			}
+
+			foreach (string folder in Directory.GetDirectories(itemPath, "*", SearchOption.AllDirectories).Concat(new[] { itemPath }))
+				if (Directory.GetLastWriteTimeUtc(folder) > latest)
+					latest = Directory.GetLastWriteTimeUtc(folder);
 
 			// The server keeps the files each workspace got, so a file gone from the item is
 			// deleted from the local folder, and files the build made there stay.
