@@ -114,7 +114,7 @@ namespace Tests
 		{
 			host = new ServiceHost(CISystem);
 			host.AddServiceEndpoint(typeof(CI.Build.CISystem.ICISystem), ServiceClient.Binding(), Url);
-			host.Open();
+			ServiceClient.Open(host);
 		}
 
 		public void StopCISystem()

@@ -7,8 +7,10 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
+using System.Reflection;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
+using System.ServiceModel.Dispatcher;
 using System.Text;
 using System.Threading;
 using System.Web.Security;
@@ -364,6 +366,31 @@ namespace Tests
 		{
 			Call<object>(c => { call(c); return null; }, userName, password, session);
 		}
+
+		/// <summary>
+		/// Opens a host of the tests' own. Its Mono net.tcp listener keeps the channels it accepted,
+		/// to turn away a client that comes again from the same address; a channel that is closing
+		/// makes that check throw, and the client just accepted is lost (see
+		/// LetTheServiceCloseTheConnection). The tests' hosts keep no such list.
+		/// </summary>
+		public static ServiceHost Open(ServiceHost host)
+		{
+			host.Open();
+			foreach (ChannelDispatcher dispatcher in host.ChannelDispatchers)
+			{
+				FieldInfo accepted = dispatcher.Listener.GetType().GetField("accepted_channels", BindingFlags.Instance | BindingFlags.NonPublic);
+				if (accepted != null && accepted.FieldType == typeof(SynchronizedCollection<IDuplexSessionChannel>))
+					accepted.SetValue(dispatcher.Listener, new NoChannelsKept());
+			}
+			return host;
+		}
+
+		private class NoChannelsKept : SynchronizedCollection<IDuplexSessionChannel>
+		{
+			protected override void InsertItem(int index, IDuplexSessionChannel item)
+			{
+			}
+		}
 	}
 
 	/// <summary>
@@ -454,8 +481,7 @@ namespace Tests
 		{
 			var host = new ServiceHost(this);
 			host.AddServiceEndpoint(typeof(IBuildServer), ServiceClient.Binding(), url);
-			host.Open();
-			return host;
+			return ServiceClient.Open(host);
 		}
 	}
 }

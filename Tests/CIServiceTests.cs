@@ -47,11 +47,6 @@ namespace Tests
 			{
 				if (DateTime.UtcNow > end)
 					return false;
-				// A connection that Mono's listener of the fake build server lost (see
-				// ServiceClient.LetTheServiceCloseTheConnection) holds the service's caller, its
-				// scheduler too, until the dropped socket is collected here.
-				GC.Collect();
-				GC.WaitForPendingFinalizers();
 				Thread.Sleep(250);
 			}
 			return true;
