@@ -1,7 +1,7 @@
 // Stand-in for NAnt (bin/NAnt.exe under the NAnt installation folder), which is not served: runs
 // the tasks of a build file that stand outside any target, in order, then its default target, and
-// writes what NAnt's XmlLogger writes on standard output,
-// <buildresults> with the targets, tasks and their messages and, on failure, <failure>. Tasks:
+// writes what NAnt's XmlLogger writes on standard output, <buildresults> with the targets, tasks
+// and their messages and, on failure, <failure>. Tasks:
 // property, echo, mkdir, copy, delete, exec, csc, fail and solution (builds the named projects of
 // a Visual Studio 2003 solution with Mono's C# compiler); ${name} reads a property or, failing
 // that, an environment variable.

@@ -2,9 +2,9 @@
 // into a local folder; no such server can be had. The server is a folder here (the -s: URL,
 // file:// or a path) whose subfolders are the $/ item paths. tfsc gets the item into the -l:
 // folder and prints <tfsc> with the changeset <id> (the latest write time of the item's files and
-// folders in Unix seconds, so that a deletion moves it on too), <date>, <commitedBy>, <note> and the <items> that the get added, edited or
-// deleted; the server folder's .workspaces keeps what each workspace (-w:) got. An error goes to
-// standard error with exit code 1.
+// folders in Unix seconds, so that a deletion moves it on too), <date>, <commitedBy>, <note> and
+// the <items> that the get added, edited or deleted; the server folder's .workspaces keeps what
+// each workspace (-w:) got. An error goes to standard error with exit code 1.
 using System;
 using System.Globalization;
 using System.IO;
