@@ -371,7 +371,9 @@ namespace Tests
 		/// Opens a host of the tests' own. Its Mono net.tcp listener keeps the channels it accepted,
 		/// to turn away a client that comes again from the same address; a channel that is closing
 		/// makes that check throw, and the client just accepted is lost (see
-		/// LetTheServiceCloseTheConnection). The tests' hosts keep no such list.
+		/// LetTheServiceCloseTheConnection). The tests' hosts keep no such list. A channel that the
+		/// listener accepts while the host closes is dropped unclosed, and its client waits for an
+		/// answer with no end: the tests' hosts abort it.
 		/// </summary>
 		public static ServiceHost Open(ServiceHost host)
 		{
@@ -380,15 +382,36 @@ namespace Tests
 			{
 				FieldInfo accepted = dispatcher.Listener.GetType().GetField("accepted_channels", BindingFlags.Instance | BindingFlags.NonPublic);
 				if (accepted != null && accepted.FieldType == typeof(SynchronizedCollection<IDuplexSessionChannel>))
-					accepted.SetValue(dispatcher.Listener, new NoChannelsKept());
+					accepted.SetValue(dispatcher.Listener, new NoChannelsKept(host));
 			}
 			return host;
 		}
 
 		private class NoChannelsKept : SynchronizedCollection<IDuplexSessionChannel>
 		{
+			private readonly ServiceHost host;
+			private readonly List<IDuplexSessionChannel> open = new List<IDuplexSessionChannel>();
+
+			public NoChannelsKept(ServiceHost host)
+			{
+				this.host = host;
+				host.Closed += delegate { AbortOpen(); };
+			}
+
 			protected override void InsertItem(int index, IDuplexSessionChannel item)
 			{
+				lock (open) open.Add(item);
+				item.Closed += delegate { lock (open) open.Remove(item); };
+				if (host.State != CommunicationState.Opened)
+					item.Abort();
+			}
+
+			private void AbortOpen()
+			{
+				IDuplexSessionChannel[] left;
+				lock (open) left = open.ToArray();
+				foreach (IDuplexSessionChannel channel in left)
+					channel.Abort();
 			}
 		}
 	}

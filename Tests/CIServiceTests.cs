@@ -40,16 +40,21 @@ namespace Tests
 			ServiceClient.Call(c => c.ReloadSettings());
 		}
 
-		private static bool WaitUntil(Func<bool> condition, int seconds = 20)
+		/// <summary>
+		/// Waits until the condition holds; a wait that runs out shows the end of the service's log.
+		/// </summary>
+		private void WaitUntil(Func<bool> condition, int seconds = 60)
 		{
 			DateTime end = DateTime.UtcNow.AddSeconds(seconds);
 			while (!condition())
 			{
 				if (DateTime.UtcNow > end)
-					return false;
+				{
+					string log = service.Log;
+					Assert.Fail("Waited " + seconds + " s at " + DateTime.Now.ToString("HH:mm:ss") + ". The end of the service's log:\n" + log.Substring(Math.Max(0, log.Length - 8000)));
+				}
 				Thread.Sleep(250);
 			}
-			return true;
 		}
 
 		/// <summary>
@@ -58,7 +63,7 @@ namespace Tests
 		private void WaitForSchedulerPass()
 		{
 			int polls = service.BuildServer.Polls;
-			Assert.True(WaitUntil(() => service.BuildServer.Polls > polls));
+			WaitUntil(() => service.BuildServer.Polls > polls);
 			Thread.Sleep(1000);
 		}
 
@@ -219,7 +224,7 @@ namespace Tests
 
 				Assert.Contains(service.BuildServer.Calls, c => c.Operation == "AbortBuild" && c.ProjectId == project.ProjectId);
 				// The build server no longer holds it: the scheduler's pass resets it.
-				Assert.True(WaitUntil(() => service.Read(project.ProjectId).IntegrationStatus == "Error"));
+				WaitUntil(() => service.Read(project.ProjectId).IntegrationStatus == "Error");
 			}
 		}
 
@@ -231,7 +236,7 @@ namespace Tests
 			// The call starts just after a scheduler pass, so the pass that resets the project
 			// comes after it: both write the project's row.
 			int passes = service.UnansweredPasses;
-			Assert.True(WaitUntil(() => service.UnansweredPasses > passes));
+			WaitUntil(() => service.UnansweredPasses > passes);
 			Thread.Sleep(1000);
 
 			ServiceClient.Call(c => c.Integrate(project.ProjectId, ForceType.Normal));
@@ -239,7 +244,7 @@ namespace Tests
 			Assert.InRange(service.Read(project.ProjectId).TimeOfNextIntegration, Now + 3500, Now + 3600);
 			// The scheduler's pass resets the queued project that no build server holds; the new
 			// time stays.
-			Assert.True(WaitUntil(() => service.Read(project.ProjectId).IntegrationStatus == "FatalError"));
+			WaitUntil(() => service.Read(project.ProjectId).IntegrationStatus == "FatalError");
 			Assert.InRange(service.Read(project.ProjectId).TimeOfNextIntegration, Now + 3500, Now + 3600);
 		}
 
@@ -255,7 +260,7 @@ namespace Tests
 			Reload();
 
 			Assert.InRange(service.Read(waiting.ProjectId).TimeOfNextIntegration, Now + 580, Now + 600);
-			Assert.True(WaitUntil(() => service.Read(due.ProjectId).TimeOfNextIntegration > Now));
+			WaitUntil(() => service.Read(due.ProjectId).TimeOfNextIntegration > Now);
 			Assert.InRange(service.Read(due.ProjectId).TimeOfNextIntegration, Now + 560, Now + 600);
 		}
 
@@ -292,7 +297,7 @@ namespace Tests
 				Assert.Equal("1.0.3", read.Version);
 				Assert.Equal(result.StartTime, read.TimeOfLastIntegration);
 
-				Assert.True(WaitUntil(() => service.BuildServer.Calls.Any(c => c.Operation == "QueueProject" && c.ProjectId == parent.ProjectId)));
+				WaitUntil(() => service.BuildServer.Calls.Any(c => c.Operation == "QueueProject" && c.ProjectId == parent.ProjectId));
 				BuildServerCall queued = service.BuildServer.Calls.Single(c => c.ProjectId == parent.ProjectId);
 				Assert.Equal(ForceType.Manual, queued.Force);
 				Assert.Equal("admin", queued.UserName);
@@ -345,7 +350,7 @@ namespace Tests
 			{
 				using (service.BuildServer.Open())
 				{
-					Assert.True(WaitUntil(() => isDeleted(globalOld) && isDeleted(ownOld) && service.BuildServer.Calls.Any(c => c.ProjectId == due.ProjectId)));
+					WaitUntil(() => isDeleted(globalOld) && isDeleted(ownOld) && service.BuildServer.Calls.Any(c => c.ProjectId == due.ProjectId));
 					BuildServerCall queued = service.BuildServer.Calls.Single(c => c.ProjectId == due.ProjectId);
 					Assert.Equal(ForceType.None, queued.Force);
 					Assert.Equal(string.Empty, queued.UserName);

@@ -153,10 +153,13 @@ namespace CI.Build
 			buildTimer.Stop();
 			saveResultsTimer.Stop();
 
-			buildTasks.ForEach(bt =>
-				{
-					bt.Abort();
-				});
+			lock (queuesSyncRoot)
+			{
+				buildTasks.ForEach(bt =>
+					{
+						bt.Abort();
+					});
+			}
 
 			if (log.IsInfoEnabled) log.Info("BuildServer stopped");
 		}
