@@ -570,21 +570,23 @@ namespace Tests
 		}
 
 		/// <summary>
-		/// A get with nothing changed lists no edited file and keeps the changeset; a deletion moves
-		/// the changeset on, so one build lists it and the next check finds nothing.
+		/// A get of the root item $/ with nothing changed lists no edited file and keeps the
+		/// changeset: the server's own workspace records are no part of it. A deletion moves the
+		/// changeset on, so one build lists it and the next check finds nothing.
 		/// </summary>
 		[Fact]
-		public void TfsChangesetMovesOnWithADeletionOnly()
+		public void TfsChangesetOfTheRootMovesOnWithADeletionOnly()
 		{
 			string server = Path.Combine(fixture.Root, "tfs-changes");
-			Directory.CreateDirectory(Path.Combine(server, "Team"));
-			File.WriteAllText(Path.Combine(server, "Team", "T.cs"), "class T { }");
-			File.WriteAllText(Path.Combine(server, "Team", "U.cs"), "class U { }");
+			Directory.CreateDirectory(server);
+			File.WriteAllText(Path.Combine(server, "T.cs"), "class T { }");
+			File.WriteAllText(Path.Combine(server, "U.cs"), "class U { }");
 			Project project = NewProject("TfsChanges");
-			BuildSettings settings = Settings(VersionControlType.TFS, new Uri(server).AbsoluteUri + "/$/Team", null);
+			BuildSettings settings = Settings(VersionControlType.TFS, new Uri(server).AbsoluteUri + "/$/", null);
 			Func<IntegrationHistory, IEnumerable<string>> changes = r => XElement.Parse(r.BuildOutput).Element("VersionControl").Element("Modifications").Element("tfsc")
 				.Element("items").Elements("item").Select(i => i.Element("type").Value + " " + i.Element("name").Value);
 			IntegrationHistory first = Queue(project, settings, ForceType.Manual);
+			Assert.Equal(new[] { "Add $/T.cs", "Add $/U.cs" }, changes(first).OrderBy(c => c));
 
 			IntegrationHistory again = Queue(project, settings, ForceType.Manual, first);
 			Assert.Equal(first.Revision, again.Revision);
@@ -592,10 +594,10 @@ namespace Tests
 
 			// The changeset id counts seconds.
 			Thread.Sleep(1100);
-			File.Delete(Path.Combine(server, "Team", "U.cs"));
+			File.Delete(Path.Combine(server, "U.cs"));
 			IntegrationHistory deleted = Queue(project, settings, ForceType.None, again);
 			Assert.Equal("Success", deleted.IntegrationStatus);
-			Assert.Equal(new[] { "Delete $/Team/U.cs" }, changes(deleted));
+			Assert.Equal(new[] { "Delete $/U.cs" }, changes(deleted));
 			Assert.Equal("NotRunning", Queue(project, settings, ForceType.None, deleted).IntegrationStatus);
 		}
 	}

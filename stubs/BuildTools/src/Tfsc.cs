@@ -35,11 +35,17 @@ namespace BuildTools
 				return 1;
 			}
 
+			// The server's .workspaces is no part of any item, though the folder of the item $/ holds it.
+			// It is made before the item's times are read, so that making it moves no changeset on.
+			string workspaces = Path.Combine(serverPath, ".workspaces");
+			Directory.CreateDirectory(workspaces);
+			Func<string, bool> ofItem = path => !(path + Path.DirectorySeparatorChar).StartsWith(workspaces + Path.DirectorySeparatorChar);
+
 			Directory.CreateDirectory(localPath);
 			XElement items = new XElement("items");
 			DateTime latest = DateTime.MinValue;
 
-			foreach (string file in Directory.GetFiles(itemPath, "*", SearchOption.AllDirectories))
+			foreach (string file in Directory.GetFiles(itemPath, "*", SearchOption.AllDirectories).Where(ofItem))
 			{
 				string relative = file.Substring(itemPath.Length).TrimStart(Path.DirectorySeparatorChar);
 				string local = Path.Combine(localPath, relative);
@@ -56,25 +62,24 @@ namespace BuildTools
 				Directory.CreateDirectory(Path.GetDirectoryName(local));
 				File.Copy(file, local, true);
 				File.SetLastWriteTimeUtc(local, written);
-				items.Add(Item(item + "/" + relative.Replace(Path.DirectorySeparatorChar, '/'), change));
+				items.Add(Item(item.TrimEnd('/') + "/" + relative.Replace(Path.DirectorySeparatorChar, '/'), change));
 			}
 
-			foreach (string folder in Directory.GetDirectories(itemPath, "*", SearchOption.AllDirectories).Concat(new[] { itemPath }))
+			foreach (string folder in Directory.GetDirectories(itemPath, "*", SearchOption.AllDirectories).Where(ofItem).Concat(new[] { itemPath }))
 				if (Directory.GetLastWriteTimeUtc(folder) > latest)
 					latest = Directory.GetLastWriteTimeUtc(folder);
 
 			// The server keeps the files each workspace got, so a file gone from the item is
 			// deleted from the local folder, and files the build made there stay.
-			string workspaceFile = Path.Combine(Path.Combine(serverPath, ".workspaces"), (Program.Option(args, "-w:") ?? "default") + ".txt");
+			string workspaceFile = Path.Combine(workspaces, (Program.Option(args, "-w:") ?? "default") + ".txt");
 			string[] got = File.Exists(workspaceFile) ? File.ReadAllLines(workspaceFile) : new string[0];
 			foreach (string relative in got.Where(r => !File.Exists(Path.Combine(itemPath, r))))
 			{
 				if (File.Exists(Path.Combine(localPath, relative)))
 					File.Delete(Path.Combine(localPath, relative));
-				items.Add(Item(item + "/" + relative.Replace(Path.DirectorySeparatorChar, '/'), "Delete"));
+				items.Add(Item(item.TrimEnd('/') + "/" + relative.Replace(Path.DirectorySeparatorChar, '/'), "Delete"));
 			}
-			Directory.CreateDirectory(Path.GetDirectoryName(workspaceFile));
-			File.WriteAllLines(workspaceFile, Directory.GetFiles(itemPath, "*", SearchOption.AllDirectories)
+			File.WriteAllLines(workspaceFile, Directory.GetFiles(itemPath, "*", SearchOption.AllDirectories).Where(ofItem)
 				.Select(f => f.Substring(itemPath.Length).TrimStart(Path.DirectorySeparatorChar)).ToArray());
 
 			long id = latest == DateTime.MinValue ? 0 : (long)(latest - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
