@@ -35,17 +35,19 @@ namespace BuildTools
 				return 1;
 			}
 
-			// The server's .workspaces is no part of any item, though the folder of the item $/ holds it.
-			// It is made before the item's times are read, so that making it moves no changeset on.
+			// The server's .workspaces is no part of any item, though the folder of the item $/ holds
+			// it. It is made before the item's times are read, so that making it moves no changeset on.
 			string workspaces = Path.Combine(serverPath, ".workspaces");
 			Directory.CreateDirectory(workspaces);
 			Func<string, bool> ofItem = path => !(path + Path.DirectorySeparatorChar).StartsWith(workspaces + Path.DirectorySeparatorChar);
+			string[] files = Directory.GetFiles(itemPath, "*", SearchOption.AllDirectories).Where(ofItem).ToArray();
+			string itemPrefix = item.TrimEnd('/') + "/";
 
 			Directory.CreateDirectory(localPath);
 			XElement items = new XElement("items");
 			DateTime latest = DateTime.MinValue;
 
-			foreach (string file in Directory.GetFiles(itemPath, "*", SearchOption.AllDirectories).Where(ofItem))
+			foreach (string file in files)
 			{
 				string relative = file.Substring(itemPath.Length).TrimStart(Path.DirectorySeparatorChar);
 				string local = Path.Combine(localPath, relative);
@@ -62,7 +64,7 @@ namespace BuildTools
 				Directory.CreateDirectory(Path.GetDirectoryName(local));
 				File.Copy(file, local, true);
 				File.SetLastWriteTimeUtc(local, written);
-				items.Add(Item(item.TrimEnd('/') + "/" + relative.Replace(Path.DirectorySeparatorChar, '/'), change));
+				items.Add(Item(itemPrefix + relative.Replace(Path.DirectorySeparatorChar, '/'), change));
 			}
 
 			foreach (string folder in Directory.GetDirectories(itemPath, "*", SearchOption.AllDirectories).Where(ofItem).Concat(new[] { itemPath }))
@@ -77,10 +79,9 @@ namespace BuildTools
 			{
 				if (File.Exists(Path.Combine(localPath, relative)))
 					File.Delete(Path.Combine(localPath, relative));
-				items.Add(Item(item.TrimEnd('/') + "/" + relative.Replace(Path.DirectorySeparatorChar, '/'), "Delete"));
+				items.Add(Item(itemPrefix + relative.Replace(Path.DirectorySeparatorChar, '/'), "Delete"));
 			}
-			File.WriteAllLines(workspaceFile, Directory.GetFiles(itemPath, "*", SearchOption.AllDirectories).Where(ofItem)
-				.Select(f => f.Substring(itemPath.Length).TrimStart(Path.DirectorySeparatorChar)).ToArray());
+			File.WriteAllLines(workspaceFile, files.Select(f => f.Substring(itemPath.Length).TrimStart(Path.DirectorySeparatorChar)).ToArray());
 
 			long id = latest == DateTime.MinValue ? 0 : (long)(latest - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
 			Console.WriteLine(new XElement("tfsc",
