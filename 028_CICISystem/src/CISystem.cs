@@ -442,17 +442,16 @@ namespace CI.CISystem
         {
             try
             {
-                IPHostEntry configEntry = Dns.GetHostEntry(new Uri(streaming ? buildServer.StreamingUrl : buildServer.Url).Host);
+                // The caller's address must be one of the configured host's addresses; the name
+                // that the caller's address resolves back to is not asked for.
+                IPAddress[] configAddresses = Dns.GetHostAddresses(new Uri(streaming ? buildServer.StreamingUrl : buildServer.Url).Host);
 
                 RemoteEndpointMessageProperty requestInfo = OperationContext.Current.IncomingMessageProperties[RemoteEndpointMessageProperty.Name] as RemoteEndpointMessageProperty;
-                IPHostEntry requestEntry = Dns.GetHostEntry(requestInfo != null ? requestInfo.Address : OperationContext.Current.Channel.RemoteAddress.Uri.Host);
+                IPAddress[] requestAddresses = Dns.GetHostAddresses(requestInfo != null ? requestInfo.Address : OperationContext.Current.Channel.RemoteAddress.Uri.Host);
 
-                if (string.Compare(requestEntry.HostName, configEntry.HostName, true) == 0)
-                    return true;
-
-                foreach (string alias in configEntry.Aliases)
+                foreach (IPAddress address in requestAddresses)
                 {
-                    if (string.Compare(requestEntry.HostName, alias, true) == 0)
+                    if (configAddresses.Contains(address))
                         return true;
                 }
 
