@@ -425,6 +425,7 @@ namespace Tests
 		public int ProjectId;
 		public ForceType Force;
 		public string UserName;
+		public string Version;
 		public BuildSettings BuildSettings;
 		public IntegrationHistory Result;
 	}
@@ -485,7 +486,7 @@ namespace Tests
 
 		public void DownloadArtifacts(Project project, string version, bool abort)
 		{
-			Record(new BuildServerCall { Operation = "DownloadArtifacts", ProjectId = project.ProjectId });
+			Record(new BuildServerCall { Operation = "DownloadArtifacts", ProjectId = project.ProjectId, Version = version });
 		}
 
 		public void OnDownloadArtifactsCompleted(CI.CISystem.BuildServer.DownloadArtifactsMessage request)

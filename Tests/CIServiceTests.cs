@@ -331,6 +331,22 @@ namespace Tests
 		}
 
 		[Fact]
+		public void DownloadArtifactsAsksTheProjectsBuildServerForTheRequestedVersion()
+		{
+			Project project = service.AddProject(Unique("download"));
+			service.AddResult(project, "1.0.1.1", Now - 200);
+			service.AddResult(project, "1.0.2.2", Now - 100);
+			Reload();
+
+			using (service.BuildServer.Open())
+			{
+				ServiceClient.Call(c => c.DownloadArtifacts(project.ProjectId, "1.0.1.1", false, service.BuildServerId), null);
+
+				Assert.Equal("1.0.1.1", service.BuildServer.Calls.Single(c => c.Operation == "DownloadArtifacts" && c.ProjectId == project.ProjectId).Version);
+			}
+		}
+
+		[Fact]
 		public void SchedulerIntegratesDueProjectsAndCleansOldSuccessfulResultsByTheGlobalOrProjectLimit()
 		{
 			Project due = service.AddProject(Unique("due"), p => { p.IntegrationType = IntegrationType.Interval; p.IntegrationValue = 60; p.TimeOfNextIntegration = Now - 5; });

@@ -299,7 +299,7 @@ namespace CI.CISystem
                 if (CISystemCore.Instance.GetBuildServer(callbackServerId) == null)
                     throw new ApplicationException("there is no build server configured for given id");
 
-                try                     { client.DownloadArtifacts (project, CISystemCore.Instance.GetLatestAvailableVersion(project.ProjectId), abort); client.Close();
+                try                     { client.DownloadArtifacts (project, version, abort); client.Close();
                                           if (!abort) CISystemEventDispatcher.Instance.RegisterDownloadArtifactsCallback(projectId, callbackServerId);
                                           else        CISystemEventDispatcher.Instance.UnRegisterDownloadArtifactsCallback(projectId, callbackServerId); }
                 catch                   { client.Abort(); throw; }
