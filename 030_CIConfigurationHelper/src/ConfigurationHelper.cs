@@ -12,12 +12,12 @@ namespace CI.ConfigurationHelper
     {
         /// <summary>
         /// Strips one pair of surrounding double quotes, as in "C:\Program Files\x" giving
-        /// C:\Program Files\x. The argument must not be null. A lone quote character counts as both
-        /// start and end, so Substring(1, -1) throws on it.
+        /// C:\Program Files\x. A missing option (null) is given back as it is. A lone quote
+        /// character counts as both start and end, so Substring(1, -1) throws on it.
         /// </summary>
         static string UnQuote(string s)
         {
-            if (s.StartsWith("\"") && s.EndsWith("\""))
+            if (s != null && s.StartsWith("\"") && s.EndsWith("\""))
                 return s.Substring(1, s.Length - 2);
             else
                 return s;
@@ -31,7 +31,7 @@ namespace CI.ConfigurationHelper
         {
             // Each option is found by its prefix, and the rest of the argument is its value.
             // SingleOrDefault throws if the same prefix appears twice and gives null if it is
-            // missing. A missing -f: then makes UnQuote throw.
+            // missing. A missing -f: then makes XDocument.Load throw.
             string xmlFilePath = args.Where(a => a.StartsWith("-f:")).Select(a => a.Substring(3)).SingleOrDefault();
             xmlFilePath = UnQuote(xmlFilePath);
             string datasource = args.Where(a => a.StartsWith("-p1:")).Select(a => a.Substring(4)).SingleOrDefault();
