@@ -242,10 +242,28 @@ namespace Tests
 			ServiceClient.Call(c => c.Integrate(project.ProjectId, ForceType.Normal));
 
 			Assert.InRange(service.Read(project.ProjectId).TimeOfNextIntegration, Now + 3500, Now + 3600);
-			// The scheduler's pass resets the queued project that no build server holds; the new
-			// time stays.
-			WaitUntil(() => service.Read(project.ProjectId).IntegrationStatus == "FatalError");
+			// Once the build server answers without it, the scheduler's pass resets the queued
+			// project; the new time stays.
+			using (service.BuildServer.Open())
+				WaitUntil(() => service.Read(project.ProjectId).IntegrationStatus == "FatalError");
 			Assert.InRange(service.Read(project.ProjectId).TimeOfNextIntegration, Now + 3500, Now + 3600);
+		}
+
+		[Fact]
+		public void AProjectQueuedOnABuildServerThatBrieflyDoesNotAnswerStaysQueued()
+		{
+			Project project = service.AddProject(Unique("unreachable"));
+			service.AddResult(project, "1.0.0.3", Now - 100, "Error");
+			Reload();
+
+			using (service.BuildServer.Open())
+				ServiceClient.Call(c => c.Integrate(project.ProjectId, ForceType.Manual));
+			// The second failed poll begins after the first pass has ended.
+			int passes = service.UnansweredPasses;
+			WaitUntil(() => service.UnansweredPasses > passes + 1);
+
+			Assert.Equal("BuildQueued", service.Read(project.ProjectId).IntegrationStatus);
+			service.BuildServer.Dequeue(project.ProjectId);
 		}
 
 		/// <summary>

@@ -734,6 +734,7 @@ namespace CI.CISystem
 		private void CheckProjectStatusses()
 		{
 			List<int> projectIdList = new List<int>();
+			List<int> unansweredServerIds = new List<int>();
 			int[] ids = null;
 			lock(listsSyncRoot) 
 			{
@@ -753,7 +754,7 @@ namespace CI.CISystem
 							try
 							{
 								// Collects the ids every server still holds, so projects missing
-								// from all of them can be treated as orphaned below.
+								// from all the servers that answered can be treated as orphaned below.
 								projectIdList.AddRange(buildServerClient.GetQueuedProjectList());
 								buildServerClient.Close();
 							}
@@ -771,6 +772,8 @@ namespace CI.CISystem
 				}
 				catch(Exception ex) 
 				{
+					unansweredServerIds.Add(serverId);
+
 					if (log.IsErrorEnabled) 
 					{
 						log.Error("Exception caught when updating projects statuses", ex);
@@ -783,9 +786,11 @@ namespace CI.CISystem
 				foreach (Project project in hashedProjects.Values)
 				{
 					// A parent waiting in integrationList is queued locally only, so it must not
-					// be reset here even though no server lists it.
+					// be reset here even though no server lists it. Nor is a project whose
+					// server did not answer this pass: it may still be building there.
 					if (!projectIdList.Contains(project.ProjectId) && 
-						!integrationList.ContainsKey(project.ProjectId))
+						!integrationList.ContainsKey(project.ProjectId) &&
+						!unansweredServerIds.Contains(project.BuildServerId))
 					{
 						IntegrationStatus currentStatus = (IntegrationStatus)Enum<IntegrationStatus>.Parse(project.IntegrationStatus);
 						if (currentStatus == IntegrationStatus.Integrating ||
