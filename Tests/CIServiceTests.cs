@@ -267,6 +267,22 @@ namespace Tests
 		}
 
 		/// <summary>
+		/// A daily schedule runs at the next start of its hour: a reload before that hour keeps it
+		/// today.
+		/// </summary>
+		[Fact]
+		public void DailyScheduleReloadedBeforeItsHourRunsToday()
+		{
+			// The hour that begins 30 to 90 minutes from now; from 22:30 on, that is tomorrow's.
+			DateTime at = DateTime.Now.AddMinutes(90);
+			Project project = service.AddProject(Unique("daily"), p => { p.IntegrationType = IntegrationType.Daily; p.IntegrationValue = at.Hour; p.TimeOfNextIntegration = Now + 60; });
+			Reload();
+
+			DateTime hour = new DateTime(at.Year, at.Month, at.Day, at.Hour, 0, 0, DateTimeKind.Local);
+			Assert.Equal(UnixDateTime.DateTimeToSeconds(hour.ToUniversalTime()), service.Read(project.ProjectId).TimeOfNextIntegration);
+		}
+
+		/// <summary>
 		/// The site's Periodically (the service's Hourly) counts its value in seconds: a reload pulls
 		/// a later time in to now + value, and a due project that could not start waits value seconds.
 		/// </summary>

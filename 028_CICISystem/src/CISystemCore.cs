@@ -587,11 +587,13 @@ namespace CI.CISystem
 			}
 			if (project.IntegrationType == IntegrationType.Daily)
 			{
-				// For Daily, IntegrationValue is the local hour, 0 to 23. The run is always set
-				// for tomorrow at that hour. For example, a value of 3 on the 10th gives 03:00
-				// local on the 11th. A value outside 0 to 23 makes the DateTime constructor throw.
+				// For Daily, IntegrationValue is the local hour, 0 to 23. The run is set for the
+				// next time that hour begins: today if it is still ahead, else tomorrow. For
+				// example, a value of 3 at 10:00 on the 10th gives 03:00 local on the 11th, and at
+				// 01:00 it gives 03:00 on the 10th. A value outside 0 to 23 makes the DateTime
+				// constructor throw.
 				DateTime nextTime = UnixDateTime.SecondsToDateTime(currentTime).ToLocalTime();
-				nextTime = nextTime.AddDays(1);
+				nextTime = nextTime.AddDays(nextTime.Hour < project.IntegrationValue ? 0 : 1);
 				nextTime = new DateTime(nextTime.Year, nextTime.Month, nextTime.Day, project.IntegrationValue, 0, 0, DateTimeKind.Local);
 				project.TimeOfNextIntegration = UnixDateTime.DateTimeToSeconds(nextTime.ToUniversalTime());
 				return;
@@ -644,12 +646,13 @@ namespace CI.CISystem
 			}
 			else if (project.IntegrationType == IntegrationType.Daily)
 			{
-				// For Daily, only a future time is realigned to tomorrow at the configured hour. A
-				// time already past stays, so the project runs on the next tick.
+				// For Daily, only a future time is realigned to the next start of the configured
+				// hour, today or tomorrow. A time already past stays, so the project runs on the
+				// next tick.
 				if (project.TimeOfNextIntegration > currentTime)
 				{
 					DateTime nextTime = UnixDateTime.SecondsToDateTime(currentTime).ToLocalTime();
-					nextTime = nextTime.AddDays(1);
+					nextTime = nextTime.AddDays(nextTime.Hour < project.IntegrationValue ? 0 : 1);
 					nextTime = new DateTime(nextTime.Year, nextTime.Month, nextTime.Day, project.IntegrationValue, 0, 0, DateTimeKind.Local);
 					int integrationTime = UnixDateTime.DateTimeToSeconds(nextTime.ToUniversalTime());
 					if (project.TimeOfNextIntegration != integrationTime)
