@@ -183,6 +183,8 @@ namespace CI.CISystem
 		{
 			stopping = true;
 			timer.Stop();
+			// Each Start adds the handler, so Stop removes it.
+			timer.Elapsed -= new ElapsedEventHandler(timer_Elapsed);
 
 			if (log.IsInfoEnabled) 
 			{
@@ -475,7 +477,7 @@ namespace CI.CISystem
 					{
 						integrationList.Remove(projectId);
 					}
-					break;
+					continue;
 				}
 
 				// checking failed sub projects
@@ -1032,9 +1034,14 @@ namespace CI.CISystem
 			{
 				try 
 				{
-					// Iterates the dictionary without the lock. ReloadSettings on another thread
-					// can change it during this loop.
-					foreach (Project project in hashedProjects.Values) 
+					// Iterates a copy taken under the lock, since ReloadSettings on another thread
+					// can change the dictionary during this loop.
+					Project[] dueProjects;
+					lock(listsSyncRoot) 
+					{
+						dueProjects = hashedProjects.Values.ToArray();
+					}
+					foreach (Project project in dueProjects) 
 					{
 						if (CheckNextIntegrationTime(project))
 						{
