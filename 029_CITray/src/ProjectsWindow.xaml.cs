@@ -107,9 +107,9 @@ namespace CI.Tray
 
 						stateChangeAllowed = false;
 
-						// A left click toggles the window: any visible state minimizes it, and
-						// minimized restores it.
-						if (this.WindowState != WindowState.Minimized)
+						// A left click toggles the window: a shown window is minimized, and a
+						// minimized or never shown one (started in the tray) is restored.
+						if (this.IsVisible && this.WindowState != WindowState.Minimized)
 						{
 							this.WindowState = WindowState.Minimized;
 						}

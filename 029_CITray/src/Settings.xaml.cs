@@ -49,7 +49,10 @@ namespace CI.Tray {
                 new Uri(url);
                 CI.Tray.Properties.Settings.Default.url = url;
             }
-            catch { }
+            catch
+            {
+                MessageBox.Show("The server address is not valid; the previous address is kept.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
             CI.Tray.Properties.Settings.Default.userName = this.userNameTextBox.Text;
 			CI.Tray.Properties.Settings.Default.password = this.passwordTextBox.Password;
 			CI.Tray.Properties.Settings.Default.displayOnlyMainProjects = this.onlyMainProjectsCheckBox.IsChecked.GetValueOrDefault() && this.onlyMainProjectsCheckBox.IsChecked.HasValue;
