@@ -1,9 +1,9 @@
 // Stand-in for devenv.exe, the Visual Studio IDE, which the build server uses only to rebuild
 // setup projects (.vdproj): "<solution>" /Rebuild <configuration> /Project <name> /Out "<log>".
-// It finds the project in the solution (its name with '.' and ';' as '_'), reads the
-// configuration's OutputFilename and the files' SourcePath from the setup project, packs those
-// files into that output (a zip archive in place of the installer), and writes the build log to
-// the /Out file. A missing project, configuration or file fails the build (exit code 1).
+// It finds the project in the solution by its name, reads the configuration's OutputFilename
+// and the files' SourcePath from the setup project, packs those files into that output (a zip
+// archive in place of the installer), and writes the build log to the /Out file. A missing
+// project, configuration or file fails the build (exit code 1).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -45,7 +45,7 @@ namespace BuildTools
 		{
 			Regex projectLine = new Regex("^Project\\(\"\\{[^}]*\\}\"\\) = \"([^\"]*)\", \"([^\"]*)\"");
 			Match project = File.ReadAllLines(solutionFile).Select(l => projectLine.Match(l))
-				.FirstOrDefault(m => m.Success && m.Groups[1].Value.Replace('.', '_').Replace(';', '_') == projectName);
+				.FirstOrDefault(m => m.Success && m.Groups[1].Value == projectName);
 			if (project == null)
 				throw new ApplicationException(string.Format("The project '{0}' is not in the solution.", projectName));
 

@@ -1,7 +1,8 @@
 // Stand-in for NAnt (bin/NAnt.exe under the NAnt installation folder), which is not served: runs
 // the tasks of a build file that stand outside any target, in order, then its default target, and
 // writes what NAnt's XmlLogger writes on standard output, <buildresults> with the targets, tasks
-// and their messages and, on failure, <failure>. Tasks:
+// and their messages and, on failure, <failure>. A build file that is missing or not well-formed
+// fails before the logger starts, with plain text, as NAnt does. Tasks:
 // property, echo, mkdir, copy, delete, exec, csc, fail and solution (builds the named projects of
 // a Visual Studio 2003 solution with Mono's C# compiler); ${name} reads a property or, failing
 // that, an environment variable.
@@ -25,13 +26,23 @@ namespace BuildTools
 		public static int Run(string[] args)
 		{
 			string buildFile = Program.Option(args, "-buildfile:");
+			NAnt nant = new NAnt();
+			try
+			{
+				nant.project = XElement.Load(Program.LocalPath(buildFile));
+			}
+			catch (Exception ex)
+			{
+				Console.WriteLine("BUILD FAILED");
+				Console.WriteLine();
+				Console.WriteLine("Error loading the build file '{0}': {1}", buildFile, ex.Message);
+				return 1;
+			}
 			XElement results = new XElement("buildresults");
 			Stopwatch watch = Stopwatch.StartNew();
 			int exitCode = 0;
 			try
 			{
-				NAnt nant = new NAnt();
-				nant.project = XElement.Load(Program.LocalPath(buildFile));
 				nant.baseDir = Path.GetDirectoryName(Path.GetFullPath(Program.LocalPath(buildFile)));
 				results.SetAttributeValue("project", (string)nant.project.Attribute("name"));
 				nant.RunTasks(nant.project.Elements().Where(e => e.Name != "target" && e.Name != "description"), results);
