@@ -85,10 +85,18 @@ namespace Tests
 
 			string tools = Path.Combine(Root, "tools");
 			Tool(Path.Combine(stubs, "MSBuild.sh"), tools, "windows", "Microsoft.NET", "Framework", "v3.5", "MSBuild.exe");
+			Tool(Path.Combine(stubs, "MSBuild.sh"), tools, "windows", "Microsoft.NET", "Framework", "v2.0.50727", "MSBuild.exe");
 			Tool(Path.Combine(stubs, "nunit-console.sh"), tools, "NUnit", "bin", "nunit-console.exe");
 			Tool(Path.Combine(stubs, "xcopy.sh"), tools, "path", "xcopy.exe");
 			Tool(buildTools, tools, "path", "tfsc.exe");
 			Tool(buildTools, tools, "NAnt", "bin", "NAnt.exe");
+			Tool(buildTools, tools, "VisualStudio", "devenv.exe");
+			foreach (string key in new[] { "microsoft", "wow6432node/microsoft" }.SelectMany(n => new[] { "8.0", "9.0" }.Select(v => Path.Combine(tools, "registry", "LocalMachine", "software", n, "visualstudio", v))))
+			{
+				Directory.CreateDirectory(key);
+				File.WriteAllText(Path.Combine(key, "values.xml"), string.Format("<values><value name=\"InstallDir\" type=\"string\">{0}/</value></values>", Path.Combine(tools, "VisualStudio")));
+			}
+			Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(tools, "registry"));
 			Run("ln", string.Format("-s /usr/bin/svn \"{0}\"", Path.Combine(tools, "path", "svn.exe")));
 			Environment.SetEnvironmentVariable("PATH", Path.Combine(tools, "path") + ":" + Environment.GetEnvironmentVariable("PATH"));
 			Environment.SetEnvironmentVariable("windir", Path.Combine(tools, "windows"));
@@ -549,6 +557,66 @@ namespace Tests
 
 			Assert.Equal("Success", result.IntegrationStatus);
 			Assert.True(File.Exists(Path.Combine(ArtifactDir(project, result.Version), "lib", "Lib.dll")), result.BuildOutput);
+		}
+
+		private static CI.DAL.BuildTask VisualStudioTask(BuildTaskTypeEnum type, string solutionName, string projectName, string buildType, string artifactSubDir)
+		{
+			VisualStudioSettings settings = type == BuildTaskTypeEnum.VS2005 ? (VisualStudioSettings)new VS2005Settings() : new VS2008Settings();
+			settings.solutionName = solutionName;
+			settings.projectName = projectName;
+			settings.buildType = buildType;
+			settings.artifactSubDir = artifactSubDir;
+			return Task(type, settings);
+		}
+
+		/// <summary>
+		/// The solution builds its projects for x86 only, and the project has no AnyCPU platform.
+		/// </summary>
+		[Theory]
+		[InlineData(BuildTaskTypeEnum.VS2005)]
+		[InlineData(BuildTaskTypeEnum.VS2008)]
+		public void VisualStudioTaskCopiesTheOutputOfAProjectForX86Only(BuildTaskTypeEnum type)
+		{
+			const string guid = "{5A1D0B8E-3C2F-4E6A-9B7D-1F0E2C3D4B5A}";
+			string url = Repository("x86-" + type, new Dictionary<string, string> {
+				{ "All.sln", "Microsoft Visual Studio Solution File, Format Version 10.00\r\n" +
+					"Project(\"{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}\") = \"Lib\", \"Lib\\Lib.csproj\", \"" + guid + "\"\r\nEndProject\r\n" +
+					"Global\r\n\tGlobalSection(SolutionConfigurationPlatforms) = preSolution\r\n\t\tDebug|x86 = Debug|x86\r\n\tEndGlobalSection\r\n" +
+					"\tGlobalSection(ProjectConfigurationPlatforms) = postSolution\r\n\t\t" + guid + ".Debug|x86.ActiveCfg = Debug|x86\r\n\t\t" + guid + ".Debug|x86.Build.0 = Debug|x86\r\n\tEndGlobalSection\r\nEndGlobal\r\n" },
+				{ "Lib/Lib.csproj", "<Project ToolsVersion=\"3.5\" DefaultTargets=\"Build\" xmlns=\"http://schemas.microsoft.com/developer/msbuild/2003\">" +
+					"<PropertyGroup><Configuration Condition=\" '$(Configuration)' == '' \">Debug</Configuration><Platform Condition=\" '$(Platform)' == '' \">x86</Platform>" +
+					"<ProjectGuid>" + guid + "</ProjectGuid><OutputType>Library</OutputType><AssemblyName>Lib</AssemblyName></PropertyGroup>" +
+					"<PropertyGroup Condition=\" '$(Configuration)|$(Platform)' == 'Debug|x86' \"><OutputPath>bin\\x86\\Debug\\</OutputPath><PlatformTarget>x86</PlatformTarget></PropertyGroup>" +
+					"<ItemGroup><Compile Include=\"Lib.cs\" /></ItemGroup><Import Project=\"$(MSBuildBinPath)\\Microsoft.CSharp.targets\" /></Project>" },
+				{ "Lib/Lib.cs", "public class Lib { }" } });
+			Project project = NewProject("X86" + type);
+
+			IntegrationHistory result = Queue(project, Settings(VersionControlType.Subversion, url, null, VisualStudioTask(type, "All.sln", "Lib", "Debug", "lib")), ForceType.Manual);
+
+			Assert.Equal("Success", result.IntegrationStatus);
+			Assert.True(File.Exists(Path.Combine(ArtifactDir(project, result.Version), "lib", "Lib.dll")), result.BuildOutput);
+		}
+
+		/// <summary>
+		/// A setup project goes through the IDE, which knows it by its name in the solution.
+		/// </summary>
+		[Theory]
+		[InlineData(BuildTaskTypeEnum.VS2005)]
+		[InlineData(BuildTaskTypeEnum.VS2008)]
+		public void VisualStudioTaskBuildsASetupProjectWithADotInItsName(BuildTaskTypeEnum type)
+		{
+			string url = Repository("setup-" + type, new Dictionary<string, string> {
+				{ "Setup.sln", "Microsoft Visual Studio Solution File, Format Version 10.00\r\n" +
+					"Project(\"{54435603-DBB4-11D2-8724-00A0C9A8B90C}\") = \"My.Setup\", \"My.Setup\\My.Setup.vdproj\", \"{7B2E1C9F-4D3A-4F6B-8C8E-2A1F3D4E5C6B}\"\r\nEndProject\r\n" },
+				{ "My.Setup/My.Setup.vdproj", "\"DeployProject\"\r\n{\r\n\"Configurations\"\r\n{\r\n\"Release\"\r\n{\r\n\"OutputFilename\" = \"8:Release\\\\My.Setup.msi\"\r\n}\r\n}\r\n" +
+					"\"File\"\r\n{\r\n\"{1FB2D0AE-D3B9-43D4-B9DD-F88EC61E35DE}:_1\"\r\n{\r\n\"SourcePath\" = \"8:..\\\\readme.txt\"\r\n}\r\n}\r\n}\r\n" },
+				{ "readme.txt", "read me" } });
+			Project project = NewProject("Setup" + type);
+
+			IntegrationHistory result = Queue(project, Settings(VersionControlType.Subversion, url, null, VisualStudioTask(type, "Setup.sln", "My.Setup", "Release", "setup")), ForceType.Manual);
+
+			Assert.Equal("Success", result.IntegrationStatus);
+			Assert.True(File.Exists(Path.Combine(ArtifactDir(project, result.Version), "setup", "My.Setup.msi")), result.BuildOutput);
 		}
 
 		[Fact]

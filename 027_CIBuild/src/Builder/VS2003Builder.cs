@@ -33,6 +33,8 @@ namespace CI.Build.Builder
             Solution s = Solution.Load(path);
             // SingleOrDefault gives null when no project name matches, and throws when several do.
             Solution.Project project = s.projects.Where(prj => prj.name == settings.projectName).SingleOrDefault();
+            if (project == null)
+                throw new ApplicationException(string.Format("Can not find the project {0} in the solution {1}", settings.projectName, path));
             string projectFilePath;
             XDocument nantBuildScript;
             if (project.IsWebBased)

@@ -172,17 +172,20 @@ namespace CI.Build.Builder
 
             if (proc.ExitCode == 0 && !string.IsNullOrEmpty(((VS2005Settings)settings).artifactSubDir))
             {
-                // A bare configuration defaults to the AnyCPU platform, e.g. "Release" becomes
+                // A bare configuration prefers the AnyCPU platform, e.g. "Release" becomes
                 // "Release|AnyCPU", to match the PropertyGroup condition text.
                 string configuration = ((VS2005Settings)settings).buildType.Contains('|') ? ((VS2005Settings)settings).buildType : ((VS2005Settings)settings).buildType + "|" + "AnyCPU";
 
                 XElement proj = XElement.Load(projectFileName);
 
                 var configurations = proj.Elements(XName.Get("PropertyGroup", proj.Name.NamespaceName))
-                    .Where(g => g.Attribute("Condition") != null && g.Attribute("Condition").Value.Contains(configuration))
-                    .Select(g => g.Element(XName.Get("OutputPath", proj.Name.NamespaceName)).Value);
-                // Takes the first PropertyGroup whose condition contains the configuration; the
-                // match is by substring, not an exact comparison.
+                    .Where(g => g.Attribute("Condition") != null && g.Attribute("Condition").Value.Contains(configuration.Split('|')[0] + "|"))
+                    .OrderBy(g => !g.Attribute("Condition").Value.Contains(configuration))
+                    .Select(g => (string)g.Element(XName.Get("OutputPath", proj.Name.NamespaceName))).Where(o => o != null);
+                // Takes the OutputPath of the first PropertyGroup whose condition contains the
+                // configuration, else of the first with the same configuration name on another
+                // platform, which the solution's platform maps to; the match is by substring, not an
+                // exact comparison.
                 outputPath = configurations.FirstOrDefault();
                 outputPath = FileSystem.ResolveRelativePath(System.IO.Path.GetDirectoryName(projectFileName), outputPath);
             }
@@ -202,7 +205,7 @@ namespace CI.Build.Builder
             {
                 ((VS2005Settings)settings).projectName = ((VS2005Settings)settings).projectName.Substring(0, ((VS2005Settings)settings).projectName.LastIndexOf('.'));
             }
-            arguments.Add(string.Format("/Project {0}", ((VS2005Settings)settings).projectName.Replace('.', '_').Replace(';', '_')));
+            arguments.Add(string.Format("/Project {0}", ((VS2005Settings)settings).projectName));
             string tempFile = Path.Combine(workDir, @"devenv_output.txt");
             arguments.Add(string.Format("/Out \"{0}\"", tempFile));
             Process proc = new Process(DevenvExe, String.Join(" ", arguments.ToArray()), workDir);
@@ -243,8 +246,10 @@ namespace CI.Build.Builder
         private string GetProjectPath(string solutionFileName)
         {
             Solution solution = Solution.Load(solutionFileName);
-            // SingleOrDefault throws when two projects share the name; no match yields null.
+            // SingleOrDefault throws when two projects share the name; no match is refused below.
             string project = solution.projects.Where(p => p.name == ((VS2005Settings)settings).projectName).Select(p => p.projectFile).SingleOrDefault();
+            if (project == null)
+                throw new ApplicationException(string.Format("Can not find the project {0} in the solution {1}", ((VS2005Settings)settings).projectName, solutionFileName));
             project = FileSystem.ResolveRelativePath(System.IO.Path.GetDirectoryName(solutionFileName), project);
             return project;
         }

@@ -167,16 +167,18 @@ namespace CI.Build.Builder
 
             if (proc.ExitCode == 0 && !string.IsNullOrEmpty(((VS2008Settings)settings).artifactSubDir))
             {
-                // Without a platform, AnyCPU is assumed, e.g. "Debug" becomes "Debug|AnyCPU".
+                // Without a platform, AnyCPU is preferred, e.g. "Debug" becomes "Debug|AnyCPU".
                 string configuration = ((VS2008Settings)settings).buildType.Contains('|') ? ((VS2008Settings)settings).buildType : ((VS2008Settings)settings).buildType + "|" + "AnyCPU";
 
                 XElement proj = XElement.Load(projectFileName);
 
                 var configurations = proj.Elements(XName.Get("PropertyGroup", proj.Name.NamespaceName))
-                    .Where(g => g.Attribute("Condition") != null && g.Attribute("Condition").Value.Contains(configuration))
-                    .Select(g => g.Element(XName.Get("OutputPath", proj.Name.NamespaceName)).Value);
-                // The first PropertyGroup whose condition contains the configuration text supplies
-                // the output folder.
+                    .Where(g => g.Attribute("Condition") != null && g.Attribute("Condition").Value.Contains(configuration.Split('|')[0] + "|"))
+                    .OrderBy(g => !g.Attribute("Condition").Value.Contains(configuration))
+                    .Select(g => (string)g.Element(XName.Get("OutputPath", proj.Name.NamespaceName))).Where(o => o != null);
+                // The first PropertyGroup with an OutputPath whose condition contains the
+                // configuration text supplies the output folder, else the first with the same
+                // configuration name on another platform, which the solution's platform maps to.
                 outputPath = configurations.FirstOrDefault();
                 outputPath = FileSystem.ResolveRelativePath(System.IO.Path.GetDirectoryName(projectFileName), outputPath);
             }
@@ -196,7 +198,7 @@ namespace CI.Build.Builder
             {
                 ((VS2008Settings)settings).projectName = ((VS2008Settings)settings).projectName.Substring(0, ((VS2008Settings)settings).projectName.LastIndexOf('.'));
             }
-            arguments.Add(string.Format("/Project {0}", ((VS2008Settings)settings).projectName.Replace('.', '_').Replace(';', '_')));
+            arguments.Add(string.Format("/Project {0}", ((VS2008Settings)settings).projectName));
             string tempFile = Path.Combine(workDir, @"devenv_output.txt");
             arguments.Add(string.Format("/Out \"{0}\"", tempFile));
             Process proc = new Process(DevenvExe, String.Join(" ", arguments.ToArray()), workDir);
@@ -236,8 +238,10 @@ namespace CI.Build.Builder
         private string GetProjectPath(string solutionFileName)
         {
             Solution solution = Solution.Load(solutionFileName);
-            // More than one project with this name throws; no match yields null.
+            // More than one project with this name throws, and so does no match.
             string project = solution.projects.Where(p => p.name == ((VS2008Settings)settings).projectName).Select(p => p.projectFile).SingleOrDefault();
+            if (project == null)
+                throw new ApplicationException(string.Format("Can not find the project {0} in the solution {1}", ((VS2008Settings)settings).projectName, solutionFileName));
             project = FileSystem.ResolveRelativePath(System.IO.Path.GetDirectoryName(solutionFileName), project);
             return project;
         }

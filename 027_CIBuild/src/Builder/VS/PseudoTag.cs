@@ -120,7 +120,7 @@ namespace CI.Build.Builder.VS
             // Throws if the root has no children at all, since Children stays null until a child
             // is parsed.
             PseudoTag configurationNode = project.Children.Where((c) => { return c.Name == "Configurations"; }).FirstOrDefault();
-            if (configurationNode == null) return project;
+            if (configurationNode == null || configurationNode.Children == null) return project;
             foreach (PseudoTag t in configurationNode.Children)
             {
                 if (t.Attributes.ContainsKey("OutputFilename"))
