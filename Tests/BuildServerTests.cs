@@ -334,6 +334,21 @@ namespace Tests
 		}
 
 		[Fact]
+		public void MSBuildTaskBuildsAProjectWhoseNameHasASpace()
+		{
+			string url = Repository("spaced", new Dictionary<string, string> {
+				{ "greeter.proj", GreeterProject },
+				{ "Greeter.cs", "public class Greeter { }" },
+				{ "GreeterTests.cs", string.Empty } });
+			Project project = NewProject("Two Words");
+
+			IntegrationHistory result = Queue(project, Settings(VersionControlType.Subversion, url, null, msBuild), ForceType.Manual);
+
+			Assert.Equal("Success", result.IntegrationStatus);
+			Assert.True(File.Exists(Path.Combine(ArtifactDir(project, result.Version), "Greeter.dll")), result.BuildOutput);
+		}
+
+		[Fact]
 		public void BuildWaitsForAndUnpacksTheSubProjectArtifacts()
 		{
 			Project library = NewProject("Library");
@@ -508,6 +523,19 @@ namespace Tests
 
 			Assert.Equal("Success", result.IntegrationStatus);
 			Assert.Contains("into bin", result.BuildOutput);
+		}
+
+		[Fact]
+		public void NAntThatCannotLoadItsBuildFileFailsWithItsMessage()
+		{
+			string url = Repository("nant-malformed", new Dictionary<string, string> { { "default.build", "<project name=\"p\" default=\"b\"><target name=\"b\">" } });
+			Project project = NewProject("NAntMalformed");
+
+			IntegrationHistory result = Queue(project, Settings(VersionControlType.Subversion, url, null,
+				Task(BuildTaskTypeEnum.Custom, new CustomSettings { buildTool = CustomSettings.BuildToolEnum.NAnt, targetFileName = "default.build" })), ForceType.Manual);
+
+			Assert.Equal("Exception", result.IntegrationStatus);
+			Assert.Contains("BUILD FAILED", XElement.Parse(result.BuildOutput).Element("Build").Element("nant").Value);
 		}
 
 		[Fact]

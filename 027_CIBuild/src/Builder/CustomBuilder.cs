@@ -73,9 +73,16 @@ namespace CI.Build.Builder
             int index = WaitHandle.WaitAny(new WaitHandle[] { abortHandle, nant.exitHandle });
             if (index == 0) { nant.Kill(); if (Directory.Exists(artifactDir)) FileSystem.DeleteDirectory(artifactDir); return false; }
 
-            // Throws if NAnt's output is not well-formed XML, for example when it fails before the
-            // logger starts.
-            buildTask.buildOutput.Root.Element("Build").Add(new XElement("nant", XElement.Parse(nant.StandartOutput)));
+            try
+            {
+                buildTask.buildOutput.Root.Element("Build").Add(new XElement("nant", XElement.Parse(nant.StandartOutput)));
+            }
+            catch (System.Xml.XmlException)
+            {
+                // NAnt that fails before its XML logger starts, e.g. on a missing or malformed
+                // build file, writes plain text; it is kept as it is.
+                buildTask.buildOutput.Root.Element("Build").Add(new XElement("nant", new XCData(nant.StandartOutput)));
+            }
 
             if (nant.ExitCode != 0 && Directory.Exists(artifactDir))
                 FileSystem.DeleteDirectory(artifactDir);
@@ -94,7 +101,7 @@ namespace CI.Build.Builder
             // MSBuild output is read from a UTF-8 file log rather than the console; standard
             // output is only the fallback.
             string outputLog = Path.Combine(workDir, "easycisbuildoutput.log");
-            arguments.Add(String.Format("/l:FileLogger,Microsoft.Build.Engine;logfile={0};encoding=utf-8", outputLog));
+            arguments.Add(String.Format("/l:FileLogger,Microsoft.Build.Engine;logfile=\"{0}\";encoding=utf-8", outputLog));
 
             Process msbuild = new Process(msBuildExe, String.Join(" ", arguments.ToArray()), workDir, GetEnvironmentVariables());
             msbuild.Start();
