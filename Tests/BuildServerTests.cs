@@ -315,6 +315,54 @@ namespace Tests
 			Assert.Equal("NotRunning", again.IntegrationStatus);
 		}
 
+		/// <summary>
+		/// The project is a folder of the repository, and the newest revision changed another
+		/// folder: the project's own commit is built once, and listed.
+		/// </summary>
+		[Fact]
+		public void SubversionFolderIsBuiltForItsCommitUnderANewerOneElsewhere()
+		{
+			string url = Repository("folders", new Dictionary<string, string> { { "app/a.txt", "a" }, { "other/o.txt", "o" } });
+			Project project = NewProject("Folder");
+			BuildSettings settings = Settings(VersionControlType.Subversion, url + "/app", null,
+				Task(BuildTaskTypeEnum.StaticData, new StaticDataSettings { workSubDir = "a.txt", artifactSubDir = "doc" }));
+			Assert.Equal("Success", Queue(project, settings, ForceType.Manual).IntegrationStatus);
+			string wc = Path.Combine(fixture.Root, "wc-folders");
+			BuildServerFixture.Run("svn", string.Format("checkout -q {0} \"{1}\"", url, wc));
+			File.WriteAllText(Path.Combine(wc, "app", "a.txt"), "a2");
+			BuildServerFixture.Run("svn", "commit -q -m edit", wc);
+			File.WriteAllText(Path.Combine(wc, "other", "o.txt"), "o2");
+			BuildServerFixture.Run("svn", "commit -q -m edit", wc);
+
+			IntegrationHistory changed = Queue(project, settings, ForceType.None);
+
+			Assert.Equal("Success", changed.IntegrationStatus);
+			Assert.Equal("3", changed.Revision);
+			Assert.Equal("2", (string)XElement.Parse(changed.BuildOutput).Element("VersionControl").Element("Modifications").Element("log").Element("logentry").Attribute("revision"));
+			Assert.Equal("NotRunning", Queue(project, settings, ForceType.None).IntegrationStatus);
+		}
+
+		[Fact]
+		public void SubversionWorkingCopyKeepsItsExternalAndIsUpdated()
+		{
+			string url = Repository("externals", new Dictionary<string, string> { { "app/a.txt", "a" }, { "lib/l.txt", "l" } });
+			string wc = Path.Combine(fixture.Root, "wc-externals");
+			BuildServerFixture.Run("svn", string.Format("checkout -q {0}/app \"{1}\"", url, wc));
+			BuildServerFixture.Run("svn", string.Format("propset -q svn:externals \"ext {0}/lib\" .", url), wc);
+			BuildServerFixture.Run("svn", "commit -q -m edit", wc);
+			Project project = NewProject("Externals");
+			BuildSettings settings = Settings(VersionControlType.Subversion, url + "/app", null,
+				Task(BuildTaskTypeEnum.StaticData, new StaticDataSettings { workSubDir = "ext", artifactSubDir = "lib" }));
+			Assert.Equal("Success", Queue(project, settings, ForceType.Manual).IntegrationStatus);
+			File.WriteAllText(Path.Combine(wc, "a.txt"), "a2");
+			BuildServerFixture.Run("svn", "commit -q -m edit", wc);
+
+			IntegrationHistory changed = Queue(project, settings, ForceType.None);
+
+			Assert.Equal("Success", changed.IntegrationStatus);
+			Assert.Equal("l", File.ReadAllText(Path.Combine(ArtifactDir(project, changed.Version), "lib", "l.txt")));
+		}
+
 		[Fact]
 		public void FailingCompileEndsInAnExceptionWithTheCompilerErrors()
 		{

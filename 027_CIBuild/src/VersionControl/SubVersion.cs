@@ -165,13 +165,13 @@ namespace CI.Build.VersionControl
 				}
 				else
 				{
-					//get current revision
+					//get the newest revision that changed the url
 					//most fast variant ("abbreviated"), but include a check of having local modifications
 					//"-q" means quite. default is svn log -v -r HEAD "url", we need only xml and
 					//file lists are unused now, because of "-q"
 					arguments = new List<string>();
 					arguments.Add(String.Format("log {0}", QuoteArgument(url)));
-					arguments.Add("-r HEAD");
+					arguments.Add("-r HEAD:1 --limit 1");
 					arguments.Add("--xml");
 					arguments.Add("-q");
 					arguments.Add("--no-auth-cache");
@@ -197,7 +197,7 @@ namespace CI.Build.VersionControl
 						// Unparseable log output leaves full unchanged, so only local
 						// modifications can trigger an update.
 						string lastRevision = doc.Element("log").Element("logentry").Attribute("revision").Value;
-						if (wcInfo.Revision != lastRevision)
+						if (int.Parse(lastRevision) > int.Parse(wcInfo.Revision))
 							full = true;
 					}
 					catch
@@ -222,6 +222,11 @@ namespace CI.Build.VersionControl
 							if (line == null)
 								break;
 							
+							// An external's folder ("X") and the blank and header lines before an
+							// external's own status are no local modification.
+							if (line.Length == 0 || line.StartsWith("X") || line.StartsWith("Performing status on external item"))
+								continue;
+
 							changed = true;
 							//delete this file/dir
 							string path = line.Substring(1).Trim();
@@ -318,7 +323,7 @@ namespace CI.Build.VersionControl
 
 			arguments = new List<string>();
 			arguments.Add(String.Format("log {0}", QuoteArgument(wcInfo.URL)));
-			arguments.Add(String.Format("-r {0}", wcInfo.Revision));
+			arguments.Add(String.Format("-r {0}:1 --limit 1", wcInfo.Revision));
 			arguments.Add("--xml");
 			arguments.Add("--verbose");
 			arguments.Add("--no-auth-cache");
