@@ -77,7 +77,9 @@ namespace CI.Build.VersionControl
 			CheckSourceChanges(sourcePath, fsInfoDoc.Root);
 			MergeDirectories(sourcePath, localPath);
 
-			fsInfoDoc.Save(System.IO.Path.Combine(localPath, "CISystemFSInfo.xml"));
+			// An aborted merge keeps the old snapshot, so the next run copies the changes again.
+			if (!abort)
+				fsInfoDoc.Save(System.IO.Path.Combine(localPath, "CISystemFSInfo.xml"));
 
 			var modificationsOrdered = from m in this.modifications.Elements() orderby m.Value select m;
 			buildTask.buildOutput.Root.Element("VersionControl").Element("Modifications").Add(modificationsOrdered);
@@ -274,7 +276,7 @@ namespace CI.Build.VersionControl
             {
                 if (destItem is System.IO.FileInfo)
                 {
-                    System.IO.File.Delete(destItem.FullName);
+                    FileSystem.DeleteFile(destItem.FullName);
                 }
                 else
                 {
