@@ -539,6 +539,57 @@ namespace Tests
 			Assert.DoesNotContain(project.ProjectId, service.GetQueuedProjectList());
 		}
 
+		/// <summary>
+		/// A result kept while the CI service was down is sent after the project was queued again:
+		/// the new request stays listed and can be aborted.
+		/// </summary>
+		[Fact]
+		public void ResultSentLateLeavesTheProjectsNewRequestListed()
+		{
+			Project library = NewProject("LateLibrary");
+			Project project = NewProject("Requeued", library);
+			fixture.CISystem.LatestVersion = "4.0.0.1";
+			BuildSettings settings = Settings(VersionControlType.None, string.Empty, new Dictionary<int, string> { { library.ProjectId, "deps" } });
+			string results = Path.Combine(fixture.Root, "work", "results");
+			int before = Results(project).Length;
+
+			fixture.StopCISystem();
+			try
+			{
+				service.QueueProject(project, settings, null, ForceType.Manual, "tester", true, true);
+				WaitFor(() => Directory.Exists(results) && Directory.GetFiles(results, project.ProjectId + "_*").Length == 1);
+			}
+			finally
+			{
+				fixture.StartCISystem();
+			}
+			service.QueueProject(project, settings, null, ForceType.Manual, "tester", true, true);
+			WaitFor(() => fixture.CISystem.DownloadRequests.Contains(string.Format("{0} 4.0.0.1 get", library.ProjectId)));
+
+			typeof(CI.Build.BuildServer).GetMethod("SetBuildResults", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(CI.Build.BuildServer.Instance, null);
+			WaitFor(() => Directory.GetFiles(results, project.ProjectId + "_*").Length == 0);
+
+			Assert.Equal(before + 1, Results(project).Length);
+			Assert.Contains(project.ProjectId, service.GetQueuedProjectList());
+			service.AbortBuild(project);
+			WaitForResult(project, before + 1);
+			WaitFor(() => !service.GetQueuedProjectList().Contains(project.ProjectId));
+		}
+
+		[Fact]
+		public void StoredResultsAreFoundByTheirWholeVersion()
+		{
+			var db = new CI.Build.BuildResultsDB();
+			string folder = Path.Combine(fixture.Root, "results-found");
+			Directory.CreateDirectory(folder);
+			typeof(CI.Build.BuildResultsDB).GetField("resultsDir", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(db, folder);
+			foreach (string version in new[] { "1.0.1.1", "1.0.1.10" })
+				db.Add(new IntegrationHistory { ProjectId = 7, Version = version, StartTime = 1000, IntegrationStatus = "Success" });
+
+			IntegrationHistory found = Assert.Single(db.Find(7, "1.0.1.1"));
+			Assert.Equal("1.0.1.1", found.Version);
+		}
+
 		[Fact]
 		public void WindowsShareCheckoutCopiesLargeFilesWithXcopy()
 		{

@@ -123,8 +123,9 @@ namespace CI.Build
                 {
                     if (log.IsErrorEnabled) log.ErrorFormat
                         ("can not deserialize integration results file \"{0}\"", fileName);
-                    // A file that cannot be deserialized is deleted so it is not retried; null is
-                    // returned.
+                    // A file that cannot be deserialized is closed and deleted so it is not
+                    // retried; null is returned.
+                    str.Close();
                     FileSystem.DeleteFile(fileName);
                 }
                 return ih;
@@ -136,12 +137,12 @@ namespace CI.Build
             try
             {
                 var files = Directory.GetFiles(ResultsDir);
-                var searchKey = String.Format("{0}_{1}", projectId, version);
+                var searchKey = String.Format("{0}_{1}_", projectId, version);
                 var list = new List<IntegrationHistory>();
                 foreach (string f in files)
                 {
-                    // Matching is by prefix, so project 1 version "1" also matches files of
-                    // version "10" or project 11.
+                    // The key ends with the separator before the start time, so project 1 version
+                    // "1" matches no file of version "10" or of project 11.
                     if (Path.GetFileName(f).StartsWith(searchKey))
                     {
                         var result = Get(f);

@@ -555,10 +555,11 @@ namespace CI.Build
 			{
 				Instance.CISystemServerCall(client => { client.SetBuildResult(result, ServerId); }, false);
 
-				// remove the project from the list
+				// remove the project's finished task that made this result from the list
 				lock (queuesSyncRoot)
 				{
-					var bt = buildTasks.Where(t => t.project.ProjectId == result.ProjectId).FirstOrDefault();
+					var bt = buildTasks.Where(t => t.project.ProjectId == result.ProjectId && t.buildResult.StartTime == result.StartTime &&
+						t.currentStatus != IntegrationStatus.BuildInProgress && t.currentStatus != IntegrationStatus.Aborting).FirstOrDefault();
 					if (bt != null)
 						buildTasks.Remove(bt);
 				}
