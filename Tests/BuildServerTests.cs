@@ -26,6 +26,10 @@ namespace Tests
 	{
 		public readonly List<IntegrationHistory> Results = new List<IntegrationHistory>();
 		public readonly List<string> DownloadRequests = new List<string>();
+		/// <summary>
+		/// The artifacts the build server sent (project id, version, "zip" or "empty").
+		/// </summary>
+		public readonly List<string> Uploads = new List<string>();
 		public string LatestVersion;
 		/// <summary>
 		/// Called for a download request (project id, version), as the CI service relays the zip.
@@ -51,13 +55,22 @@ namespace Tests
 				ThreadPool.QueueUserWorkItem(s => Relay(projectId, version));
 		}
 
+		public void OnDownloadArtifactsCompleted(CI.Build.CISystem.DownloadArtifactsMessage request)
+		{
+			using (var zip = new MemoryStream())
+			{
+				request.stream.CopyTo(zip);
+				lock (Uploads)
+					Uploads.Add(string.Format("{0} {1} {2}", request.projectId, request.version, zip.Length > 0 ? "zip" : "empty"));
+			}
+		}
+
 		public Project[] GetProjectList(bool onlyMain) { throw new NotSupportedException(); }
 		public Project[] GetSubProjectList(int projectId) { throw new NotSupportedException(); }
 		public Project GetProject(int projectId, bool flat) { throw new NotSupportedException(); }
 		public CI.Build.CISystem.CISystemStatus GetStatus() { throw new NotSupportedException(); }
 		public void Integrate(int projectId, ForceType force) { throw new NotSupportedException(); }
 		public void AbortIntegration(int projectId) { throw new NotSupportedException(); }
-		public void OnDownloadArtifactsCompleted(CI.Build.CISystem.DownloadArtifactsMessage request) { throw new NotSupportedException(); }
 		public void ReloadSettings() { throw new NotSupportedException(); }
 		public void DeleteArtifacts(int integrationHistoryId) { throw new NotSupportedException(); }
 		public string ValidateUser() { throw new NotSupportedException(); }
@@ -114,6 +127,7 @@ namespace Tests
 			Setting("NUnitInstallationDir", Path.Combine(tools, "NUnit"));
 			Setting("NAntInstallationDir", Path.Combine(tools, "NAnt"));
 			Setting("CISystemServerUrl", Url);
+			Setting("CISystemServerStreamingUrl", Url);
 
 			CI.Build.BuildServer.Instance.Start();
 		}
@@ -429,6 +443,26 @@ namespace Tests
 			finally
 			{
 				fixture.CISystem.Relay = null;
+			}
+		}
+
+		/// <summary>
+		/// The artifacts of each new version of a sub-project are zipped and sent, also after those
+		/// of an earlier version were.
+		/// </summary>
+		[Fact]
+		public void ArtifactsOfEachNewVersionAreZippedAndSent()
+		{
+			Project library = NewProject("Sent");
+			foreach (string version in new[] { "1.0.1.1", "1.0.2.2" })
+			{
+				Directory.CreateDirectory(ArtifactDir(library, version));
+				File.WriteAllText(Path.Combine(ArtifactDir(library, version), "lib.txt"), version);
+
+				service.DownloadArtifacts(library, version, false);
+
+				string sent = string.Format("{0} {1} zip", library.ProjectId, version);
+				WaitFor(() => { lock (fixture.CISystem.Uploads) return fixture.CISystem.Uploads.Contains(sent); });
 			}
 		}
 

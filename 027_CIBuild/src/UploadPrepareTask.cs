@@ -147,9 +147,9 @@ namespace CI.Build
         {
             lock (syncRoot)
             {
-                // A new worker is started only when none exists or this item is the only one
-                // queued, meaning the previous worker has drained the queue.
-                if (workingThread != null && zipQueue.Count != 1)
+                // A new worker is started only when none is running; a running worker takes this
+                // item before it sees the queue empty and clears workingThread.
+                if (workingThread != null)
                     return;
 
                 ThreadStart ts = new ThreadStart(() =>
@@ -162,8 +162,7 @@ namespace CI.Build
                         {
                             lock (syncRoot)
                             {
-                                if (zipQueue.Count == 0)
-                                    break;
+                                if (zipQueue.Count == 0) { workingThread = null; break; }
 
                                 // The item stays in the queue while it is processed, so duplicate
                                 // checks in Prepare still see it.
@@ -223,6 +222,7 @@ namespace CI.Build
                         }, true);
                     }
                     catch { }
+                    finally { fileStream.Close(); }
                 });
         }
 
