@@ -643,6 +643,19 @@ namespace Tests
 		}
 
 		[Fact]
+		public void WildcardCopiesOnlyTheNamesItMatchesWhole()
+		{
+			string url = Repository("masked", new Dictionary<string, string> { { "bin/a.dll", "a" }, { "bin/a.dll.config", "<configuration />" } });
+			Project project = NewProject("Masked");
+
+			IntegrationHistory result = Queue(project, Settings(VersionControlType.Subversion, url, null,
+				Task(BuildTaskTypeEnum.StaticData, new StaticDataSettings { workSubDir = "bin/*.dll", artifactSubDir = "lib" })), ForceType.Manual);
+
+			Assert.Equal("Success", result.IntegrationStatus);
+			Assert.Equal(new[] { "a.dll" }, Directory.GetFiles(Path.Combine(ArtifactDir(project, result.Version), "lib")).Select(Path.GetFileName));
+		}
+
+		[Fact]
 		public void NAntRunsTheTasksOutsideTheTargetsFirst()
 		{
 			string share = Path.Combine(fixture.Root, "share-nant");

@@ -21,8 +21,8 @@ namespace CI.Build
         internal EventWaitHandle abortHandle; // parent wait handle
         public volatile bool abort = false; // interrupt operation if true
         /// <summary>
-        /// Set by each public static entry point once its work returns, so the watcher thread stops
-        /// waiting and exits.
+        /// Set by each public static entry point once its work returns or throws, so the watcher
+        /// thread stops waiting and exits.
         /// </summary>
         internal EventWaitHandle finishHandle = new EventWaitHandle(false, EventResetMode.AutoReset); // breaks finish thread if operation was completed
 
@@ -79,22 +79,21 @@ namespace CI.Build
         // synchronize access to local filesystem
         private static object syncRoot = new object();
         /// <summary>
-        /// Creates one Mutex per path on first use, then blocks until it is owned; the inner check
-        /// under the lock stops two threads both adding the same key.
+        /// Creates one Mutex per path on first use, then blocks until it is owned; the dictionary
+        /// is read and changed only under its lock, and the wait is outside it.
         /// </summary>
         public static void Lock(string path)
         {            
-            if (!fsLocks.ContainsKey(path))
+            Mutex mutex;
+            lock (fsLocks)
             {
-                lock (fsLocks)
-                {
-                    if (!fsLocks.ContainsKey(path))
-                        fsLocks.Add(path, new Mutex());
-                }
+                if (!fsLocks.ContainsKey(path))
+                    fsLocks.Add(path, new Mutex());
+                mutex = fsLocks[path];
             }
 
             // The Mutex is thread-affine, so UnLock must run on the same thread that called Lock.
-            fsLocks[path].WaitOne();
+            mutex.WaitOne();
         }
 
         /// <summary>
@@ -102,8 +101,11 @@ namespace CI.Build
         /// </summary>
         public static void UnLock(string path)
         {
-            if (fsLocks.ContainsKey(path))
-                fsLocks[path].ReleaseMutex();
+            lock (fsLocks)
+            {
+                if (fsLocks.ContainsKey(path))
+                    fsLocks[path].ReleaseMutex();
+            }
         }
 
         private static Dictionary<string, Mutex> fsLocks = new Dictionary<string, Mutex>();
@@ -244,11 +246,15 @@ namespace CI.Build
             FileSystem fs = new FileSystem(abortHandle);
             fs.abortHandle = abortHandle;
 
-            // If copying throws, finishHandle is never set and the watcher thread keeps waiting on
-            // the caller's handle.
-            fs.CopyInternal(sourcePath, destPath, includeMask, excludeMask);
-
-            fs.finishHandle.Set();
+            // finishHandle is set even when copying throws, so the watcher thread always ends.
+            try
+            {
+                fs.CopyInternal(sourcePath, destPath, includeMask, excludeMask);
+            }
+            finally
+            {
+                fs.finishHandle.Set();
+            }
         }
 
         /// <summary>
@@ -293,10 +299,14 @@ namespace CI.Build
             FileSystem fs = new FileSystem(abortHandle);
             fs.abortHandle = abortHandle;
 
-            string result = fs.FindFileInternal(path, new List<string>() { name });
-            fs.finishHandle.Set();
-
-            return result;
+            try
+            {
+                return fs.FindFileInternal(path, new List<string>() { name });
+            }
+            finally
+            {
+                fs.finishHandle.Set();
+            }
         }
 
         private string FindFileInternal(string path, List<string> mask)
@@ -367,22 +377,25 @@ namespace CI.Build
                     }
                 }
 
-                // Wildcards become a case-insensitive regex without anchors, so *.dll also matches
-                // a.dll.config. The cache is shared by all instances with no lock.
+                // Wildcards become a case-insensitive regex anchored at both ends, so *.dll does not
+                // match a.dll.config. The cache is shared by all instances under its lock.
                 if (filter2 == "*")
                     return true;
 
                 if (filter2.Contains('*') || filter2.Contains('?'))
                 {
                     Regex regEx;
-                    if (regexCache.ContainsKey(filter2))
-                        regEx = regexCache[filter2];
-                    else
+                    lock (regexCache)
                     {
-                        // Only '.', '*' and '?' are translated; other regex characters in a filter
-                        // keep their regex meaning.
-                        regEx = new Regex(filter2.Replace(".", @"\.").Replace("*", ".*").Replace('?', '.'), RegexOptions.IgnoreCase);
-                        regexCache.Add(filter2, regEx);
+                        if (regexCache.ContainsKey(filter2))
+                            regEx = regexCache[filter2];
+                        else
+                        {
+                            // Only '.', '*' and '?' are translated; other regex characters in a
+                            // filter keep their regex meaning.
+                            regEx = new Regex("^" + filter2.Replace(".", @"\.").Replace("*", ".*").Replace('?', '.') + "$", RegexOptions.IgnoreCase);
+                            regexCache.Add(filter2, regEx);
+                        }
                     }
 
                     if (regEx.IsMatch(item.Name))
@@ -478,9 +491,14 @@ namespace CI.Build
                 throw new ArgumentException("Path does not exist.");
 
             FileSystem fs = new FileSystem(abortHandle);
-            fs.ZipDirectoryInternal(path, outputPath);
-
-            fs.finishHandle.Set();
+            try
+            {
+                fs.ZipDirectoryInternal(path, outputPath);
+            }
+            finally
+            {
+                fs.finishHandle.Set();
+            }
         }
 
         /// <summary>
@@ -536,9 +554,14 @@ namespace CI.Build
                 throw new ArgumentException("Zip file does not exist.");
 
             FileSystem fs = new FileSystem(abortHandle);
-            fs.UnzipDirectoryInternal(zipFileName, outputPath);
-
-            fs.finishHandle.Set();
+            try
+            {
+                fs.UnzipDirectoryInternal(zipFileName, outputPath);
+            }
+            finally
+            {
+                fs.finishHandle.Set();
+            }
         }
 
         /// <summary>
