@@ -395,6 +395,32 @@ namespace Tests
 			Assert.False(Directory.Exists(ArtifactDir(project, result.Version)));
 		}
 
+		/// <summary>
+		/// A build server started with one of the build's variables in its environment: the build
+		/// tool gets the build's own value.
+		/// </summary>
+		[Fact]
+		public void BuildToolGetsTheBuildsVersionOverAnInheritedOne()
+		{
+			string url = Repository("version", new Dictionary<string, string> {
+				{ "greeter.proj", "<Project xmlns=\"http://schemas.microsoft.com/developer/msbuild/2003\" DefaultTargets=\"Build\"><Target Name=\"Build\">" +
+					"<MakeDir Directories=\"$(CISystemArtifactDir)\" /><WriteLinesToFile File=\"$(CISystemArtifactDir)/version.txt\" Lines=\"$(CISystemVersion)\" /></Target></Project>" } });
+			Project project = NewProject("Version");
+
+			Environment.SetEnvironmentVariable("CISystemVersion", "0.0.0.0");
+			try
+			{
+				IntegrationHistory result = Queue(project, Settings(VersionControlType.Subversion, url, null, msBuild), ForceType.Manual);
+
+				Assert.Equal("Success", result.IntegrationStatus);
+				Assert.Equal("1.0.1.1", File.ReadAllText(Path.Combine(ArtifactDir(project, "1.0.1.1"), "version.txt")).Trim());
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("CISystemVersion", null);
+			}
+		}
+
 		[Fact]
 		public void MSBuildTaskBuildsAProjectWhoseNameHasASpace()
 		{

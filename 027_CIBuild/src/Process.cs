@@ -48,7 +48,7 @@ namespace CI.Build
             process.StartInfo.StandardOutputEncoding = Encoding.UTF8;
             foreach (string key in environmentVariables.Keys)
             {
-                process.StartInfo.EnvironmentVariables.Add(key, environmentVariables[key]);
+                process.StartInfo.EnvironmentVariables[key] = environmentVariables[key];
             }
             // Needed for Exited to fire, which sets exitHandle; manual reset keeps it signalled
             // for every later waiter.
