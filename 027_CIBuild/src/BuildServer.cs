@@ -398,7 +398,11 @@ namespace CI.Build
 				if (buildQueue.Count > 0)
 				{
 					buildInProgress = true;
-					bt = buildQueue.Peek();
+
+					lock (queuesSyncRoot)
+					{
+						bt = buildQueue.Peek();
+					}
 
 					if (log.IsInfoEnabled) log.InfoFormat("Build of project {0} started", bt.project.Name);
 					buildSucceeded = bt.Build();

@@ -249,7 +249,8 @@ namespace CI.Build
                 builder.workDir = WorkDir;
                 builder.artifactDir = ArtifactDir;
                 builder.buildTask = this;
-                builders.Add(builder);
+                lock (builders)
+                    builders.Add(builder);
             }
 
             // Clears artifacts left from an earlier run with the same version. The cached field is
@@ -301,10 +302,11 @@ namespace CI.Build
             });
             if (versionControl != null)
                 versionControl.Abort();
-            builders.ForEach((b) =>
-            {
-                b.Abort();
-            });
+            lock (builders)
+                builders.ForEach((b) =>
+                {
+                    b.Abort();
+                });
         }
 
         public void FinishResult()
