@@ -2,7 +2,6 @@ extern alias web;
 
 using System;
 using System.Collections.Generic;
-using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -26,17 +25,9 @@ namespace Tests
 	[Collection("Database")]
 	public class WebPagesTests
 	{
-		/// <summary>
-		/// Makes a page. Mono's web runtime, started by the first page, puts the web site's
-		/// configuration system in place of this process's, which outside a web site holds only
-		/// machine.config; the tests' own (the database's connection string) is put back.
-		/// </summary>
 		private static T NewPage<T>() where T : new()
 		{
-			object own = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-			T page = new T();
-			typeof(ConfigurationManager).GetMethod("ChangeConfigurationSystem", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new[] { own });
-			return page;
+			return Checkout.KeepingConfiguration(() => new T());
 		}
 
 		private static T Get<T>(object page, string field)

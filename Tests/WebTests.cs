@@ -1,11 +1,14 @@
 extern alias web;
 
 using System;
+using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
+using System.Web;
 using System.Web.Security;
+using System.Web.UI;
 using System.Xml.Linq;
 using SignIn;
 using Xunit;
@@ -56,6 +59,37 @@ namespace Tests
 		public void StoredStatusShowsItsText(string stored, string text)
 		{
 			Assert.Equal(text, web::Types.IntegrationStatus.Display((object)stored));
+		}
+
+		/// <summary>
+		/// A failed NUnit suite whose ignored test case has no success attribute: the section is shown,
+		/// with the failing case.
+		/// </summary>
+		[Fact]
+		public void NUnitSectionOfAFailedSuiteWithAnIgnoredTest()
+		{
+			XDocument output = XDocument.Parse(@"<root><Build><NUnit>
+				<test-results name='Lib.Tests.dll' total='3' failures='1' not-run='1'><test-suite name='Lib.Tests' success='False' time='0.2'><results>
+					<test-case name='Lib.Tests.Adds' executed='True' success='True' />
+					<test-case name='Lib.Tests.Fails' executed='True' success='False'><failure><message>expected 2</message><stack-trace>at Fails()</stack-trace></failure></test-case>
+					<test-case name='Lib.Tests.Later' executed='False'><reason><message>ignored</message></reason></test-case>
+				</results></test-suite></test-results></NUnit></Build></root>");
+			List<Control> controls = Checkout.KeepingConfiguration(() => {
+				HttpContext.Current = new HttpContext(new HttpRequest("IntegrationDetails.aspx", "http://localhost/IntegrationDetails.aspx", string.Empty), new HttpResponse(TextWriter.Null));
+				try
+				{
+					return new web::Types.NUnitTransformation().Transform(output, true);
+				}
+				finally
+				{
+					HttpContext.Current = null;
+				}
+			});
+
+			string text = string.Concat(controls.Cast<LiteralControl>().Select(c => c.Text));
+			Assert.Contains(web::Resources.Resource.NUnitTestResults, text);
+			Assert.Contains("1. Lib.Tests.Fails", text);
+			Assert.DoesNotContain("Lib.Tests.Later", text);
 		}
 
 		/// <summary>

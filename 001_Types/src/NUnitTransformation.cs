@@ -75,8 +75,9 @@ namespace Types
                     controls.Add(new LiteralControl("<div style=\"width: 500px;\" class=\"separationLine\"></div>"));
                     controls.Add(new LiteralControl("<h3>" + Resources.Resource.failures + "</h3>"));
                     // Compares to bool.ToString(), which is "False" with a capital F, so a
-                    // lowercase "false" would not be matched.
-                    IEnumerable<XElement> failures = testResults.Descendants("test-case").Where(e => e.Attribute("success").Value == false.ToString());
+                    // lowercase "false" would not be matched. A case that did not run has no
+                    // success attribute and is no failure.
+                    IEnumerable<XElement> failures = testResults.Descendants("test-case").Where(e => (string)e.Attribute("success") == false.ToString());
                     // Failures are numbered from 1 in document order.
                     int i = 1;
                     foreach (XElement failure in failures)
