@@ -3,9 +3,12 @@ extern alias web;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.Configuration;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.Serialization;
+using System.Threading;
 using System.Web;
 using System.Web.Security;
 using System.Web.UI;
@@ -90,6 +93,40 @@ namespace Tests
 			Assert.Contains(web::Resources.Resource.NUnitTestResults, text);
 			Assert.Contains("1. Lib.Tests.Fails", text);
 			Assert.DoesNotContain("Lib.Tests.Later", text);
+		}
+
+		/// <summary>
+		/// Requests that ask for the details page's transformations at the same time, right after the
+		/// start, each get the whole configured list.
+		/// </summary>
+		[Fact]
+		public void TransformationsAskedForAtOnceAreEachComplete()
+		{
+			FieldInfo cached = typeof(web::Types.TransformationBase).GetField("transformations", BindingFlags.Static | BindingFlags.NonPublic);
+			int configured = ConfigurationManager.AppSettings["Transformations"].Split(',').Length;
+			try
+			{
+				for (int round = 0; round < 200; round++)
+				{
+					cached.SetValue(null, null);
+					var barrier = new Barrier(4);
+					var counts = new int[4];
+					Thread[] threads = Enumerable.Range(0, 4).Select(i => new Thread(() => {
+						barrier.SignalAndWait();
+						// A fault here would end the test run; it counts as no list.
+						try { counts[i] = web::Types.TransformationBase.GetTransformations().Count; }
+						catch (Exception) { counts[i] = -1; }
+					})).ToArray();
+					Array.ForEach(threads, t => t.Start());
+					Array.ForEach(threads, t => t.Join());
+
+					Assert.All(counts, count => Assert.Equal(configured, count));
+				}
+			}
+			finally
+			{
+				cached.SetValue(null, null);
+			}
 		}
 
 		/// <summary>

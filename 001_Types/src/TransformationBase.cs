@@ -23,7 +23,8 @@ namespace Types
 
         /// <summary>
         /// The list is built once and cached in a static field, so later edits to the setting are
-        /// not seen until the application restarts.
+        /// not seen until the application restarts. It is cached only when complete; concurrent
+        /// first calls may each build one.
         /// </summary>
         public static List<TransformationBase> GetTransformations()
         {
@@ -32,7 +33,7 @@ namespace Types
                 return transformations;
             }
 
-            transformations = new List<TransformationBase>();
+            List<TransformationBase> list = new List<TransformationBase>();
 
             string[] transformationNames = System.Web.Configuration.WebConfigurationManager.AppSettings["Transformations"].Split(',');
 
@@ -44,10 +45,11 @@ namespace Types
                 Type type = typeof(TransformationBase).Assembly.GetType(transformationName.Trim(), false);
                 if (type != null && type.IsSubclassOf(typeof(TransformationBase)))
                 {
-                    transformations.Add((TransformationBase)Activator.CreateInstance(type));
+                    list.Add((TransformationBase)Activator.CreateInstance(type));
                 }
             }
 
+            transformations = list;
             return transformations;
         }
     }
