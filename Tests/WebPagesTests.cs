@@ -6,7 +6,9 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Security.Principal;
+using System.Threading;
 using System.Web;
+using System.Web.SessionState;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Xml.Linq;
@@ -280,6 +282,43 @@ namespace Tests
 			Assert.False(saved.AbortOnSubProjectError);
 			Assert.Equal((int)TimeSpan.FromDays(7).TotalSeconds, saved.DeleteArtifactsOlderThan);
 			Assert.Equal("ci@localhost", saved.Email);
+		}
+
+		/// <summary>
+		/// The language switch of a first visit, as the page's culture step runs it: the cookie the
+		/// visitor keeps afterwards.
+		/// </summary>
+		private static HttpCookie SwitchLanguage(string lang)
+		{
+			var page = NewPage<web::BasePage>();
+			HttpContext context = Request("ProjectList.aspx", "lang=" + lang);
+			SessionStateUtility.AddHttpSessionStateToContext(context, new HttpSessionStateContainer("visit", new SessionStateItemCollection(),
+				new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
+			Checkout.Set(page, "_context", context);
+			Checkout.Set(page, "_request", context.Request);
+			Checkout.Set(page, "_response", context.Response);
+			System.Globalization.CultureInfo culture = Thread.CurrentThread.CurrentCulture, uiCulture = Thread.CurrentThread.CurrentUICulture;
+			try
+			{
+				Call(page, "InitializeCulture");
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = culture;
+				Thread.CurrentThread.CurrentUICulture = uiCulture;
+			}
+			return context.Response.Cookies.AllKeys.Contains("language") ? context.Response.Cookies["language"] : null;
+		}
+
+		/// <summary>
+		/// A culture name is kept for later visits; a value that names no culture is not, since every
+		/// later page would fail on it.
+		/// </summary>
+		[Fact]
+		public void LanguageSwitchKeepsOnlyACultureName()
+		{
+			Assert.Equal("en-US", SwitchLanguage("en-US").Value);
+			Assert.Null(SwitchLanguage("no-such-language"));
 		}
 
 		[Theory]

@@ -25,12 +25,13 @@ public partial class BasePage : System.Web.UI.Page
     }
 
     /// <summary>
-    /// Language order: a "lang" query value wins, then the cookie, then the session, then the
-    /// configured UI culture.
+    /// Language order: a "lang" query value that names a culture wins, then the cookie, then the
+    /// session, then the configured UI culture.
     /// </summary>
     protected override void InitializeCulture()
     {
-        if (!string.IsNullOrEmpty(this.Page.Request.QueryString["lang"]))
+        if (!string.IsNullOrEmpty(this.Page.Request.QueryString["lang"]) &&
+            Array.Exists(CultureInfo.GetCultures(CultureTypes.AllCultures), c => string.Equals(c.Name, this.Page.Request.QueryString["lang"], StringComparison.OrdinalIgnoreCase)))
         {
             string lang = this.Page.Request.QueryString["lang"];
             // Stored in both session and a one-year cookie so the choice survives the redirect and
@@ -70,7 +71,7 @@ public partial class BasePage : System.Web.UI.Page
         Session["language"] = language;
         this.Page.UICulture = language;
         this.Page.Culture = language;
-        // An unknown culture name from the cookie or query throws here.
+        // An unknown culture name in a cookie that this page did not write throws here.
         System.Threading.Thread.CurrentThread.CurrentCulture = CultureInfo.GetCultureInfo(language);
         System.Threading.Thread.CurrentThread.CurrentUICulture = CultureInfo.GetCultureInfo(language);
         base.InitializeCulture();
