@@ -164,7 +164,7 @@ namespace Tests
 					<buildSettings><versionPrototype>1234</versionPrototype><integrationType>Manually</integrationType><integrationRate>0</integrationRate>
 						<versionControl><type>Subversion</type><url>file:///lib</url><userName /><password /></versionControl>
 						<buildTasks><task><type>NUnit</type><settings /></task></buildTasks></buildSettings>
-					<subProjects>{1}</subProjects><branches /></project>
+					<subProjects>{1}</subProjects><branches>{2}</branches></project>
 				<project id='2'><name>{0}-app</name><bussinessName>Application</bussinessName><isMain>true</isMain><currentVersion>2.0.0.0</currentVersion>
 					<buildSettings><versionPrototype>1234</versionPrototype><integrationType>Manually</integrationType><integrationRate>0</integrationRate>
 						<versionControl><type>Subversion</type><url>file:///app</url><userName /><password /></versionControl>
@@ -175,7 +175,7 @@ namespace Tests
 							<buildSettings><versionPrototype>1234</versionPrototype><integrationType>Manually</integrationType><integrationRate>0</integrationRate>
 								<versionControl><type>Subversion</type><url>file:///app-1</url><userName /><password /></versionControl>
 								<buildTasks /></buildSettings>
-							<subProjects /><branches /></project>
+							<subProjects>{3}</subProjects><branches /></project>
 					</branches></project>
 			</projectList>";
 
@@ -194,7 +194,7 @@ namespace Tests
 		{
 			string name = "imp" + Guid.NewGuid().ToString("N").Substring(0, 6);
 
-			Import(string.Format(ImportFile, name, string.Empty));
+			Import(string.Format(ImportFile, name, string.Empty, string.Empty, string.Empty));
 
 			List<Project> tree = Project.GetTree();
 			Project app = tree.Single(p => p.Name == name + "-app");
@@ -205,12 +205,33 @@ namespace Tests
 			Assert.Equal(BuildTaskTypeEnum.NUnit, BuildSettings.GetLast(app.SubProjectList[0].ProjectId, null).BuildTasks.Single().TaskType);
 		}
 
+		/// <summary>
+		/// A branch's definition stands under its project's branches element; a sub-project reference
+		/// to it (the branch app-1 uses the branch lib-1) finds it there.
+		/// </summary>
+		[Fact]
+		public void ImportedBranchKeepsABranchAsItsSubProject()
+		{
+			string name = "imb" + Guid.NewGuid().ToString("N").Substring(0, 6);
+			string libBranch = string.Format(@"<project id='4'><name>{0}-lib-1</name><bussinessName>Library 1</bussinessName><isMain>false</isMain><currentVersion>1.0.0.0</currentVersion>
+					<buildSettings><versionPrototype>1234</versionPrototype><integrationType>Manually</integrationType><integrationRate>0</integrationRate>
+						<versionControl><type>Subversion</type><url>file:///lib-1</url><userName /><password /></versionControl>
+						<buildTasks /></buildSettings>
+					<subProjects /><branches /></project>", name);
+
+			Import(string.Format(ImportFile, name, string.Empty, libBranch, "<project id='4'><directory>lib</directory></project>"));
+
+			Project appBranch = Project.GetTree().Single(p => p.Name == name + "-app").BranchList.Single();
+			Assert.Equal(new[] { name + "-lib-1" }, appBranch.SubProjectList.Select(p => p.Name));
+			Assert.Equal("lib", BuildSettings.GetLast(appBranch.ProjectId, null).SubProjectsDirectories[appBranch.SubProjectList[0].ProjectId]);
+		}
+
 		[Fact]
 		public void ImportStopsAtASubProjectThatLeadsBackToItself()
 		{
 			string name = "cyc" + Guid.NewGuid().ToString("N").Substring(0, 6);
 
-			var e = Assert.Throws<ApplicationException>(() => Import(string.Format(ImportFile, name, "<project id='2'><directory>app</directory></project>")));
+			var e = Assert.Throws<ApplicationException>(() => Import(string.Format(ImportFile, name, "<project id='2'><directory>app</directory></project>", string.Empty, string.Empty)));
 
 			Assert.Contains("Circular dependency", e.Message);
 			Assert.DoesNotContain(Project.GetSimpleList(), p => p.Name.StartsWith(name));

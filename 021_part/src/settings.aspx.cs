@@ -427,10 +427,12 @@ public partial class Settings : BasePage, System.Web.SessionState.IRequiresSessi
         importingProjects.Add(projectId, null);
 
         // A branch element that is reached directly, for example through a sub-project reference,
-        // has not been given its parent. Its enclosing project is imported first so that the
-        // branch link can be written.
-        if (parent == null && projectElement.Parent != null && projectElement.Parent.Name == "project") {
-            parent = ImportProject(projectElement.Parent, null, buildServerId);
+        // has not been given its parent. Its enclosing project is imported instead, which imports
+        // the branch with its branch link.
+        if (parent == null && projectElement.Parent != null && projectElement.Parent.Name == "branches") {
+            importingProjects.Remove(projectId);
+            ImportProject(projectElement.Parent.Parent, null, buildServerId);
+            return importingProjects[projectId];
         }
 
         var buildSettings = new BuildSettings();
@@ -440,9 +442,9 @@ public partial class Settings : BasePage, System.Web.SessionState.IRequiresSessi
             var candidates = projectElement.Document.Root.Descendants("project");
             // References under subProjects carry only an id and a directory. The full definition
             // is the element with the same id whose parent is projectList (a top-level project) or
-            // project (a branch). That filter excludes other reference elements. A reference with
+            // branches (a branch). That filter excludes other reference elements. A reference with
             // no matching definition is skipped.
-            var subProjectElement = candidates.Where(p => p.Attribute("id").Value == subProject.Attribute("id").Value && (p.Parent.Name == "project" || p.Parent.Name == "projectList")).FirstOrDefault();
+            var subProjectElement = candidates.Where(p => p.Attribute("id").Value == subProject.Attribute("id").Value && (p.Parent.Name == "branches" || p.Parent.Name == "projectList")).FirstOrDefault();
             if (subProjectElement != null) {
                 // Sub-projects are imported and saved, each in its own transaction, before this
                 // project. SetSubProjects below therefore needs their ids to exist already.
