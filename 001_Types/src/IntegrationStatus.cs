@@ -47,8 +47,8 @@ namespace Types
             try
             {
                 // The status string is used directly as the resource key, so "Success" maps to the
-                // resource named Success, not to Successful.
-                return Resources.Resource.ResourceManager.GetString(integrationStatus);
+                // resource named Success, not to Successful. A name with no resource shows as None.
+                return Resources.Resource.ResourceManager.GetString(integrationStatus) ?? Resources.Resource.None;
             }
             catch
             {

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using System.Web.UI;
 #endregion
@@ -53,9 +54,9 @@ namespace Types
             IEnumerable<XElement> messages = buildResults.Descendants("message");
 
             List<string> warnings = messages.Where(m => m.Attribute("level") != null && m.Attribute("level").Value == "Warning").Select(m => m.Value).ToList();
-            // Info messages that contain the lowercase word "error" are counted as errors too, so
-            // a line like "0 error(s)" adds to the error count.
-            List<string> errors = messages.Where(m => m.Attribute("level") != null && (m.Attribute("level").Value == "Error" || (m.Attribute("level").Value == "Info" && m.Value.Contains("error")))).Select(m => m.Value).ToList();
+            // Info messages that contain the lowercase word "error" are counted as errors too,
+            // except a count of none such as "0 error(s)".
+            List<string> errors = messages.Where(m => m.Attribute("level") != null && (m.Attribute("level").Value == "Error" || (m.Attribute("level").Value == "Info" && m.Value.Contains("error") && !Regex.IsMatch(m.Value, @"\b0 error")))).Select(m => m.Value).ToList();
 
             // parse error message
             string errorMessage = null;
