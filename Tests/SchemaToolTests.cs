@@ -38,5 +38,29 @@ namespace Tests
 			using (var db = new CIContext())
 				Assert.DoesNotContain(db.ExecuteQuery<string>("SELECT SCHEMA_NAME FROM INFORMATION_SCHEMA.SCHEMATA"), name => name.StartsWith("CISystem_"));
 		}
+
+		/// <summary>
+		/// An update that fails (a note of a project that is gone keeps its foreign key from being
+		/// made again) ends with an error code; once the note is deleted the next update makes it.
+		/// </summary>
+		[Fact]
+		public void FailedUpdateEndsWithAnErrorCode()
+		{
+			Execute("ALTER TABLE [dbo].[Note] DROP CONSTRAINT [Project_Note]");
+			Execute("INSERT INTO [dbo].[Note] ([ProjectId], [UserId], [UserName], [Time], [IsDeleted]) VALUES (99999, 1, N'admin', 0, 0)");
+			try
+			{
+				Assert.StartsWith("Error updating database", DatabaseFixture.RunSchemaTool());
+				Assert.Equal(1, System.Environment.ExitCode);
+			}
+			finally
+			{
+				System.Environment.ExitCode = 0;
+				Execute("DELETE FROM [dbo].[Note] WHERE [ProjectId] = 99999");
+			}
+
+			Assert.Equal("Database updated", DatabaseFixture.RunSchemaTool());
+			Assert.Contains(Schema().Constraints, c => c.FullName == "Project_Note" && c.IsForeignKey);
+		}
 	}
 }

@@ -41,20 +41,20 @@ namespace GALVENO.CISystem
                 tempdb.CreateDatabase();
             }
 
-            // Get the schema's of the original and the temp DB
-
-            var refDatabase = new SqlDatabaseSchema("System.Data.SqlClient", connRefDatbaseBuilder);
-            // Both schemas are read fully before any change, so the comparison below is against
-            // the live state as it was at this point.
-            refDatabase.Load();
-
-            var newDatabase = new SqlDatabaseSchema("System.Data.SqlClient", connNewDatabaseBuilder);
-            newDatabase.Load();
-            
             try
             {
-                // Opened before the TransactionScope, so whether this connection enlists in the
-                // scope depends on enlistment behaviour rather than on the scope itself.
+                // Get the schema's of the original and the temp DB
+
+                var refDatabase = new SqlDatabaseSchema("System.Data.SqlClient", connRefDatbaseBuilder);
+                // Both schemas are read fully before any change, so the comparison below is against
+                // the live state as it was at this point.
+                refDatabase.Load();
+
+                var newDatabase = new SqlDatabaseSchema("System.Data.SqlClient", connNewDatabaseBuilder);
+                newDatabase.Load();
+
+                // Opened before the TransactionScope, so the connection is enlisted in the scope
+                // explicitly.
                 using (var db = new CIContext())
                 {
                     if (db.Connection.State == ConnectionState.Closed)
@@ -64,6 +64,7 @@ namespace GALVENO.CISystem
 
                     using (var tran = new System.Transactions.TransactionScope())
                     {
+                        db.Connection.EnlistTransaction(System.Transactions.Transaction.Current);
                         // Find missing tables
                         foreach (var refTable in newDatabase.Tables)
                         {

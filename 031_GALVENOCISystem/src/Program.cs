@@ -20,8 +20,9 @@ namespace GALVENO.CISystem
                     catch (Exception ex)
                     {
                         Console.WriteLine("Error updating database, " + ex.ToString());
-                        // Returning here skips the success message; the process still exits
-                        // normally, so callers cannot tell failure from the exit code.
+                        // Returning here skips the success message; the exit code tells callers
+                        // of the failure.
+                        Environment.ExitCode = 1;
                         return; 
                     }
                     Console.WriteLine("Database updated");
@@ -37,6 +38,7 @@ namespace GALVENO.CISystem
                     catch (Exception ex)
                     {
                         Console.WriteLine("Error creating database, " + ex.ToString());
+                        Environment.ExitCode = 1;
                         return; 
                     }
                     Console.WriteLine("Database created");
