@@ -62,5 +62,26 @@ namespace Tests
 			Assert.Equal("Database updated", DatabaseFixture.RunSchemaTool());
 			Assert.Contains(Schema().Constraints, c => c.FullName == "Project_Note" && c.IsForeignKey);
 		}
+
+		/// <summary>
+		/// A link table's column that is in its primary key and is a foreign key reads as both.
+		/// </summary>
+		[Fact]
+		public void ColumnOfALinkTableIsPrimaryAndForeignKey()
+		{
+			Execute("CREATE TABLE [dbo].[ProjectLink] ([ProjectId] [int] NOT NULL, [LinkedId] [int] NOT NULL, " +
+				"CONSTRAINT [PK_ProjectLink] PRIMARY KEY ([ProjectId], [LinkedId]), " +
+				"CONSTRAINT [FK_ProjectLink_Project] FOREIGN KEY ([ProjectId]) REFERENCES [dbo].[Project] ([ProjectId]))");
+			try
+			{
+				SqlColumn column = Schema().Tables.Single(t => t.TableName == "ProjectLink").Columns.Single(c => c.ColumnName == "ProjectId");
+				Assert.True(column.IsPrimaryKey);
+				Assert.True(column.IsForeignKey);
+			}
+			finally
+			{
+				Execute("DROP TABLE [dbo].[ProjectLink]");
+			}
+		}
 	}
 }

@@ -25,9 +25,7 @@ namespace DatabaseSchema.Sql
 		{
 			get
 			{
-				// Parsing is case-insensitive, so "nvarchar" maps to SqlDbType.NVarChar; an
-				// unknown name throws.
-				var sqlDbType = (SqlDbType)Enum.Parse(typeof(SqlDbType), (string)Properties["DATA_TYPE"], true);
+				var sqlDbType = SqlDbType;
 				return Utils.GetDbType(sqlDbType);
 			}
 		}
@@ -36,7 +34,10 @@ namespace DatabaseSchema.Sql
 		{
 			get
 			{
-				var sqlDbType = (SqlDbType)Enum.Parse(typeof(SqlDbType), (string)Properties["DATA_TYPE"], true);
+				// Parsing is case-insensitive, so "nvarchar" maps to SqlDbType.NVarChar; numeric,
+				// decimal's other name, has no member of its own; an unknown name throws.
+				var dataType = (string)Properties["DATA_TYPE"];
+				var sqlDbType = (SqlDbType)Enum.Parse(typeof(SqlDbType), String.Equals(dataType, "numeric", StringComparison.OrdinalIgnoreCase) ? "Decimal" : dataType, true);
 				return sqlDbType;
 			}
 		}
@@ -46,6 +47,12 @@ namespace DatabaseSchema.Sql
 			get
 			{
 				var fullSqlType = SqlDbType.ToString().ToLowerInvariant();
+
+				// ntext, text, image and xml take no length, though one is reported for them.
+				if (SqlDbType == SqlDbType.NText || SqlDbType == SqlDbType.Text || SqlDbType == SqlDbType.Image || SqlDbType == SqlDbType.Xml)
+				{
+					return fullSqlType;
+				}
 
 				// A length of -1 marks a max-sized column, e.g. "nvarchar(max)"; otherwise
 				// "nvarchar(50)".

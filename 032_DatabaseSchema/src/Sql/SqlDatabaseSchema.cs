@@ -94,20 +94,18 @@ namespace DatabaseSchema.Sql
 		}
 
         /// <summary>
-        /// Only the first constraint on a column counts, so a column that is both primary and
-        /// foreign key gets just one of the flags.
+        /// Every constraint on a column counts, so a column that is both primary and foreign key
+        /// gets both flags.
         /// </summary>
         protected override void PostLoad(SqlColumn column)
         {
-			var constraint = Constraints.Where(c =>
+			foreach (var constraint in Constraints.Where(c =>
 				c.TableName == column.TableName &&
 				c.ColumnName == column.ColumnName
-			).FirstOrDefault();
-
-            if (constraint != null)
+			))
             {
-                column.IsPrimaryKey = constraint.IsPrimaryKey;
-                column.IsForeignKey = constraint.IsForeignKey;
+                column.IsPrimaryKey |= constraint.IsPrimaryKey;
+                column.IsForeignKey |= constraint.IsForeignKey;
             }
         }
 
