@@ -35,13 +35,11 @@ namespace DatabaseSchema
 		    _sqlDataTypes.Add(SqlDbType.NText, DbType.String);
 		    _sqlDataTypes.Add(SqlDbType.NVarChar, DbType.String);
 		    _sqlDataTypes.Add(SqlDbType.Real, DbType.Single);
-		    // SmallDateTime maps to Int64 and Timestamp to Time here; callers get these values as
-		    // listed.
-		    _sqlDataTypes.Add(SqlDbType.SmallDateTime, DbType.Int64);
+		    _sqlDataTypes.Add(SqlDbType.SmallDateTime, DbType.DateTime);
 		    _sqlDataTypes.Add(SqlDbType.SmallInt, DbType.Int16);
 		    _sqlDataTypes.Add(SqlDbType.SmallMoney, DbType.Currency);
 		    _sqlDataTypes.Add(SqlDbType.Text, DbType.String);
-		    _sqlDataTypes.Add(SqlDbType.Timestamp, DbType.Time);
+		    _sqlDataTypes.Add(SqlDbType.Timestamp, DbType.Binary);
 		    _sqlDataTypes.Add(SqlDbType.TinyInt, DbType.Byte);
 		    _sqlDataTypes.Add(SqlDbType.Udt, DbType.Object);
 		    _sqlDataTypes.Add(SqlDbType.UniqueIdentifier, DbType.Guid);
@@ -62,16 +60,15 @@ namespace DatabaseSchema
             _odbcDataTypes.Add(OdbcType.Double, DbType.Double);
             _odbcDataTypes.Add(OdbcType.Image, DbType.Binary);
             _odbcDataTypes.Add(OdbcType.Int, DbType.Int32);
-            // Numeric maps to Currency rather than Decimal in this table.
-            _odbcDataTypes.Add(OdbcType.Numeric, DbType.Currency);
+            _odbcDataTypes.Add(OdbcType.Numeric, DbType.Decimal);
             _odbcDataTypes.Add(OdbcType.NChar, DbType.StringFixedLength);
             _odbcDataTypes.Add(OdbcType.NText, DbType.String);
             _odbcDataTypes.Add(OdbcType.NVarChar, DbType.String);
             _odbcDataTypes.Add(OdbcType.Real, DbType.Single);
-            _odbcDataTypes.Add(OdbcType.SmallDateTime, DbType.Int64);
+            _odbcDataTypes.Add(OdbcType.SmallDateTime, DbType.DateTime);
             _odbcDataTypes.Add(OdbcType.SmallInt, DbType.Int16);
             _odbcDataTypes.Add(OdbcType.Text, DbType.String);
-            _odbcDataTypes.Add(OdbcType.Timestamp, DbType.Time);
+            _odbcDataTypes.Add(OdbcType.Timestamp, DbType.Binary);
             _odbcDataTypes.Add(OdbcType.TinyInt, DbType.Byte);
             _odbcDataTypes.Add(OdbcType.UniqueIdentifier, DbType.Guid);
             _odbcDataTypes.Add(OdbcType.VarBinary, DbType.Binary);
