@@ -177,7 +177,7 @@ namespace Tests
 			IntegrationHistory old = NewResult(global, "1.0.0.1", Now - 2 * day), used = NewResult(global, "1.0.0.2", Now - 2 * day);
 			IntegrationHistory young = NewResult(global, "1.0.0.3", Now - 100), failed = NewResult(global, "1.0.0.4", Now - 2 * day, "Error");
 			IntegrationHistory kept = NewResult(never, "1.0.0.1", Now - 2 * day), ownYoung = NewResult(own, "1.0.0.1", Now - 2 * day), ownOld = NewResult(own, "1.0.0.2", Now - 8 * day);
-			var user = new IntegrationHistory { ProjectId = own.ProjectId, StartTime = Now, IntegrationStatus = "Error", Version = "1.0.0.3", Tag = "",
+			var user = new IntegrationHistory { ProjectId = own.ProjectId, StartTime = Now - 8 * day, IntegrationStatus = "Success", Version = "1.0.0.3", Tag = "",
 				IntegrationDependencies = new[] { new IntegrationDependency { ProjectId = global.ProjectId, Version = "1.0.0.2", DependentHistoryId = used.HistoryId } } };
 			IntegrationHistory.Add(user);
 
@@ -185,6 +185,7 @@ namespace Tests
 
 			Assert.Contains(old.HistoryId, ids);
 			Assert.Contains(ownOld.HistoryId, ids);
+			Assert.Contains(user.HistoryId, ids);
 			Assert.Empty(new[] { used, young, failed, kept, ownYoung }.Where(r => ids.Contains(r.HistoryId)));
 
 			Settings.Save(new Settings { DeleteArtifactsOlderThan = 0, Email = "" });

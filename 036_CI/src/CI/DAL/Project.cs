@@ -445,9 +445,9 @@ namespace CI.DAL {
 				// first recordset nothing needs clearing, so nothing is written.
 				if (subProjects.Length == 0 && newSubprojectListId != 1) {
 					// make insert not empty:
-					project.SubProjectList.Add(new Project());
+					subProjects = new[] { new Project() };
 				}
-				foreach (var p in project.SubProjectList) {
+				foreach (var p in subProjects) {
 					CI.DAL.Entities.SubProjectHistory sp = new CI.DAL.Entities.SubProjectHistory();
 					sp.ProjectId = project.ProjectId;
 					sp.SubProjectId = p.ProjectId;
@@ -495,10 +495,14 @@ namespace CI.DAL {
 
 		/// <summary>
 		/// Soft-deletes the project and then all of its branches, recursively. Rows are only
-		/// flagged, never removed, and already deleted projects are not saved again.
+		/// flagged, never removed, and already deleted projects, which GetProject does not find,
+		/// are left as they are.
 		/// </summary>
 		private static void RemoveInternal(int projectId, IDbConnection conn) {
 			var p = GetProject(projectId, conn);
+			if (p == null) {
+				return;
+			}
 			if (!p.IsDeleted) {
 				p.IsDeleted = true;
 				SaveChanges(p, conn);
