@@ -252,6 +252,112 @@ namespace Tests
 			}
 		}
 
+		/// <summary>
+		/// A control as its markup gives it: a new control in each of its fields, the site's own
+		/// without their constructors and filled the same way.
+		/// </summary>
+		private static T Filled<T>(T control) where T : System.Web.UI.Control
+		{
+			foreach (FieldInfo field in control.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).Where(f => typeof(System.Web.UI.Control).IsAssignableFrom(f.FieldType)))
+				field.SetValue(control, typeof(System.Web.UI.TemplateControl).IsAssignableFrom(field.FieldType)
+					? Filled((System.Web.UI.Control)FormatterServices.GetUninitializedObject(field.FieldType)) : Activator.CreateInstance(field.FieldType));
+			return control;
+		}
+
+		/// <summary>
+		/// A settings control as its markup and first load leave it.
+		/// </summary>
+		private static T Initialized<T>(T control) where T : System.Web.UI.Control
+		{
+			((System.Web.UI.StateBag)typeof(System.Web.UI.Control).GetProperty("ViewState", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Filled(control)))["initialized"] = "true";
+			return control;
+		}
+
+		/// <summary>
+		/// A control without its constructor, as NewPage makes the page.
+		/// </summary>
+		private static T New<T>()
+		{
+			return (T)FormatterServices.GetUninitializedObject(typeof(T));
+		}
+
+		/// <summary>
+		/// What a password box writes into the page: its value attribute (its text it does not show).
+		/// </summary>
+		private static string Shown(TextBox box)
+		{
+			return box.Attributes["value"] + box.Text;
+		}
+
+		/// <summary>
+		/// The edit page shows the project's name in its delete question as text.
+		/// </summary>
+		[Fact]
+		public void EditPageShowsTheProjectsNameAsText()
+		{
+			Project project = NewProject("we-<b>edit</b>");
+			ProjectEdit page = Filled(NewPage());
+			foreach (string view in new[] { "NewActionsView", "EditActionsView" })
+				((MultiView)typeof(ProjectEdit).GetField("MultiView1", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(page)).Views.Add((View)typeof(ProjectEdit).GetField(view, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(page));
+			foreach (string view in new[] { "CanNotAddView", "NewView", "BranchView", "EditView" })
+				((MultiView)typeof(ProjectEdit).GetField("MultiView2", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(page)).Views.Add((View)typeof(ProjectEdit).GetField(view, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(page));
+			var question = new Literal { Text = "Delete the project {0}?" };
+			Checkout.Set(page, "DeleteProjectWarningLiteral", question);
+			Checkout.Set(page, "projectId", project.ProjectId);
+			Checkout.Set(page, "_page", page);
+			var context = Checkout.KeepingConfiguration(() => new System.Web.HttpContext(new System.Web.HttpRequest("ProjectEdit.aspx", "http://localhost/ProjectEdit.aspx", string.Empty), new System.Web.HttpResponse(TextWriter.Null)) {
+				User = new System.Security.Principal.GenericPrincipal(new System.Security.Principal.GenericIdentity("admin"), new[] { "Developers" }) });
+			Checkout.Set(page, "_context", context);
+			Checkout.Set(page, "_request", context.Request);
+
+			Call(page, "Page_Load", null, EventArgs.Empty);
+
+			Assert.Equal("Delete the project we-&lt;b&gt;edit&lt;/b&gt;?", question.Text);
+		}
+
+		/// <summary>
+		/// A copy task's stored password stays out of the page: the password box is empty, the view
+		/// state that keeps it is encrypted, and an empty box keeps it while a typed one replaces it.
+		/// </summary>
+		[Fact]
+		public void CopyTaskPasswordStaysOutOfThePage()
+		{
+			var control = Initialized(New<web::StaticDataSettings>());
+			var password = (TextBox)typeof(web::StaticDataSettings).GetField("TextBox4", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(control);
+
+			control.Settings = new StaticDataSettings { workSubDir = "src", artifactSubDir = "out", userName = "builder", password = "copy-pass" };
+
+			Assert.DoesNotContain("copy-pass", Shown(password));
+			Assert.Equal("copy-pass", control.Settings.password);
+			password.Text = "typed";
+			Assert.Equal("typed", control.Settings.password);
+			var pages = System.Xml.Linq.XDocument.Load(Path.Combine(Checkout.WebFolder, "web.config")).Root.Element("system.web").Element("pages");
+			Assert.Equal("Always", (string)pages.Attribute("viewStateEncryptionMode"));
+		}
+
+		/// <summary>
+		/// The version control's stored password stays out of the page, for each kind of server.
+		/// </summary>
+		[Theory]
+		[InlineData(VersionControlType.TFS_New, "TextBox3")]
+		[InlineData(VersionControlType.SourceSafe, "TextBox7")]
+		public void VersionControlPasswordStaysOutOfThePage(VersionControlType type, string box)
+		{
+			var control = Initialized(New<web::Controls_VersionControlSettings>());
+			var views = (MultiView)typeof(web::Controls_VersionControlSettings).GetField("MultiView1", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(control);
+			foreach (string view in new[] { "UrlView", "ServerItemView", "EmptyView" })
+				views.Views.Add((View)typeof(web::Controls_VersionControlSettings).GetField(view, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(control));
+			var list = (DropDownList)typeof(web::Controls_VersionControlSettings).GetField("DropDownList1", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(control);
+			for (int i = 0; i < 4; i++)
+				list.Items.Add(i.ToString());
+			var password = (TextBox)typeof(web::Controls_VersionControlSettings).GetField(box, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(control);
+
+			control.Settings = new BuildSettings { VersionControlType = type, VersionControlUrl = "$/src", VersionControlUserName = "u", VersionControlPassword = "vc-pass" };
+
+			Assert.DoesNotContain("vc-pass", Shown(password));
+			Assert.Equal("vc-pass", control.Settings.VersionControlPassword);
+		}
+
 		[Fact]
 		public void EveryTaskSettingsTextIsInTheSite()
 		{

@@ -41,13 +41,13 @@
     <h3>Branches</h3>
     <asp:Repeater ID="BranchesRepeater" runat="server">
         <HeaderTemplate><ul class="simpleList"></HeaderTemplate>
-        <ItemTemplate><li><asp:HyperLink runat="server" NavigateUrl='<%# "~/ProjectDetails.aspx?projectid=" + Eval("ProjectId") %>' Text='<%# Eval("Name") %>' /></li></ItemTemplate>
+        <ItemTemplate><li><asp:HyperLink runat="server" NavigateUrl='<%# "~/ProjectDetails.aspx?projectid=" + Eval("ProjectId") %>' Text='<%# HttpUtility.HtmlEncode(Eval("Name")) %>' /></li></ItemTemplate>
         <FooterTemplate></ul></FooterTemplate>
     </asp:Repeater>
     <h3>Sub-projects</h3>
     <asp:Repeater ID="SubprojectsRepeater" runat="server">
         <HeaderTemplate><ul class="simpleList"></HeaderTemplate>
-        <ItemTemplate><li><asp:HyperLink runat="server" NavigateUrl='<%# "~/ProjectDetails.aspx?projectid=" + Eval("ProjectId") %>' Text='<%# Eval("Name") %>' /></li></ItemTemplate>
+        <ItemTemplate><li><asp:HyperLink runat="server" NavigateUrl='<%# "~/ProjectDetails.aspx?projectid=" + Eval("ProjectId") %>' Text='<%# HttpUtility.HtmlEncode(Eval("Name")) %>' /></li></ItemTemplate>
         <FooterTemplate></ul></FooterTemplate>
     </asp:Repeater>
     <h3>Last integrations</h3>

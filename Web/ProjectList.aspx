@@ -36,7 +36,7 @@
                 <asp:View ID="DevelopersView" runat="server">
                     <asp:GridView ID="developersGridView" runat="server" AutoGenerateColumns="false" OnRowDataBound="projectListGridView_rowDataBound" CssClass="grid">
                         <Columns>
-                            <asp:HyperLinkField HeaderText="Project" DataTextField="Name" DataNavigateUrlFields="ProjectId" DataNavigateUrlFormatString="~/ProjectDetails.aspx?projectid={0}" />
+                            <asp:TemplateField HeaderText="Project"><ItemTemplate><asp:HyperLink runat="server" NavigateUrl='<%# "~/ProjectDetails.aspx?projectid=" + Eval("ProjectId") %>' Text='<%# HttpUtility.HtmlEncode(Eval("Name")) %>' /></ItemTemplate></asp:TemplateField>
                             <asp:TemplateField HeaderText="Status"><ItemTemplate><%# Types.IntegrationStatus.Display(Eval("IntegrationStatus")) %></ItemTemplate></asp:TemplateField>
                             <asp:BoundField HeaderText="Version" DataField="Version" />
                             <asp:TemplateField HeaderText="Last integration"><ItemTemplate><%# Types.Time.Display(Eval("TimeOfLastIntegration")) %></ItemTemplate></asp:TemplateField>
@@ -48,7 +48,7 @@
                 <asp:View ID="ManagersView" runat="server">
                     <asp:GridView ID="managersGridView" runat="server" AutoGenerateColumns="false" OnRowDataBound="projectListGridView_rowDataBound" CssClass="grid">
                         <Columns>
-                            <asp:HyperLinkField HeaderText="Project" DataTextField="BussinessName" DataNavigateUrlFields="ProjectId" DataNavigateUrlFormatString="~/ProjectDetails.aspx?projectid={0}" />
+                            <asp:TemplateField HeaderText="Project"><ItemTemplate><asp:HyperLink runat="server" NavigateUrl='<%# "~/ProjectDetails.aspx?projectid=" + Eval("ProjectId") %>' Text='<%# HttpUtility.HtmlEncode(Eval("BussinessName")) %>' /></ItemTemplate></asp:TemplateField>
                             <asp:TemplateField HeaderText="Status"><ItemTemplate><%# Types.IntegrationStatus.Display(Eval("IntegrationStatus")) %></ItemTemplate></asp:TemplateField>
                             <asp:BoundField HeaderText="Version" DataField="Version" />
                             <asp:TemplateField HeaderText="Last integration"><ItemTemplate><%# Types.Time.Display(Eval("TimeOfLastIntegration")) %></ItemTemplate></asp:TemplateField>

@@ -85,7 +85,7 @@ public partial class IntegrationHistory : BasePage
                 Response.Redirect("~/PageNotFound.aspx");
             // The caption's markup text is a format template. It is filled only on first load,
             // because afterwards it no longer holds the placeholder.
-            projectCaption.Text = string.Format(projectCaption.Text, project.Name);
+            projectCaption.Text = string.Format(projectCaption.Text, HttpUtility.HtmlEncode(project.Name));
 
             int count = CI.DAL.IntegrationHistory.GetCount(project);
             // Round up: 45 integrations give 2 full pages plus 1 partial, so 3 pages.

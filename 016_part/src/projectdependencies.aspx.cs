@@ -22,7 +22,7 @@ public partial class ProjectDependencies : BasePage, IRequiresSessionState
 				
 			// Literal1's markup text is the format template, so this runs only on first load;
 			// after that, view state keeps the filled-in text.
-			Literal1.Text = string.Format(Literal1.Text, project.Name);
+			Literal1.Text = string.Format(Literal1.Text, System.Web.HttpUtility.HtmlEncode(project.Name));
             Image1.ImageUrl = Url.AddToQueryString(Image1.ImageUrl, string.Format("projectid={0}", ProjectId));
             HyperLink1.NavigateUrl = Url.AddToQueryString(HyperLink1.NavigateUrl, string.Format("projectid={0}", ProjectId));
 

@@ -68,10 +68,10 @@ public partial class ProjectDetails : BasePage
 
             IntegrationDisabledAlertLabel.Visible = !p.IntegrationEnabled;
 
-            ProjectName.Text = p.Name;
+            ProjectName.Text = HttpUtility.HtmlEncode(p.Name);
             if (p.BussinessName != p.Name)
             {
-                BussinessName.Text = p.BussinessName;
+                BussinessName.Text = HttpUtility.HtmlEncode(p.BussinessName);
             }
             else
             {
@@ -118,7 +118,7 @@ public partial class ProjectDetails : BasePage
             else
             {
                 string path = Path.Combine(server.ArtifactsSharePath, String.Format("{0}_ID{1}", p.Name, p.ProjectId));
-                ProjectArtifactsHyperLink.Text = path;
+                ProjectArtifactsHyperLink.Text = HttpUtility.HtmlEncode(path);
                 ProjectArtifactsHyperLink.NavigateUrl = new Uri(path).ToString();
             }
 

@@ -213,7 +213,7 @@ public class ProjectEdit : global::BasePage {
                         return;
                     }
             
-                    DeleteProjectWarningLiteral.Text = string.Format(DeleteProjectWarningLiteral.Text, project.Name);
+                    DeleteProjectWarningLiteral.Text = string.Format(DeleteProjectWarningLiteral.Text, HttpUtility.HtmlEncode(project.Name));
 
                     TextBox4.Text = project.Name;
                     TextBox5.Text = project.BussinessName;
@@ -308,7 +308,7 @@ public class ProjectEdit : global::BasePage {
         if (p.SubProjectList == null) return new TreeNode[] { };
         var nodes =
             p.SubProjectList.Select(
-                sp => new TreeNode(sp.Name, sp.ProjectId.ToString()) { Checked = true }).ToArray();
+                sp => new TreeNode(HttpUtility.HtmlEncode(sp.Name), sp.ProjectId.ToString()) { Checked = true }).ToArray();
         for (int i = 0; i < p.SubProjectList.Count; i++)
         {
             var childsubProjects = GetSubprojectsAsNodes(p.SubProjectList[i]);

@@ -107,7 +107,7 @@ public partial class ProjectList : BasePage, System.Web.SessionState.IRequiresSe
 				htmlList.Add(new Image() { ImageUrl = "~/Images/arrow.png", Width = 12, Height = 8 });
 			}
 
-			htmlList.Add(new HyperLink() { Text = project.Name, NavigateUrl = string.Format("~/ProjectDetails.aspx?projectid={0}", project.ProjectId) });
+			htmlList.Add(new HyperLink() { Text = HttpUtility.HtmlEncode(project.Name), NavigateUrl = string.Format("~/ProjectDetails.aspx?projectid={0}", project.ProjectId) });
 			if (root == true)
 			{
 				htmlList.Add(new LiteralControl("</h4>"));

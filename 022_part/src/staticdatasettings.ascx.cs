@@ -23,8 +23,8 @@ public partial class StaticDataSettings : System.Web.UI.UserControl
             ValidationGroup = validationGroup;
             return;
         }
-        //keep password markup
-        if (Page.IsPostBack) TextBox4.Attributes.Add("value", TextBox4.Text);
+        //keep a typed password in view state, which web.config has encrypted; the box stays empty
+        if (Page.IsPostBack && TextBox4.Text.Length > 0) ViewState["password"] = TextBox4.Text;
     }
 
     /// <summary>
@@ -41,7 +41,8 @@ public partial class StaticDataSettings : System.Web.UI.UserControl
                     workSubDir = TextBox1.Text,
                     artifactSubDir = TextBox2.Text,
                     userName = TextBox3.Text,
-                    password = TextBox4.Text
+                    // a password box left empty keeps the stored password
+                    password = TextBox4.Text.Length > 0 ? TextBox4.Text : (string)ViewState["password"] ?? string.Empty
                 };
             }
             return settings;
@@ -54,7 +55,7 @@ public partial class StaticDataSettings : System.Web.UI.UserControl
                 TextBox1.Text = settings.workSubDir;
                 TextBox2.Text = settings.artifactSubDir;
                 TextBox3.Text = settings.userName;
-                TextBox4.Attributes.Add("value", settings.password);
+                ViewState["password"] = settings.password;
             }
         }
     }

@@ -19,7 +19,7 @@ public partial class Controls_VersionControlSettings : System.Web.UI.UserControl
                             VersionControlType = CI.DAL.VersionControlType.TFS_New,
                             VersionControlUrl = TextBox1.Text,
                             VersionControlUserName = TextBox2.Text,
-                            VersionControlPassword = TextBox3.Text
+                            VersionControlPassword = TextBox3.Text.Length > 0 ? TextBox3.Text : (string)ViewState["urlPassword"] ?? string.Empty
                         };
                         break;
                     case 1:
@@ -28,7 +28,7 @@ public partial class Controls_VersionControlSettings : System.Web.UI.UserControl
                             VersionControlType = CI.DAL.VersionControlType.TFS_Old,
                             VersionControlUrl = TextBox1.Text,
                             VersionControlUserName = TextBox2.Text,
-                            VersionControlPassword = TextBox3.Text
+                            VersionControlPassword = TextBox3.Text.Length > 0 ? TextBox3.Text : (string)ViewState["urlPassword"] ?? string.Empty
                         };
                         break;
                     case 2:
@@ -37,7 +37,7 @@ public partial class Controls_VersionControlSettings : System.Web.UI.UserControl
                             VersionControlType = CI.DAL.VersionControlType.SourceSafe,
                             VersionControlUrl = TextBox4.Text + TextBox5.Text,
                             VersionControlUserName = TextBox6.Text,
-                            VersionControlPassword = TextBox7.Text
+                            VersionControlPassword = TextBox7.Text.Length > 0 ? TextBox7.Text : (string)ViewState["serverItemPassword"] ?? string.Empty
                         };
                         break;
                     case 3:
@@ -61,7 +61,7 @@ public partial class Controls_VersionControlSettings : System.Web.UI.UserControl
                     case CI.DAL.VersionControlType.TFS_Old:
                         TextBox1.Text = settings.VersionControlUrl;
                         TextBox2.Text = settings.VersionControlUserName;
-                        TextBox3.Attributes.Add("value", settings.VersionControlPassword);
+                        ViewState["urlPassword"] = settings.VersionControlPassword;
                         break;
                     case CI.DAL.VersionControlType.SourceSafe:
                         int dollarSignLocation = settings.VersionControlUrl.IndexOf('$');
@@ -72,7 +72,7 @@ public partial class Controls_VersionControlSettings : System.Web.UI.UserControl
                         TextBox4.Text = path;
                         TextBox5.Text = projectName;
                         TextBox6.Text = settings.VersionControlUserName;
-                        TextBox7.Attributes.Add("value", settings.VersionControlPassword);
+                        ViewState["serverItemPassword"] = settings.VersionControlPassword;
                         break;
 
                 }
@@ -142,11 +142,13 @@ public partial class Controls_VersionControlSettings : System.Web.UI.UserControl
         }
         else if (Page.IsPostBack)
         {
+            // The stored or typed password stays in view state, which web.config has encrypted, and
+            // not in the page: a password box left empty keeps it.
             View current = MultiView1.GetActiveView();
-            if (current == UrlView)
-                TextBox3.Attributes.Add("value", TextBox3.Text);
-            else if (current == ServerItemView)
-                TextBox7.Attributes.Add("value", TextBox7.Text);
+            if (current == UrlView && TextBox3.Text.Length > 0)
+                ViewState["urlPassword"] = TextBox3.Text;
+            else if (current == ServerItemView && TextBox7.Text.Length > 0)
+                ViewState["serverItemPassword"] = TextBox7.Text;
         }
     }
 
