@@ -158,12 +158,16 @@ namespace Tests
 		}
 
 		/// <summary>
-		/// The site's start code creates admin/admin through the membership provider web.config names.
+		/// The site's start code creates admin with the AdminPassword setting, admin, through the
+		/// membership provider web.config names.
 		/// </summary>
 		[Fact]
 		public void WebConfigLetsTheStartCodeCreateAdmin()
 		{
-			XElement add = XDocument.Load(Path.Combine(Checkout.WebFolder, "web.config")).Root.Element("system.web").Element("membership").Element("providers").Element("add");
+			XElement config = XDocument.Load(Path.Combine(Checkout.WebFolder, "web.config")).Root;
+			string password = (string)config.Element("appSettings").Elements("add").Single(a => (string)a.Attribute("key") == "AdminPassword").Attribute("value");
+			Assert.Equal("admin", password);
+			XElement add = config.Element("system.web").Element("membership").Element("providers").Element("add");
 			var settings = new NameValueCollection();
 			foreach (XAttribute attribute in add.Attributes().Where(a => a.Name != "name" && a.Name != "type"))
 				settings[attribute.Name.LocalName] = attribute.Value;
@@ -174,7 +178,7 @@ namespace Tests
 			try
 			{
 				MembershipCreateStatus status;
-				provider.CreateUser("admin", "admin", null, null, null, true, null, out status);
+				provider.CreateUser("admin", password, null, null, null, true, null, out status);
 
 				Assert.Equal(MembershipCreateStatus.Success, status);
 				Assert.True(provider.ValidateUser("admin", "admin"));

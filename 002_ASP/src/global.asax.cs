@@ -55,7 +55,7 @@ namespace ASP
                 // admin still exists.
                 if (Membership.GetUser("admin") == null)
                 {
-                    Membership.CreateUser("admin", "admin");
+                    Membership.CreateUser("admin", WebConfigurationManager.AppSettings["AdminPassword"]);
 
                     Roles.AddUserToRole("admin", "Administrators");
                     Roles.AddUserToRole("admin", "Managers");
