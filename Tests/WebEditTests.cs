@@ -358,6 +358,56 @@ namespace Tests
 			Assert.Equal("vc-pass", control.Settings.VersionControlPassword);
 		}
 
+		/// <summary>
+		/// Settings given to a web-site task again check only the new build and deploy types.
+		/// </summary>
+		[Fact]
+		public void WebSiteTaskTakesTheTypesOfItsLastSettings()
+		{
+			var control = Initialized(New<web::AspNet2_0Settings>());
+
+			control.Settings = new AspNet2_0Settings { debug = true, deployType = AspNet2_0Settings.DeployTypeEnum.deployExe };
+			control.Settings = new AspNet2_0Settings { debug = false, deployType = AspNet2_0Settings.DeployTypeEnum.deployLibrary };
+
+			Assert.False(control.Settings.debug);
+			Assert.Equal(AspNet2_0Settings.DeployTypeEnum.deployLibrary, control.Settings.deployType);
+		}
+
+		/// <summary>
+		/// The solution name's format check is in the group of the page's button, like its required check.
+		/// </summary>
+		[Theory]
+		[InlineData(typeof(web::VS2003Settings))]
+		[InlineData(typeof(web::VS2005Settings))]
+		[InlineData(typeof(web::VS2008Settings))]
+		public void SolutionNameFormatCheckIsInTheGroup(Type type)
+		{
+			var control = Initialized((System.Web.UI.Control)FormatterServices.GetUninitializedObject(type));
+
+			type.GetProperty("ValidationGroup").SetValue(control, "EditProject");
+
+			Assert.Equal("EditProject", ((BaseValidator)type.GetField("TextBox2Validator1", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(control)).ValidationGroup);
+		}
+
+		/// <summary>
+		/// Tasks that the page gives the list on a postback, before the list loads, are the panes shown.
+		/// </summary>
+		[Fact]
+		public void TasksGivenOnAPostbackAreShown()
+		{
+			var control = New<web::BuildTasks>();
+			var accordion = new AjaxControlToolkit.Accordion();
+			Checkout.Set(control, "Accordion1", accordion);
+			var page = (System.Web.UI.Page)FormatterServices.GetUninitializedObject(typeof(System.Web.UI.Page));
+			Checkout.Set(page, "isPostBack", true);
+			Checkout.Set(control, "_page", page);
+
+			control.Tasks = new List<BuildTask> { new BuildTask { TaskType = BuildTaskTypeEnum.NUnit }, new BuildTask { TaskType = BuildTaskTypeEnum.MSTest } };
+			Call(control, "Page_Load", null, EventArgs.Empty);
+
+			Assert.Equal(2, accordion.Panes.Count);
+		}
+
 		[Fact]
 		public void EveryTaskSettingsTextIsInTheSite()
 		{

@@ -74,8 +74,9 @@ public class AspNet2_0Settings : System.Web.UI.UserControl
             // and pushed to the controls by Page_Load.
             if (ViewState["initialized"] != null)
             {
-                if (settings.debug) RadioButton1.Checked = true;
-                else RadioButton2.Checked = true;
+                RadioButton1.Checked = settings.debug;
+                RadioButton2.Checked = !settings.debug;
+                RadioButton3.Checked = RadioButton4.Checked = RadioButton5.Checked = RadioButton6.Checked = false;
                 if (settings.deployType == CI.DAL.TaskSettings.AspNet2_0Settings.DeployTypeEnum.deployExe)
                     RadioButton3.Checked = true;
                 else if (settings.deployType == CI.DAL.TaskSettings.AspNet2_0Settings.DeployTypeEnum.deployNetTermSrv)

@@ -97,6 +97,7 @@ public partial class BuildTasks : System.Web.UI.UserControl
 
     private List<BuildTask> tasks = new List<BuildTask>();
     private bool initialized;
+    private bool tasksAssigned;
     protected string validationGroup = string.Empty;
 
     #endregion Private Fields
@@ -126,6 +127,7 @@ public partial class BuildTasks : System.Web.UI.UserControl
         set
         {
             this.tasks = value;
+            this.tasksAssigned = true;
             // Task ids follow list position, so after a swap or removal every id is renumbered
             // from zero.
             for (int i = 0; i < this.tasks.Count; i++)
@@ -134,7 +136,7 @@ public partial class BuildTasks : System.Web.UI.UserControl
             }
 
             // Before Page_Load the accordion is not bound yet; the list is kept and bound later in
-            // Page_Load.
+            // Page_Load, also on a postback.
             if (initialized)
             {
                 this.Accordion1.DataSource = this.tasks;
@@ -186,9 +188,9 @@ public partial class BuildTasks : System.Web.UI.UserControl
     {
         this.initialized = true;
 
-        // Binding only on the first request keeps the panes and their edited values that are
-        // rebuilt from view state on postback.
-        if (!this.Page.IsPostBack)
+        // Binding only on the first request, or when the host assigned tasks before this load,
+        // keeps the panes and their edited values that are rebuilt from view state on postback.
+        if (!this.Page.IsPostBack || this.tasksAssigned)
         {
             this.ValidationGroup = this.validationGroup;
             this.Tasks = this.tasks;

@@ -97,7 +97,7 @@ public partial class VS2003Settings : System.Web.UI.UserControl
             {
                 TextBox1Validator.ValidationGroup = value;
                 TextBox2Validator.ValidationGroup = value;
-                // TextBox2Validator1 is not given the group.
+                TextBox2Validator1.ValidationGroup = value;
                 TextBox3Validator.ValidationGroup = value;
             }
         }
