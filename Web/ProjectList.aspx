@@ -43,7 +43,7 @@
                             <asp:TemplateField HeaderText="Schedule"><ItemTemplate><%# Types.IntegrationType.Display(Eval("IntegrationType"), Eval("IntegrationValue")) %></ItemTemplate></asp:TemplateField>
                         </Columns>
                     </asp:GridView>
-                    <asp:Literal ID="ProjectsCount1" runat="server" Text="{0} projects" />
+                    <asp:Literal ID="ProjectsCount1" runat="server" EnableViewState="false" Text="{0} projects" />
                 </asp:View>
                 <asp:View ID="ManagersView" runat="server">
                     <asp:GridView ID="managersGridView" runat="server" AutoGenerateColumns="false" OnRowDataBound="projectListGridView_rowDataBound" CssClass="grid">
@@ -54,7 +54,7 @@
                             <asp:TemplateField HeaderText="Last integration"><ItemTemplate><%# Types.Time.Display(Eval("TimeOfLastIntegration")) %></ItemTemplate></asp:TemplateField>
                         </Columns>
                     </asp:GridView>
-                    <asp:Literal ID="ProjectsCount2" runat="server" Text="{0} main projects, {1} projects in all" />
+                    <asp:Literal ID="ProjectsCount2" runat="server" EnableViewState="false" Text="{0} main projects, {1} projects in all" />
                 </asp:View>
                 <asp:View ID="AnnonymousView" runat="server">
                     <asp:GridView ID="annonymousGridView" runat="server" AutoGenerateColumns="false" OnRowDataBound="projectListGridView_rowDataBound" CssClass="grid">
@@ -64,7 +64,7 @@
                             <asp:BoundField HeaderText="Version" DataField="Version" />
                         </Columns>
                     </asp:GridView>
-                    <asp:Literal ID="ProjectsCount3" runat="server" Text="{0} projects" />
+                    <asp:Literal ID="ProjectsCount3" runat="server" EnableViewState="false" Text="{0} projects" />
                 </asp:View>
             </asp:MultiView>
         </ContentTemplate>

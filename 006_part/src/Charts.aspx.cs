@@ -166,7 +166,7 @@ public partial class Charts : BasePage
     {
         Series series = new Series();
         series.ChartType = ChartType;
-        series.BorderColor = Color.FromArgb(0x999999);
+        series.BorderColor = Color.FromArgb(0x99, 0x99, 0x99);
         series.BorderWidth = 1;
         series.Font = new Font("Tahoma", 10.5F);
         return series;
@@ -260,9 +260,8 @@ public partial class Charts : BasePage
 
         MultiView1.SetActiveView(id2View);
         servers.ForEach(s => DropDownList1.Items.Add(new ListItem(s.Name, s.ServerId.ToString())));
-        // SelectedValue throws if Parameter1 has no matching item, for example an id not in the
-        // server list or 0 with no servers.
-        DropDownList1.SelectedValue = Parameter1.ToString();
+        // An id not in the server list, or 0 with no servers, selects no item.
+        DropDownList1.SelectedIndex = DropDownList1.Items.IndexOf(DropDownList1.Items.FindByValue(Parameter1.ToString()));
     }
     protected void DropDownList1_SelectedIndexChanged(object sender, EventArgs e)
     {
@@ -435,7 +434,7 @@ public partial class Charts : BasePage
         else
             projects.ForEach(p => DropDownList2.Items.Add(new ListItem(p.Name, p.ProjectId.ToString())));
 
-        DropDownList2.SelectedValue = Parameter1.ToString();
+        DropDownList2.SelectedIndex = DropDownList2.Items.IndexOf(DropDownList2.Items.FindByValue(Parameter1.ToString()));
     }
     protected void DropDownList2_SelectedIndexChanged(object sender, EventArgs e)
     {
@@ -502,7 +501,7 @@ public partial class Charts : BasePage
 
         MultiView1.SetActiveView(id4View);
         servers.ForEach(s => DropDownList4.Items.Add(new ListItem(s.Name, s.ServerId.ToString())));
-        DropDownList4.SelectedValue = Parameter1.ToString();
+        DropDownList4.SelectedIndex = DropDownList4.Items.IndexOf(DropDownList4.Items.FindByValue(Parameter1.ToString()));
     }
     protected void DropDownList4_SelectedIndexChanged(object sender, EventArgs e)
     {

@@ -110,8 +110,9 @@ public class IntegrationTypeSelect : System.Web.UI.UserControl
                 switch (DropDownList1.SelectedIndex)
                 {
                     case 0:
-                        // Reverses the one-based mapping, so a value of 0 would give index -1.
-                        ContinuousCheckInterval.SelectedIndex = (integrationValue-1);
+                        // Reverses the one-based mapping; 0 (no value set) keeps the default.
+                        if (integrationValue > 0)
+                            ContinuousCheckInterval.SelectedIndex = (integrationValue-1);
                         break;
                     case 1:
                         // The value must be 0 to 23 or the DateTime constructor throws.

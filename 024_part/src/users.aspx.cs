@@ -69,6 +69,11 @@ public partial class Users : BasePage
                 DeveloperCheckBox.Checked = Roles.IsUserInRole(UserName, "Developers");
                 TesterCheckBox.Checked = Roles.IsUserInRole(UserName, "Testers");
                 MembershipUser user = Membership.GetUser(UserName);
+                if (user == null)
+                {
+                    Response.Redirect("~/PageNotFound.aspx");
+                    return;
+                }
                 EnabledCheckBox.Checked = user.IsApproved;
                 EmailTextBox.Text = user.Email;
             }
@@ -224,8 +229,8 @@ public partial class Users : BasePage
         if (CheckBox1.Checked)
         {
             var email = CI.DAL.Settings.GetLast(null).Email;
-            var client = new SmtpClient();
-            client.Send(string.IsNullOrEmpty(email) ? user.Email : email, user.Email, (string) GetLocalResourceObject("passwordResetEmailTitle"), string.Format((string)GetLocalResourceObject("passwordResetEmailBody"), newPassword));
+            using (var client = new SmtpClient())
+                client.Send(string.IsNullOrEmpty(email) ? user.Email : email, user.Email, (string) GetLocalResourceObject("passwordResetEmailTitle"), string.Format((string)GetLocalResourceObject("passwordResetEmailBody"), newPassword));
         }
         if (CheckBox2.Checked)
         {
