@@ -16,19 +16,18 @@ namespace Types
         {
             try
             {
-                // Reads aspnet_compiler sections, not msbuild ones, despite the variable names.
-                XElement[] allMsBuilds = buildOutput.Root.Element("Build").Elements("aspnet_compiler").ToArray();
+                XElement[] allAspnetCompilers = buildOutput.Root.Element("Build").Elements("aspnet_compiler").ToArray();
 
-                if (allMsBuilds == null || allMsBuilds.Count() == 0)
+                if (allAspnetCompilers == null || allAspnetCompilers.Count() == 0)
                 {
                     return new List<Control>();
                 }
 
                 List<Control> controls = new List<Control>();
 
-                foreach(XElement msbuild in allMsBuilds)
+                foreach(XElement aspnetCompiler in allAspnetCompilers)
                 {
-                    controls.AddRange(TransformMsBuild(msbuild, !isFirst));
+                    controls.AddRange(TransformAspnetCompiler(aspnetCompiler, !isFirst));
                     isFirst = false;
                 }
 
@@ -40,14 +39,14 @@ namespace Types
             }
         }
 
-        private List<Control> TransformMsBuild(XElement aspnetCompiler, bool addSeparator)
+        private List<Control> TransformAspnetCompiler(XElement aspnetCompiler, bool addSeparator)
         {
             // parse
-            IEnumerable<XElement> msBuildLines = aspnetCompiler.Elements("line");
+            IEnumerable<XElement> compilerLines = aspnetCompiler.Elements("line");
             // Matching is a case-sensitive substring test, so a line containing both "warning" and
             // "error" is listed and counted twice.
-            List<XElement> warnings = msBuildLines.Where(l => l.Value.Contains("warning")).ToList();
-            List<XElement> errors = msBuildLines.Where(l => l.Value.Contains("error")).ToList();
+            List<XElement> warnings = compilerLines.Where(l => l.Value.Contains("warning")).ToList();
+            List<XElement> errors = compilerLines.Where(l => l.Value.Contains("error")).ToList();
 
             // transform to html
             List<Control> controls = new List<Control>();
