@@ -43,7 +43,7 @@ namespace Types
         {
             XElement[] lines = msbuild.Elements("line").ToArray();
 
-            List<string> l = new List<string>();
+            List<string> shownLines = new List<string>();
             int numberTarget = 0;
             foreach (XElement line in lines)
             {
@@ -52,12 +52,12 @@ namespace Types
                 // look for space in front of the line
                 if (!lineValue.StartsWith(" "))
                 {
-                    l.Add(lineValue);
+                    shownLines.Add(lineValue);
                     numberTarget++;
                 }
                 else if(numberTarget >= 2)
                 {
-                    l.Add(lineValue);
+                    shownLines.Add(lineValue);
                 }
             }
 
@@ -70,7 +70,7 @@ namespace Types
 
             output.Add(new LiteralControl(string.Format("{0}{1}{2}", "<h2>", Resources.Resource.buildOutput, "</h2>")));
             // Every kept line is HTML-encoded before the break is appended.
-            l.ForEach(line => output.Add(new LiteralControl(HttpContext.Current.Server.HtmlEncode(line)+"<br />" )));
+            shownLines.ForEach(line => output.Add(new LiteralControl(HttpContext.Current.Server.HtmlEncode(line)+"<br />" )));
 
             return output;
         }

@@ -19,13 +19,13 @@ namespace Types
             try
             {
                 // Items missing from the chain throw and yield an empty result through the catch.
-                var sourcesafeEntry = buildOutput.Root.Element("VersionControl")
+                var modifiedItems = buildOutput.Root.Element("VersionControl")
                     .Element("Modifications")
                     .Elements("item")
                     .ToArray();
-                if (sourcesafeEntry == null || sourcesafeEntry.Count() == 0) return new List<Control>();
+                if (modifiedItems == null || modifiedItems.Count() == 0) return new List<Control>();
 
-                return TransformWindowsShareOutput(sourcesafeEntry, !isFirst);
+                return TransformWindowsShareOutput(modifiedItems, !isFirst);
             }
             catch
             {
