@@ -21,7 +21,6 @@ public partial class BasePage : System.Web.UI.Page
 
     private void Page_Load(object sender, EventArgs e)
     {
-        var isPostback = this.Page.IsPostBack;
     }
 
     /// <summary>

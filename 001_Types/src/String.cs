@@ -15,12 +15,10 @@ namespace Types
 
         public static string DisplayMultilineString(object obj)
         {
-            string never = Resources.Resource.Never;
             // Non-string input shows the Never text instead of failing.
-            if (obj == null || !(obj is string)) return never;
+            if (obj == null || !(obj is string)) return Resources.Resource.Never;
 
-            string s = (string)obj;
-            return DisplayMultilineString(s);
+            return DisplayMultilineString((string)obj);
         }
 
         public static string DisplayMultilineString(string str)

@@ -41,7 +41,7 @@ namespace Types
             int numberDeleted = tfscEntry.Element("items").Elements("item").Where(i => i.Element("type").Value == "Delete").Count();
             // Modified is everything that is neither Add nor Delete, e.g. 10 items with 2 Add and
             // 1 Delete gives 7.
-            int numberModified = tfscEntry.Element("items").Elements("item").Select(i => i).Count() - numberAdded - numberDeleted;
+            int numberModified = tfscEntry.Element("items").Elements("item").Count() - numberAdded - numberDeleted;
 
             // Parsed with the invariant culture so the stored date does not depend on the user's
             // language, unlike the displayed value below.

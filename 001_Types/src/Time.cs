@@ -15,9 +15,8 @@ namespace Types
         public static string Display(object obj)
         {
             if (obj == null || !(obj is int)) return Resources.Resource.Never;
-            int seconds = (int)obj;
 
-            return Display(seconds);
+            return Display((int)obj);
         }
 
         public static string Display(int seconds)

@@ -18,7 +18,7 @@ namespace Types
                 extra = "&";
             }
 
-            return url = string.Format("{0}{1}{2}", url, extra, queryValue);
+            return string.Format("{0}{1}{2}", url, extra, queryValue);
         }
 
         public static string RemoveFromQueryString(string url, string key)
