@@ -342,21 +342,21 @@ public partial class Charts : BasePage
 
                     var obj = query2.ToArray();
 
-                    List<List<Type1>> yy = new List<List<Type1>>();
+                    List<List<DateCount>> countsPerStatus = new List<List<DateCount>>();
                     foreach (var status in statuses)
                     {
                         // Matching goes through the localized text, so two statuses sharing one
-                        // resource string would merge into both series; yy[i] stays aligned with
-                        // statuses[i] by construction.
+                        // resource string would merge into both series; countsPerStatus[i] stays
+                        // aligned with statuses[i] by construction.
                         var data = (from s in obj
                                     where s.Status == statusTexts[status]
-                                    select new Type1
+                                    select new DateCount
                                     {
                                         dt = new DateTime(s.Year, s.Month, 1),
                                         count = s.Count
                                     }).ToList();
 
-                        yy.Add(data);
+                        countsPerStatus.Add(data);
                     }
 
                     // TRY TO FILL IN MISSING POINTS
@@ -366,9 +366,9 @@ public partial class Charts : BasePage
                     // month only (dt), so existing counts are kept and only absent months get a
                     // zero entry.
                     foreach (var date in dates)
-                        foreach (var counts in yy)
-                            if (!counts.Contains(new Type1 { dt = date }, new LambdaComparer<Type1>((Type1 x, Type1 y) => x.dt == y.dt)))
-                                counts.Add(new Type1 { dt = date });
+                        foreach (var counts in countsPerStatus)
+                            if (!counts.Contains(new DateCount { dt = date }, new LambdaComparer<DateCount>((DateCount x, DateCount y) => x.dt == y.dt)))
+                                counts.Add(new DateCount { dt = date });
 
                     for (int i = 0; i < statuses.Count; i++)
                     {
@@ -379,17 +379,17 @@ public partial class Charts : BasePage
 
                         // Sorting happens after the fill-in, because appended zero points would
                         // otherwise sit out of date order.
-                        yy[i].Sort((Type1 x, Type1 y) => x.dt.CompareTo(y.dt));
-                        series.Points.DataBind(yy[i], "dt", "count", string.Empty);
+                        countsPerStatus[i].Sort((DateCount x, DateCount y) => x.dt.CompareTo(y.dt));
+                        series.Points.DataBind(countsPerStatus[i], "dt", "count", string.Empty);
                     }
-                    if (yy.Count != 0)
+                    if (countsPerStatus.Count != 0)
                     {
                         // Axis bounds come from the first status's list only; after the fill-in
                         // step it holds every month and is sorted, so its first and last entries
                         // span the whole range, padded by one month on each side. If the project
                         // has no history, statuses is empty and this block is skipped.
-                        chart.ChartAreas[0].AxisX.Minimum = yy[0][0].dt.AddMonths(-1).ToOADate();
-                        chart.ChartAreas[0].AxisX.Maximum = yy[0].Last().dt.AddMonths(1).ToOADate();
+                        chart.ChartAreas[0].AxisX.Minimum = countsPerStatus[0][0].dt.AddMonths(-1).ToOADate();
+                        chart.ChartAreas[0].AxisX.Maximum = countsPerStatus[0].Last().dt.AddMonths(1).ToOADate();
                     }
 
                     seriesList.ForEach(s => chart.Series.Add(s));
@@ -418,7 +418,7 @@ public partial class Charts : BasePage
                     var monthsCounts =
                         from mg in monthsGroups
                         orderby mg.Year, mg.Month
-                        select new Type1 { dt = new DateTime(mg.Year, mg.Month, 1), count = mg.Count };
+                        select new DateCount { dt = new DateTime(mg.Year, mg.Month, 1), count = mg.Count };
 
                     return monthsCounts.ToArray();
                 });

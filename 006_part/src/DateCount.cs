@@ -8,7 +8,7 @@ using System.Web.UI.DataVisualization.Charting;
 /// <summary>
 /// One chart point: a date paired with that day's event count.
 /// </summary>
-public class Type1
+public class DateCount
 {
     public DateTime  dt { get; set; }
     public int count { get; set; }
