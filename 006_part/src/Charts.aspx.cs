@@ -139,22 +139,22 @@ public partial class Charts : BasePage
         switch (DatasourceId)
         {
             case 1:
-                PrepareDatasourceId1(chart);
+                PrepareAllIntegrationsChart(chart);
                 break;
             case 2:
-                PrepareDatasourceId2(chart);
+                PrepareBuildServerIntegrationsChart(chart);
                 break;
             case 3:
-                PrepareDatasourceId3(chart);
+                PrepareProjectIntegrationsChart(chart);
                 break;
             case 4:
-                PrepareDatasourceId4(chart);
+                PrepareBuildServerUtilisationChart(chart);
                 break;
             case 5:
-                PrepareDatasourceId5(chart);
+                PrepareAllBuildServersUtilisationChart(chart);
                 break;
             default:
-                PrepareDatasourceId1(chart);
+                PrepareAllIntegrationsChart(chart);
                 break;
         }
         // Only Chart1, the pie chart, is made translucent. ApplyPaletteColors must run first
@@ -197,7 +197,7 @@ public partial class Charts : BasePage
         return series;
     }
 
-    void PrepareDatasourceId1(Chart chart)
+    void PrepareAllIntegrationsChart(Chart chart)
     {
         chart.Titles[0].Text = (string)GetLocalResourceObject("id1Title");
 
@@ -227,7 +227,7 @@ public partial class Charts : BasePage
         chart.Series.Add(series);
     }
 
-    void PrepareDatasourceId2(Chart chart)
+    void PrepareBuildServerIntegrationsChart(Chart chart)
     {
         List<BuildServer> servers = BuildServer.GetList(null);
         if (Parameter1 == 0)
@@ -270,7 +270,7 @@ public partial class Charts : BasePage
         Response.Redirect(Url.AddToQueryString(HyperLink2.NavigateUrl, string.Format("param1={0}", int.Parse(DropDownList1.SelectedValue))));
     }
 
-    void PrepareDatasourceId3(Chart chart)
+    void PrepareProjectIntegrationsChart(Chart chart)
     {
         // Keeps the chart-type selector in step with the view; Pie, 100% stacked and column are
         // the types this method handles.
@@ -450,7 +450,7 @@ public partial class Charts : BasePage
         Response.Redirect(Url.AddToQueryString(url, string.Format("type={0}", int.Parse(DropDownList3.SelectedValue))));
     }
 
-    void PrepareDatasourceId4(Chart chart)
+    void PrepareBuildServerUtilisationChart(Chart chart)
     {
         List<BuildServer> servers = BuildServer.GetList(null);
         if (Parameter1 == 0)
@@ -508,7 +508,7 @@ public partial class Charts : BasePage
         Response.Redirect(Url.AddToQueryString(HyperLink4.NavigateUrl, string.Format("param1={0}", int.Parse(DropDownList4.SelectedValue))));
     }
 
-    void PrepareDatasourceId5(Chart chart)
+    void PrepareAllBuildServersUtilisationChart(Chart chart)
     {
         List<BuildServer> servers = BuildServer.GetList(null);
         if (Parameter1 == 0)
