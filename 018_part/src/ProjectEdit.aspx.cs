@@ -274,7 +274,7 @@ public class ProjectEdit : global::BasePage {
                     var settings = BuildSettings.GetLast(ProjectId);
                     VersionControlSettings2.Settings = settings;
 
-                    var subProjectsTMP = project.SubProjectList.Join(settings.SubProjectsDirectories,
+                    var subProjectsWithDirectory = project.SubProjectList.Join(settings.SubProjectsDirectories,
                         p => p.ProjectId,
                         d => d.Key,
                         (p, d) => new ProjectsDirectories.ProjectDirectory
@@ -284,7 +284,7 @@ public class ProjectEdit : global::BasePage {
                             Directory = d.Value
                         });
 
-                    var subProjects2 = project.SubProjectList.Where(
+                    var subProjectsWithoutDirectory = project.SubProjectList.Where(
                         p => !settings.SubProjectsDirectories.Keys.Contains(p.ProjectId)).Select(
                         p => new ProjectsDirectories.ProjectDirectory
                              {
@@ -294,7 +294,7 @@ public class ProjectEdit : global::BasePage {
                              });
 
                     ProjectsDirectories2.Items = new List<ProjectsDirectories.ProjectDirectory>(
-                        subProjectsTMP.Concat(subProjects2).OrderBy(
+                        subProjectsWithDirectory.Concat(subProjectsWithoutDirectory).OrderBy(
                          pd => pd.Name));
 
                     BuildTasks2.Tasks = settings.BuildTasks.ToList();
@@ -447,11 +447,11 @@ public class ProjectEdit : global::BasePage {
 
     protected void DependentProjects1_DependentProjectsChanged(object source, EventArgs args)
     {
-        var subProjectsTMP = from dp in DependentProjects1.Items
+        var subProjectsWithDirectory = from dp in DependentProjects1.Items
                              join pd in ProjectsDirectories1.Items on dp.ProjectId equals pd.ProjectId
                              select pd;
 
-        var subProjects2 = from dp in DependentProjects1.Items
+        var subProjectsWithoutDirectory = from dp in DependentProjects1.Items
                            where !ProjectsDirectories1.Items.Contains(new ProjectsDirectories.ProjectDirectory() { ProjectId = dp.ProjectId })
                            select
                                new ProjectsDirectories.ProjectDirectory
@@ -461,7 +461,7 @@ public class ProjectEdit : global::BasePage {
                                    Directory = string.Empty
                                };
 
-        ProjectsDirectories1.Items = new List<ProjectsDirectories.ProjectDirectory>(subProjectsTMP.Concat(subProjects2).OrderBy(pd => pd.Name));
+        ProjectsDirectories1.Items = new List<ProjectsDirectories.ProjectDirectory>(subProjectsWithDirectory.Concat(subProjectsWithoutDirectory).OrderBy(pd => pd.Name));
     }
 	
 	protected void EditButton_Click(object sender, global::System.EventArgs e) {
@@ -666,11 +666,11 @@ public class ProjectEdit : global::BasePage {
 
     protected void DependentProjects2_DependentProjectsChanged(object source, EventArgs args)
     {
-        var subProjectsTMP = from dp in DependentProjects2.Items
+        var subProjectsWithDirectory = from dp in DependentProjects2.Items
                              join pd in ProjectsDirectories2.Items on dp.ProjectId equals pd.ProjectId
                              select pd;
 
-        var subProjects2 = from dp in DependentProjects2.Items
+        var subProjectsWithoutDirectory = from dp in DependentProjects2.Items
                            where !ProjectsDirectories2.Items.Contains(new ProjectsDirectories.ProjectDirectory() { ProjectId = dp.ProjectId })
                            select
                                new ProjectsDirectories.ProjectDirectory
@@ -680,7 +680,7 @@ public class ProjectEdit : global::BasePage {
                                        Directory = string.Empty
                                    };
 
-        ProjectsDirectories2.Items = new List<ProjectsDirectories.ProjectDirectory>(subProjectsTMP.Concat(subProjects2).OrderBy(pd => pd.Name));
+        ProjectsDirectories2.Items = new List<ProjectsDirectories.ProjectDirectory>(subProjectsWithDirectory.Concat(subProjectsWithoutDirectory).OrderBy(pd => pd.Name));
     }
 	
 	protected void BranchButton_Click(object sender, global::System.EventArgs e) {
@@ -745,9 +745,9 @@ public class ProjectEdit : global::BasePage {
             {
                 if (node.Checked)
                 {
-                    var subProject2 = BranchProject(subProject, branchesDictionary, node.ChildNodes, postfix, context);
-                    branchesDictionary.Add(subProject, subProject2);
-                    result.Add(subProject2);
+                    var branchedSubProject = BranchProject(subProject, branchesDictionary, node.ChildNodes, postfix, context);
+                    branchesDictionary.Add(subProject, branchedSubProject);
+                    result.Add(branchedSubProject);
                 }
                 else
                 {
