@@ -80,10 +80,10 @@ public class CustomSettings : System.Web.UI.UserControl
     /// </summary>
     CI.DAL.TaskSettings.CustomSettings DefaultSettings()
     {
-        CI.DAL.TaskSettings.CustomSettings dt = new CI.DAL.TaskSettings.CustomSettings();
-        dt.buildTool = CI.DAL.TaskSettings.CustomSettings.BuildToolEnum.DOS;
+        CI.DAL.TaskSettings.CustomSettings defaults = new CI.DAL.TaskSettings.CustomSettings();
+        defaults.buildTool = CI.DAL.TaskSettings.CustomSettings.BuildToolEnum.DOS;
 
-        return dt;
+        return defaults;
     }
 
     public string ValidationGroup

@@ -90,8 +90,8 @@ public class TaskSettings : System.Web.UI.UserControl
     {
         // Copying the delegate to a local first means a handler removed between the null check and
         // the call cannot cause a null invocation.
-        EventHandler projectTypeChanged = TaskTypeChanged;
-        if (projectTypeChanged != null) projectTypeChanged(this, EventArgs.Empty);
+        EventHandler handler = TaskTypeChanged;
+        if (handler != null) handler(this, EventArgs.Empty);
     }
 
 

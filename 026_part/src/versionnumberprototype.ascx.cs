@@ -31,11 +31,11 @@ public partial class VersionNumberPrototype : System.Web.UI.UserControl
     {
         get
         {
-            CI.VersionNumberPrototype P = new CI.VersionNumberPrototype();
+            CI.VersionNumberPrototype result = new CI.VersionNumberPrototype();
             // Index i maps to enum value i + 1, so index 2 gives 3, and the % 5 turns index 4 into
             // value 0. Each list needs exactly five items in this order.
-            P.numberTypes = new VersionNumberType[4] { (VersionNumberType)((DropDownList1.SelectedIndex + 1) % 5), (VersionNumberType)((DropDownList2.SelectedIndex + 1) % 5), (VersionNumberType)((DropDownList3.SelectedIndex + 1) % 5), (VersionNumberType)((DropDownList4.SelectedIndex + 1) % 5) };
-            return P;
+            result.numberTypes = new VersionNumberType[4] { (VersionNumberType)((DropDownList1.SelectedIndex + 1) % 5), (VersionNumberType)((DropDownList2.SelectedIndex + 1) % 5), (VersionNumberType)((DropDownList3.SelectedIndex + 1) % 5), (VersionNumberType)((DropDownList4.SelectedIndex + 1) % 5) };
+            return result;
         }
         // The value only seeds the first-load selections. The getter always builds a new object
         // from the drop-downs.

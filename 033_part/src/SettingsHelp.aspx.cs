@@ -17,26 +17,26 @@ public partial class SettingsHelp : BasePage
 
 	    	var culture = globalization.UICulture;
 
-			var help = Request.Url.AbsolutePath;
-			var tokens = help.Split('/').ToList();
+			var path = Request.Url.AbsolutePath;
+			var tokens = path.Split('/').ToList();
 			// The language folder is the segment just before the page name, so
 			// "/cms/en/SettingsHelp.aspx" gives "en".
 			var lang = tokens[tokens.Count - 2];
 			
-			var l = (string)Session["language"];
+			var sessionLanguage = (string)Session["language"];
 			
-			if (!String.IsNullOrEmpty(l) && l != lang)
+			if (!String.IsNullOrEmpty(sessionLanguage) && sessionLanguage != lang)
 			{
 				// switch to UI language from Session
-				tokens[tokens.Count - 2] = l;
+				tokens[tokens.Count - 2] = sessionLanguage;
 				
-				var rurl = new Uri(new Uri(Request.Url.GetLeftPart(UriPartial.Authority)), String.Join("/", tokens.ToArray())).ToString();
+				var redirectUrl = new Uri(new Uri(Request.Url.GetLeftPart(UriPartial.Authority)), String.Join("/", tokens.ToArray())).ToString();
 				
 				// The rebuilt URL has only the path, so the original query string is added back
 				// here.
-				rurl = Types.Url.AddToQueryString(rurl, Request.Url.Query);
+				redirectUrl = Types.Url.AddToQueryString(redirectUrl, Request.Url.Query);
 				
-				Response.Redirect(rurl);
+				Response.Redirect(redirectUrl);
 			}
 		}
 	}
