@@ -555,6 +555,6 @@ public partial class Charts : BasePage
         chart.ApplyPaletteColors();
         foreach (Series ser in chart.Series)
             foreach (DataPoint point in ser.Points)
-                point.Color = Color.FromArgb((int)alpha, point.Color);
+                point.Color = Color.FromArgb(alpha, point.Color);
     }
 }

@@ -20,7 +20,7 @@ public class LoginControl : System.Web.UI.UserControl
     {
         get
         {
-            return (global::System.Web.Profile.DefaultProfile)(object)this.Context.Profile;
+            return (global::System.Web.Profile.DefaultProfile)this.Context.Profile;
         }
     }
 
@@ -28,7 +28,7 @@ public class LoginControl : System.Web.UI.UserControl
     {
         get
         {
-            return (global::ASP.global_asax)(object)this.Context.ApplicationInstance;
+            return (global::ASP.global_asax)this.Context.ApplicationInstance;
         }
     }
 

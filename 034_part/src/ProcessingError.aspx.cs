@@ -33,7 +33,7 @@ public class ProcessingError : BasePage, IRequiresSessionState
         {
             if (this.Exception != null)
             {
-                ExceptionLiteral.Text = Types.String.DisplayMultilineString(this.Exception.Message.ToString());
+                ExceptionLiteral.Text = Types.String.DisplayMultilineString(this.Exception.Message);
             }
             else
             {
