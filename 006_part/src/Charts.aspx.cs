@@ -335,12 +335,12 @@ public partial class Charts : BasePage
 
                     // Grouping runs in memory on the fetched rows, because SecondsToDateTime is a
                     // local method that LINQ to SQL could not translate.
-                    var query2 =
+                    var monthsQuery =
                         from ih in all
                         group ih by new { UnixDateTime.SecondsToDateTime(ih.time).Year, UnixDateTime.SecondsToDateTime(ih.time).Month, ih.status } into g
                         select new { Year = g.Key.Year, Month = g.Key.Month, Status = statusTexts[g.Key.status], Count = g.Count() };
 
-                    var obj = query2.ToArray();
+                    var monthsStatusesCounts = monthsQuery.ToArray();
 
                     List<List<DateCount>> countsPerStatus = new List<List<DateCount>>();
                     foreach (var status in statuses)
@@ -348,7 +348,7 @@ public partial class Charts : BasePage
                         // Matching goes through the localized text, so two statuses sharing one
                         // resource string would merge into both series; countsPerStatus[i] stays
                         // aligned with statuses[i] by construction.
-                        var data = (from s in obj
+                        var data = (from s in monthsStatusesCounts
                                     where s.Status == statusTexts[status]
                                     select new DateCount
                                     {
@@ -360,7 +360,7 @@ public partial class Charts : BasePage
                     }
 
                     // TRY TO FILL IN MISSING POINTS
-                    var dates = obj.Select(s => new DateTime(s.Year, s.Month, 1)).Distinct();
+                    var dates = monthsStatusesCounts.Select(s => new DateTime(s.Year, s.Month, 1)).Distinct();
                     // Every status series must carry a point for every month, even with count 0,
                     // or the 100% stacking misaligns columns across series. Points are matched by
                     // month only (dt), so existing counts are kept and only absent months get a
