@@ -76,17 +76,17 @@ namespace CI.Build.Builder
             outputExcludeMask = buildTask.outputExcludeMask.ToList();
 
             string solutionFileName = FileSystem.ResolveRelativePath(workDir,
-                ((VS2005Settings)settings).solutionName.EndsWith(".sln") ?
-                ((VS2005Settings)settings).solutionName :
-                ((VS2005Settings)settings).solutionName + ".sln");
+                settings.solutionName.EndsWith(".sln") ?
+                settings.solutionName :
+                settings.solutionName + ".sln");
 
             // Matches names that end in an extension ending with "proj", such as "App.csproj", so
             // the extension can be stripped and the bare name compared with the solution's project
             // names.
             Regex projectFileNameRegex = new Regex(@"^.+\.[^.]+proj$");
-            if (projectFileNameRegex.IsMatch(((VS2005Settings)settings).projectName))
+            if (projectFileNameRegex.IsMatch(settings.projectName))
             {
-                ((VS2005Settings)settings).projectName = ((VS2005Settings)settings).projectName.Substring(0, ((VS2005Settings)settings).projectName.LastIndexOf('.'));
+                settings.projectName = settings.projectName.Substring(0, settings.projectName.LastIndexOf('.'));
             }
 
             string projectFile = GetProjectPath(solutionFileName);
@@ -103,9 +103,9 @@ namespace CI.Build.Builder
                 success = BuildNormalProject(solutionFileName, projectFile, out outputPath);
             }
 
-            if (success && !string.IsNullOrEmpty(((VS2005Settings)settings).artifactSubDir))
+            if (success && !string.IsNullOrEmpty(settings.artifactSubDir))
             {
-                string artifactsPath = FileSystem.ResolveRelativePath(artifactDir, ((VS2005Settings)settings).artifactSubDir);
+                string artifactsPath = FileSystem.ResolveRelativePath(artifactDir, settings.artifactSubDir);
 
                 // Adds "*" to the include mask on every call, so repeated builds on the same
                 // instance keep growing the list.
@@ -136,8 +136,8 @@ namespace CI.Build.Builder
             arguments.Add(string.Format("\"{0}\"", solutionFileName));
             // The solution target names a project by its name with '.' and ';' replaced by '_',
             // e.g. "My.App" becomes "/t:My_App".
-            arguments.Add(string.Format("/t:{0}", ((VS2005Settings)settings).projectName.Replace('.', '_').Replace(';', '_')));
-            arguments.Add(string.Format("/p:Configuration={0}", ((VS2005Settings)settings).buildType));
+            arguments.Add(string.Format("/t:{0}", settings.projectName.Replace('.', '_').Replace(';', '_')));
+            arguments.Add(string.Format("/p:Configuration={0}", settings.buildType));
             arguments.Add("/nologo");
 
             string buildLogFile = Path.Combine(workDir, @"easycisbuildoutput.log");
@@ -170,11 +170,11 @@ namespace CI.Build.Builder
             IEnumerable<XElement> elements = lines.Select(l => new XElement("line", new XCData(l)));
             this.buildTask.buildOutput.Root.Element("Build").Add(new XElement("msbuild", elements));
 
-            if (proc.ExitCode == 0 && !string.IsNullOrEmpty(((VS2005Settings)settings).artifactSubDir))
+            if (proc.ExitCode == 0 && !string.IsNullOrEmpty(settings.artifactSubDir))
             {
                 // A bare configuration prefers the AnyCPU platform, e.g. "Release" becomes
                 // "Release|AnyCPU", to match the PropertyGroup condition text.
-                string configuration = ((VS2005Settings)settings).buildType.Contains('|') ? ((VS2005Settings)settings).buildType : ((VS2005Settings)settings).buildType + "|" + "AnyCPU";
+                string configuration = settings.buildType.Contains('|') ? settings.buildType : settings.buildType + "|" + "AnyCPU";
 
                 XElement proj = XElement.Load(projectFileName);
 
@@ -199,13 +199,13 @@ namespace CI.Build.Builder
             List<string> arguments = new List<string>();
             arguments.Add(string.Format("\"{0}\"", solutionFileName));
             // The IDE is given /Rebuild with the whole buildType, platform suffix included.
-            arguments.Add(string.Format("/Rebuild {0}", ((VS2005Settings)settings).buildType));
+            arguments.Add(string.Format("/Rebuild {0}", settings.buildType));
             Regex projectFileNameRegex = new Regex(@"^.+\.[^.]+proj$");
-            if (projectFileNameRegex.IsMatch(((VS2005Settings)settings).projectName))
+            if (projectFileNameRegex.IsMatch(settings.projectName))
             {
-                ((VS2005Settings)settings).projectName = ((VS2005Settings)settings).projectName.Substring(0, ((VS2005Settings)settings).projectName.LastIndexOf('.'));
+                settings.projectName = settings.projectName.Substring(0, settings.projectName.LastIndexOf('.'));
             }
-            arguments.Add(string.Format("/Project {0}", ((VS2005Settings)settings).projectName));
+            arguments.Add(string.Format("/Project {0}", settings.projectName));
             string tempFile = Path.Combine(workDir, @"devenv_output.txt");
             arguments.Add(string.Format("/Out \"{0}\"", tempFile));
             Process proc = new Process(DevenvExe, String.Join(" ", arguments.ToArray()), workDir);
@@ -226,7 +226,7 @@ namespace CI.Build.Builder
             if (proc.ExitCode == 0)
             {
                 VdProject vd = VdProject.Load(projectFileName);
-                string configuration = ((VS2005Settings)settings).buildType;
+                string configuration = settings.buildType;
                 if (configuration.Contains('|'))
                 {
                     // Setup projects key their outputs by configuration name alone, so
@@ -247,9 +247,9 @@ namespace CI.Build.Builder
         {
             Solution solution = Solution.Load(solutionFileName);
             // SingleOrDefault throws when two projects share the name; no match is refused below.
-            string project = solution.projects.Where(p => p.name == ((VS2005Settings)settings).projectName).Select(p => p.projectFile).SingleOrDefault();
+            string project = solution.projects.Where(p => p.name == settings.projectName).Select(p => p.projectFile).SingleOrDefault();
             if (project == null)
-                throw new ApplicationException(string.Format("Can not find the project {0} in the solution {1}", ((VS2005Settings)settings).projectName, solutionFileName));
+                throw new ApplicationException(string.Format("Can not find the project {0} in the solution {1}", settings.projectName, solutionFileName));
             project = FileSystem.ResolveRelativePath(System.IO.Path.GetDirectoryName(solutionFileName), project);
             return project;
         }

@@ -73,15 +73,15 @@ namespace CI.Build.Builder
             outputExcludeMask = buildTask.outputExcludeMask.ToList();
 
             string solutionFileName = FileSystem.ResolveRelativePath(workDir,
-                ((VS2008Settings)settings).solutionName.EndsWith(".sln") ?
-                ((VS2008Settings)settings).solutionName :
-                ((VS2008Settings)settings).solutionName + ".sln");
+                settings.solutionName.EndsWith(".sln") ?
+                settings.solutionName :
+                settings.solutionName + ".sln");
             // Strips an extension ending in "proj", e.g. "App.csproj" becomes "App", so the name
             // matches a solution project name.
             Regex projectFileNameRegex = new Regex(@"^.+\.[^.]+proj$");
-            if (projectFileNameRegex.IsMatch(((VS2008Settings)settings).projectName))
+            if (projectFileNameRegex.IsMatch(settings.projectName))
             {
-                ((VS2008Settings)settings).projectName = ((VS2008Settings)settings).projectName.Substring(0, ((VS2008Settings)settings).projectName.LastIndexOf('.'));
+                settings.projectName = settings.projectName.Substring(0, settings.projectName.LastIndexOf('.'));
             }
 
             string projectFile = GetProjectPath(solutionFileName);
@@ -99,9 +99,9 @@ namespace CI.Build.Builder
                 success = BuildNormalProject(solutionFileName, projectFile, out outputPath);
             }
 
-            if (success && !string.IsNullOrEmpty(((VS2008Settings)settings).artifactSubDir))
+            if (success && !string.IsNullOrEmpty(settings.artifactSubDir))
             {
-                string artifactsPath = FileSystem.ResolveRelativePath(artifactDir, ((VS2008Settings)settings).artifactSubDir);
+                string artifactsPath = FileSystem.ResolveRelativePath(artifactDir, settings.artifactSubDir);
 
                 // "*" is appended on every call, so the include list grows if this instance builds
                 // again.
@@ -131,8 +131,8 @@ namespace CI.Build.Builder
             arguments.Add(string.Format("\"{0}\"", solutionFileName));
             // Solution targets use the project name with '.' and ';' replaced by '_', e.g.
             // "My.App" becomes "My_App".
-            arguments.Add(string.Format("/t:{0}", ((VS2008Settings)settings).projectName.Replace('.', '_').Replace(';', '_')));
-            arguments.Add(string.Format("/p:Configuration={0}", ((VS2008Settings)settings).buildType));
+            arguments.Add(string.Format("/t:{0}", settings.projectName.Replace('.', '_').Replace(';', '_')));
+            arguments.Add(string.Format("/p:Configuration={0}", settings.buildType));
             // Lets MSBuild build independent projects in parallel.
             arguments.Add("/m");
 	        arguments.Add("/nologo");
@@ -165,10 +165,10 @@ namespace CI.Build.Builder
             IEnumerable<XElement> elements = lines.Select(l => new XElement("line", new XCData(l)));
             this.buildTask.buildOutput.Root.Element("Build").Add(new XElement("msbuild", elements));
 
-            if (proc.ExitCode == 0 && !string.IsNullOrEmpty(((VS2008Settings)settings).artifactSubDir))
+            if (proc.ExitCode == 0 && !string.IsNullOrEmpty(settings.artifactSubDir))
             {
                 // Without a platform, AnyCPU is preferred, e.g. "Debug" becomes "Debug|AnyCPU".
-                string configuration = ((VS2008Settings)settings).buildType.Contains('|') ? ((VS2008Settings)settings).buildType : ((VS2008Settings)settings).buildType + "|" + "AnyCPU";
+                string configuration = settings.buildType.Contains('|') ? settings.buildType : settings.buildType + "|" + "AnyCPU";
 
                 XElement proj = XElement.Load(projectFileName);
 
@@ -192,13 +192,13 @@ namespace CI.Build.Builder
             List<string> arguments = new List<string>();
             arguments.Add(string.Format("\"{0}\"", solutionFileName));
             // The IDE receives the configuration with its platform suffix still attached.
-            arguments.Add(string.Format("/Rebuild {0}", ((VS2008Settings)settings).buildType));
+            arguments.Add(string.Format("/Rebuild {0}", settings.buildType));
             Regex projectFileNameRegex = new Regex(@"^.+\.[^.]+proj$");
-            if (projectFileNameRegex.IsMatch(((VS2008Settings)settings).projectName))
+            if (projectFileNameRegex.IsMatch(settings.projectName))
             {
-                ((VS2008Settings)settings).projectName = ((VS2008Settings)settings).projectName.Substring(0, ((VS2008Settings)settings).projectName.LastIndexOf('.'));
+                settings.projectName = settings.projectName.Substring(0, settings.projectName.LastIndexOf('.'));
             }
-            arguments.Add(string.Format("/Project {0}", ((VS2008Settings)settings).projectName));
+            arguments.Add(string.Format("/Project {0}", settings.projectName));
             string tempFile = Path.Combine(workDir, @"devenv_output.txt");
             arguments.Add(string.Format("/Out \"{0}\"", tempFile));
             Process proc = new Process(DevenvExe, String.Join(" ", arguments.ToArray()), workDir);
@@ -219,7 +219,7 @@ namespace CI.Build.Builder
             if (proc.ExitCode == 0)
             {
                 VdProject vd = VdProject.Load(projectFileName);
-                string configuration = ((VS2008Settings)settings).buildType;
+                string configuration = settings.buildType;
                 if (configuration.Contains('|'))
                 {
                     // Setup project outputs are keyed by configuration name only, e.g.
@@ -239,9 +239,9 @@ namespace CI.Build.Builder
         {
             Solution solution = Solution.Load(solutionFileName);
             // More than one project with this name throws, and so does no match.
-            string project = solution.projects.Where(p => p.name == ((VS2008Settings)settings).projectName).Select(p => p.projectFile).SingleOrDefault();
+            string project = solution.projects.Where(p => p.name == settings.projectName).Select(p => p.projectFile).SingleOrDefault();
             if (project == null)
-                throw new ApplicationException(string.Format("Can not find the project {0} in the solution {1}", ((VS2008Settings)settings).projectName, solutionFileName));
+                throw new ApplicationException(string.Format("Can not find the project {0} in the solution {1}", settings.projectName, solutionFileName));
             project = FileSystem.ResolveRelativePath(System.IO.Path.GetDirectoryName(solutionFileName), project);
             return project;
         }
