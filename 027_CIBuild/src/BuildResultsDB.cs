@@ -67,10 +67,8 @@ namespace CI.Build
         {
             // File name is project id, version and start time with ':' and '/' replaced, e.g.
             // "5_1.2_3_14_2010 10_05_00 AM"; the exact text depends on the current culture.
-            var resultFileName = Path.Combine
+            return Path.Combine
                 (ResultsDir, string.Format("{0}_{1}_{2}", result.ProjectId, result.Version, UnixDateTime.SecondsToDateTime(result.StartTime).ToString().Replace(':', '_').Replace('/', '_')));
-
-            return resultFileName;
         }
 
         /// <summary>

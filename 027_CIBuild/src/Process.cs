@@ -74,8 +74,7 @@ namespace CI.Build
         {
             get
             {
-                int res = process.ExitCode;
-                return res;
+                return process.ExitCode;
             }
         }
 
