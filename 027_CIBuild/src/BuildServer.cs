@@ -869,11 +869,11 @@ namespace CI.Build
 
 			try
 			{
-				bool sourceCheckerQueue = BuildServer.Instance.IsBuildInProgress();
+				bool inProgress = BuildServer.Instance.IsBuildInProgress();
 
-				if (log.IsDebugEnabled) log.DebugFormat("IsBuildInProgress {0}", sourceCheckerQueue);
+				if (log.IsDebugEnabled) log.DebugFormat("IsBuildInProgress {0}", inProgress);
 
-				return sourceCheckerQueue;
+				return inProgress;
 			}
 			catch (Exception ex)
 			{
