@@ -327,12 +327,12 @@ namespace CI.Build
                     return fi.FullName;
             }
 
-            foreach (DirectoryInfo di2 in di.GetDirectories())
+            foreach (DirectoryInfo subDirectory in di.GetDirectories())
             {
                 if (abort)
                     return string.Empty;
 
-                string result = FindFileInternal(di2.FullName, mask);
+                string result = FindFileInternal(subDirectory.FullName, mask);
 
                 if (result != string.Empty)
                     return result;
@@ -351,12 +351,12 @@ namespace CI.Build
             {
                 // filter by directories
                 string path;
-                string filter2 = filter;
+                string nameFilter = filter;
                 int dirSeparatorIndex = filter.LastIndexOf(Path.DirectorySeparatorChar);
                 if (dirSeparatorIndex != -1)
                 {
                     path = filter.Substring(0, dirSeparatorIndex);
-                    filter2 = filter.Substring(dirSeparatorIndex + 1);
+                    nameFilter = filter.Substring(dirSeparatorIndex + 1);
 
                     if (path != string.Empty)
                     {
@@ -379,29 +379,29 @@ namespace CI.Build
 
                 // Wildcards become a case-insensitive regex anchored at both ends, so *.dll does not
                 // match a.dll.config. The cache is shared by all instances under its lock.
-                if (filter2 == "*")
+                if (nameFilter == "*")
                     return true;
 
-                if (filter2.Contains('*') || filter2.Contains('?'))
+                if (nameFilter.Contains('*') || nameFilter.Contains('?'))
                 {
                     Regex regEx;
                     lock (regexCache)
                     {
-                        if (regexCache.ContainsKey(filter2))
-                            regEx = regexCache[filter2];
+                        if (regexCache.ContainsKey(nameFilter))
+                            regEx = regexCache[nameFilter];
                         else
                         {
                             // Only '.', '*' and '?' are translated; other regex characters in a
                             // filter keep their regex meaning.
-                            regEx = new Regex("^" + filter2.Replace(".", @"\.").Replace("*", ".*").Replace('?', '.') + "$", RegexOptions.IgnoreCase);
-                            regexCache.Add(filter2, regEx);
+                            regEx = new Regex("^" + nameFilter.Replace(".", @"\.").Replace("*", ".*").Replace('?', '.') + "$", RegexOptions.IgnoreCase);
+                            regexCache.Add(nameFilter, regEx);
                         }
                     }
 
                     if (regEx.IsMatch(item.Name))
                         return true;
                 }
-                else if (string.Compare(filter2, item.Name, true) == 0)
+                else if (string.Compare(nameFilter, item.Name, true) == 0)
                     return true;
             }
 
