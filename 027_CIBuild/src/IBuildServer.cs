@@ -5,7 +5,6 @@ using log4net;
 using CI.DAL;
 using CI.Shared;
 using CI.Build.VersionControl;
-using CI.Build.IntegratorPlugins;
 using System.ServiceModel;
 
 namespace CI.Build

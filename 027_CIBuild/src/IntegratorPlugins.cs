@@ -1,2 +1,0 @@
-// Imported by IBuildServer.cs; it holds no type.
-namespace CI.Build.IntegratorPlugins { }
