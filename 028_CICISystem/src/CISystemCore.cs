@@ -326,7 +326,7 @@ namespace CI.CISystem
 			}
 
 			IntegrationStatus status;
-			status = (IntegrationStatus)Enum<IntegrationStatus>.Parse(project.IntegrationStatus);
+			status = Enum<IntegrationStatus>.Parse(project.IntegrationStatus);
 			// A project already queued or integrating is never queued twice. This also ends
 			// recursion through a subproject tree that is already queued.
 			if ((status == IntegrationStatus.Integrating) || 
@@ -407,7 +407,7 @@ namespace CI.CISystem
 		public void AbortIntegration(Project project, string userName)
 		{
 			IntegrationStatus status;
-			status = (IntegrationStatus)Enum<IntegrationStatus>.Parse(project.IntegrationStatus);
+			status = Enum<IntegrationStatus>.Parse(project.IntegrationStatus);
 			if ((status == IntegrationStatus.Integrating) || 
 				(status == IntegrationStatus.BuildQueued))
 			{
@@ -698,7 +698,7 @@ namespace CI.CISystem
 				changed = true;
 			}
 
-			IntegrationStatus newStatus = (IntegrationStatus)Enum<IntegrationStatus>.Parse(project.IntegrationStatus);
+			IntegrationStatus newStatus = Enum<IntegrationStatus>.Parse(project.IntegrationStatus);
 			bool available = newStatus != IntegrationStatus.Integrating && 
 				newStatus != IntegrationStatus.BuildQueued;
 
@@ -797,7 +797,7 @@ namespace CI.CISystem
 						!integrationList.ContainsKey(project.ProjectId) &&
 						!unansweredServerIds.Contains(project.BuildServerId))
 					{
-						IntegrationStatus currentStatus = (IntegrationStatus)Enum<IntegrationStatus>.Parse(project.IntegrationStatus);
+						IntegrationStatus currentStatus = Enum<IntegrationStatus>.Parse(project.IntegrationStatus);
 						if (currentStatus == IntegrationStatus.Integrating ||
 							currentStatus == IntegrationStatus.BuildQueued)
 						{
@@ -949,7 +949,7 @@ namespace CI.CISystem
 				{
 					// The version is passed on only for successful runs, so failed builds never
 					// change the project version.
-					bool isSuccessfulIntegration = (IntegrationStatus)Enum<IntegrationStatus>.Parse(result.IntegrationStatus) == IntegrationStatus.Success;
+					bool isSuccessfulIntegration = Enum<IntegrationStatus>.Parse(result.IntegrationStatus) == IntegrationStatus.Success;
 					UpdateProjectStatus(currentProject, result.IntegrationStatus, result.StartTime, isSuccessfulIntegration ? result.Version : string.Empty);
 				}
 				else
