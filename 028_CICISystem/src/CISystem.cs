@@ -72,7 +72,7 @@ namespace CI.CISystem
             }
         }
 
-        public void OnOnDownloadArtifacts(int projectId, string version, int serverId, Stream stream)
+        public void OnDownloadArtifactsCompleted(int projectId, string version, int serverId, Stream stream)
         {
             lock (callbackClients)
             {
@@ -329,7 +329,7 @@ namespace CI.CISystem
                     throw new ApplicationException("service unavailable");
                 }
 
-                CISystemEventDispatcher.Instance.OnOnDownloadArtifacts(request.projectId, request.version, request.callbackServerId, request.stream);
+                CISystemEventDispatcher.Instance.OnDownloadArtifactsCompleted(request.projectId, request.version, request.callbackServerId, request.stream);
             }
             catch (Exception ex)
             {
