@@ -506,13 +506,13 @@ namespace CI.CISystem
 					continue;
 				}
 
-				int subProjectBuiltCount = project.SubProjectList
+				int queuedSubProjectCount = project.SubProjectList
 					.Where(sp => sp.IntegrationStatus == IntegrationStatus.BuildQueued.ToString())
 					.Count();
 
 				// The parent is built once no subproject is still queued. A subproject that is
 				// Integrating does not hold it back.
-				if (subProjectBuiltCount == 0)
+				if (queuedSubProjectCount == 0)
 				{
 					// all subprojects are built, so build this project
 					IntegrationParams integrationParams;
