@@ -10,7 +10,6 @@ using CI.CISystem.BuildServer;
 using System.ServiceModel;
 using System.Security.Permissions;
 using System.IO;
-using CI.Shared.Extensions;
 using System.ServiceModel.Channels;
 using System.Net;
 using System.ServiceModel.Configuration;

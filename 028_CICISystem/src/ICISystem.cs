@@ -2,7 +2,6 @@ using System.ServiceModel;
 using System.Security.Permissions;
 using CI.DAL;
 using CI.Shared;
-using CI.Shared.Extensions;
 
 namespace CI.CISystem
 {
