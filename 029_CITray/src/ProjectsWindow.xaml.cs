@@ -522,7 +522,7 @@ namespace CI.Tray
 			}
 		}
 
-		private void AddNodeToExpandedList(ItemsControl node, List<int> expandedList, ref int selectedIndex)
+		private void AddNodeToExpandedList(ItemsControl node, List<int> expandedList, ref int selectedProjectId)
 		{
 			for (int i = 0; i < node.Items.Count; i++)
 			{
@@ -541,17 +541,17 @@ namespace CI.Tray
 					}
 					if ((subNode.IsSelected))
 					{
-						selectedIndex = projectId;
+						selectedProjectId = projectId;
 					}
 					if (subNode.HasItems)
 					{
-						AddNodeToExpandedList(subNode, expandedList, ref selectedIndex);
+						AddNodeToExpandedList(subNode, expandedList, ref selectedProjectId);
 					}
 				}
 			}
 		}
 
-		private void ExpandNodeAgainstList(ItemsControl node, List<int> expandedList, int selectedIndex)
+		private void ExpandNodeAgainstList(ItemsControl node, List<int> expandedList, int selectedProjectId)
 		{
 			for (int i = 0; i < node.Items.Count; i++)
 			{
@@ -568,13 +568,13 @@ namespace CI.Tray
 						// below can find them.
 						subNode.UpdateLayout();
 					}
-					if (projectId == selectedIndex)
+					if (projectId == selectedProjectId)
 					{
 						subNode.IsSelected = true;
 					}
 					if (subNode.HasItems)
 					{
-						this.ExpandNodeAgainstList(subNode, expandedList, selectedIndex);
+						this.ExpandNodeAgainstList(subNode, expandedList, selectedProjectId);
 					}
 				}
 			}
@@ -582,18 +582,18 @@ namespace CI.Tray
 
 		private void UpdateTreeView()
 		{
-			List<int> expandedSelectedList ;
-			int selectedProject = 0;
+			List<int> expandedList ;
+			int selectedProjectId = 0;
 
 			lock (projectList)
 			{
 				try
 				{
-					expandedSelectedList = new List<int>();
+					expandedList = new List<int>();
 					
 					// Expanded nodes and the selection must be read before ItemsSource is
 					// replaced, because the old containers are discarded.
-					AddNodeToExpandedList(treeView, expandedSelectedList, ref selectedProject);
+					AddNodeToExpandedList(treeView, expandedList, ref selectedProjectId);
 
 					Decorator border = VisualTreeHelper.GetChild(treeView, 0) as Decorator;
 					ScrollViewer scrollViewer = border.Child as ScrollViewer;
@@ -605,7 +605,7 @@ namespace CI.Tray
 
 					// Expansion is re-applied before the scroll offsets are restored, so the
 					// content is tall enough to scroll back to.
-					ExpandNodeAgainstList(treeView, expandedSelectedList, selectedProject);
+					ExpandNodeAgainstList(treeView, expandedList, selectedProjectId);
 
 					scrollViewer.ScrollToVerticalOffset(verticalOffset);
 					scrollViewer.ScrollToHorizontalOffset(horizontalOffset);
