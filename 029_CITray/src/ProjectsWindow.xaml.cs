@@ -391,7 +391,7 @@ namespace CI.Tray
 					notifyIcon.Text = string.Format(
 						"{0}: {1}",
 						ProjectWindow.title,
-						(string)converter.Convert("BuildQueued", null, null, null));
+						converter.Convert("BuildQueued", null, null, null));
 				}
 				else if (isError)
 				{
@@ -399,7 +399,7 @@ namespace CI.Tray
 					notifyIcon.Text = string.Format(
 						"{0}: {1}",
 						ProjectWindow.title,
-						(string)converter.Convert("Error", null, null, null));
+						converter.Convert("Error", null, null, null));
 				}
 				else
 				{
