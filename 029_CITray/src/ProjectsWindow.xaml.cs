@@ -149,7 +149,7 @@ namespace CI.Tray
 							SynchronizationContext uiContext = new System.Windows.Threading.DispatcherSynchronizationContext(this.Dispatcher);
 
 							uiContext.Post(
-								progressState => this.WindowState = WindowState.Minimized,
+								state => this.WindowState = WindowState.Minimized,
 								null);
 						}
 						else
@@ -308,7 +308,7 @@ namespace CI.Tray
 				// Send blocks this timer thread until the UI has updated. The timer is only
 				// re-armed after the view is refreshed.
 				uiContext.Send(
-					progressState =>
+					state =>
 					{
 						// Refreshing the view needs the visual tree, which exists only after load.
 						// The tray icon is updated regardless.
