@@ -342,13 +342,13 @@ namespace CI.Tray
 			{
 				// A zero-width column hides the view that is not in use. Both controls stay in the
 				// grid.
-				treeViewGrid.Width = new GridLength(0);
-				listViewGrid.Width = new GridLength(100, GridUnitType.Star);
+				treeViewColumn.Width = new GridLength(0);
+				listViewColumn.Width = new GridLength(100, GridUnitType.Star);
 			}
 			else
 			{
-				treeViewGrid.Width = new GridLength(100, GridUnitType.Star);
-				listViewGrid.Width = new GridLength(0);
+				treeViewColumn.Width = new GridLength(100, GridUnitType.Star);
+				listViewColumn.Width = new GridLength(0);
 			}
 
 			this.UpdateView();
