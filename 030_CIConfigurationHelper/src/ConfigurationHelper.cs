@@ -46,7 +46,6 @@ namespace CI.ConfigurationHelper
         public void ConfigureCISystem(string xmlFilePath, string datasource, string dbUserName, string dbPassword, string cdKey, bool resetHash)
         {
             XDocument doc = XDocument.Load(xmlFilePath);
-            var connectionStrings = doc.Root.Element("connectionStrings").Elements("add");
             FileStream fs;
             byte[] b;
             int i;
