@@ -26,7 +26,7 @@ namespace GALVENO.CISystem
         /// </summary>
         public static void UpdateSchema(this DataContext dataContext)
         {
-            var connRefDatbaseBuilder = new SqlConnectionStringBuilder(System.Configuration.ConfigurationManager.ConnectionStrings["CI.DAL.Properties.Settings.CISystemConnectionString"].ConnectionString);
+            var connOriginalDatabaseBuilder = new SqlConnectionStringBuilder(System.Configuration.ConfigurationManager.ConnectionStrings["CI.DAL.Properties.Settings.CISystemConnectionString"].ConnectionString);
             var connNewDatabaseBuilder = new SqlConnectionStringBuilder(System.Configuration.ConfigurationManager.ConnectionStrings["CI.DAL.Properties.Settings.CISystemConnectionString"].ConnectionString);
             // Random suffix 0-9999 gives names like CISystem_4821; a clash with an existing
             // database makes CreateDatabase fail before anything is changed.
@@ -45,10 +45,10 @@ namespace GALVENO.CISystem
             {
                 // Get the schema's of the original and the temp DB
 
-                var refDatabase = new SqlDatabaseSchema("System.Data.SqlClient", connRefDatbaseBuilder);
+                var originalDatabase = new SqlDatabaseSchema("System.Data.SqlClient", connOriginalDatabaseBuilder);
                 // Both schemas are read fully before any change, so the comparison below is against
                 // the live state as it was at this point.
-                refDatabase.Load();
+                originalDatabase.Load();
 
                 var newDatabase = new SqlDatabaseSchema("System.Data.SqlClient", connNewDatabaseBuilder);
                 newDatabase.Load();
@@ -68,7 +68,7 @@ namespace GALVENO.CISystem
                         // Find missing tables
                         foreach (var refTable in newDatabase.Tables)
                         {
-                            var table = refDatabase.Tables.Where(t => t.TableName == refTable.TableName).FirstOrDefault();
+                            var table = originalDatabase.Tables.Where(t => t.TableName == refTable.TableName).FirstOrDefault();
                             if (table == null)
                             {
                                 // Table missing, create it
@@ -126,9 +126,9 @@ namespace GALVENO.CISystem
                                         if (refColumn.SqlDbType != column.SqlDbType || refColumn.Length != column.Length || refColumn.IsNullable != column.IsNullable)
                                         {
                                             // Update column
-                                            var addColCmd = db.Connection.CreateCommand();
-                                            addColCmd.CommandText = string.Format("ALTER TABLE {0} ALTER COLUMN {1} {2} {3}", refColumn.TableName, refColumn.ColumnName, refColumn.FullSqlType, refColumn.IsNullable ?? false ? "NULL" : "NOT NULL");
-                                            addColCmd.ExecuteNonQuery();
+                                            var alterColCmd = db.Connection.CreateCommand();
+                                            alterColCmd.CommandText = string.Format("ALTER TABLE {0} ALTER COLUMN {1} {2} {3}", refColumn.TableName, refColumn.ColumnName, refColumn.FullSqlType, refColumn.IsNullable ?? false ? "NULL" : "NOT NULL");
+                                            alterColCmd.ExecuteNonQuery();
                                         }
                                     }
                                 }
@@ -140,7 +140,7 @@ namespace GALVENO.CISystem
                         {
                             // Constraints are matched by name only, so a renamed key is seen as
                             // missing and added alongside the old one.
-                            var constraint = refDatabase.Constraints.Where(c => c.FullName == refConstraint.FullName).FirstOrDefault();
+                            var constraint = originalDatabase.Constraints.Where(c => c.FullName == refConstraint.FullName).FirstOrDefault();
 
                             var updateConstraint = false;
                             if (constraint == null)
