@@ -25,8 +25,7 @@ namespace DatabaseSchema.Sql
 		{
 			get
 			{
-				var sqlDbType = SqlDbType;
-				return Utils.GetDbType(sqlDbType);
+				return Utils.GetDbType(SqlDbType);
 			}
 		}
 
@@ -37,8 +36,7 @@ namespace DatabaseSchema.Sql
 				// Parsing is case-insensitive, so "nvarchar" maps to SqlDbType.NVarChar; numeric,
 				// decimal's other name, has no member of its own; an unknown name throws.
 				var dataType = (string)Properties["DATA_TYPE"];
-				var sqlDbType = (SqlDbType)Enum.Parse(typeof(SqlDbType), String.Equals(dataType, "numeric", StringComparison.OrdinalIgnoreCase) ? "Decimal" : dataType, true);
-				return sqlDbType;
+				return (SqlDbType)Enum.Parse(typeof(SqlDbType), String.Equals(dataType, "numeric", StringComparison.OrdinalIgnoreCase) ? "Decimal" : dataType, true);
 			}
 		}
 
@@ -80,10 +78,8 @@ namespace DatabaseSchema.Sql
 					return null;
 				}
 
-				var isNullible = (string)this["IS_NULLABLE"];
-
 				// Only the exact string "YES" counts as nullable.
-				return (isNullible == "YES");
+				return ((string)this["IS_NULLABLE"] == "YES");
 			}
 		}
 
