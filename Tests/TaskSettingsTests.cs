@@ -52,8 +52,8 @@ namespace Tests
 		{
 			var settings = new BuildSettings { SubProjectsDirectories = new Dictionary<int, string> { { 3, @"src\a" }, { 7, "lib, x" } } };
 
-			string stored = settings.subProjectsDirectories;
-			var read = new BuildSettings { subProjectsDirectories = stored };
+			string stored = settings.SubProjectsDirectoriesText;
+			var read = new BuildSettings { SubProjectsDirectoriesText = stored };
 
 			Assert.Equal("[3, src\\a][7, lib, x]", stored);
 			Assert.Equal(settings.SubProjectsDirectories, read.SubProjectsDirectories);

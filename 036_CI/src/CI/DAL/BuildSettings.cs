@@ -21,7 +21,7 @@ namespace CI.DAL
   [DataContract]
   public class BuildSettings
   {
-    private Dictionary<int, string> spd = new Dictionary<int, string>();
+    private Dictionary<int, string> subProjectsDirectories = new Dictionary<int, string>();
 
     [DataMember]
     public int HistoryId { get; set; }
@@ -48,7 +48,7 @@ namespace CI.DAL
     /// This is the stored text form of SubProjectsDirectories. KeyValuePair.ToString writes "[key,
     /// value]", so {3: "src\a", 7: "lib"} becomes "[3, src\a][7, lib]".
     /// </summary>
-    internal string subProjectsDirectories
+    internal string SubProjectsDirectoriesText
     {
       get
       {
@@ -67,9 +67,9 @@ namespace CI.DAL
         // characters later, to skip the ", " that ToString writes. An empty string gives an empty
         // dictionary, and a repeated id throws from Add.
         string[] split = value.Split(new char[] { '[', ']' });
-        var spd = split.Where(p => p.Contains(',')).Select(p => new { ProjectId = int.Parse(p.Substring(0, p.IndexOf(','))), Directory = p.Substring(p.IndexOf(',') + 2) });
+        var entries = split.Where(p => p.Contains(',')).Select(p => new { ProjectId = int.Parse(p.Substring(0, p.IndexOf(','))), Directory = p.Substring(p.IndexOf(',') + 2) });
         SubProjectsDirectories = new Dictionary<int, string>();
-        foreach (var item in spd)
+        foreach (var item in entries)
           SubProjectsDirectories.Add(item.ProjectId, item.Directory);
       }
     }
@@ -77,8 +77,8 @@ namespace CI.DAL
     [DataMember]
     public Dictionary<int, string> SubProjectsDirectories
     {
-      get { return spd; }
-      set { this.spd = value; }
+      get { return subProjectsDirectories; }
+      set { this.subProjectsDirectories = value; }
     }
 
     [DataMember]
@@ -104,7 +104,7 @@ namespace CI.DAL
             VersionControlUrl = bs.VersionControlUrl,
             VersionControlUserName = bs.VersionControlUserName,
             VersionControlPassword = bs.VersionControlPassword,
-            subProjectsDirectories = bs.SubProjectsDirectories.Trim(),
+            SubProjectsDirectoriesText = bs.SubProjectsDirectories.Trim(),
             Time = bs.Time
           })
           .FirstOrDefault();
@@ -146,7 +146,7 @@ namespace CI.DAL
             VersionControlUrl = buildSettings.VersionControlUrl,
             VersionControlUserName = buildSettings.VersionControlUserName,
             VersionControlPassword = buildSettings.VersionControlPassword,
-            SubProjectsDirectories = buildSettings.subProjectsDirectories,
+            SubProjectsDirectories = buildSettings.SubProjectsDirectoriesText,
             Time = UnixDateTime.DateTimeToSeconds(DateTime.UtcNow)
           };
           // This row is submitted first so that its generated HistoryId exists before any task row
