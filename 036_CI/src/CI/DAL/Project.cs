@@ -330,17 +330,17 @@ namespace CI.DAL {
 				//Find the root project of this branch
 				var projectList = GetListInternal(db.Connection);
 				Project trunk = projectList.Where(p => p.ProjectId == project.ProjectId).FirstOrDefault();
-				Project leaf = null;
+				Project parent = null;
 				// Walks up from the given project to the root of its branch tree. Contains matches
 				// by reference, which works because each BranchList holds the same instances as
 				// projectList. If no parent is found, the loop stops at the current branch.
 				while (trunk.IsBranch) {
-					leaf = projectList.Where(p => p.BranchList.Contains(trunk))
+					parent = projectList.Where(p => p.BranchList.Contains(trunk))
 							.FirstOrDefault();
-					if (leaf == null)
+					if (parent == null)
 						break;
 					else
-						trunk = leaf;
+						trunk = parent;
 				}
 
 				//Get numbers to branch
