@@ -69,12 +69,11 @@ namespace CI.DAL {
 		/// the direct children of the project, sorted by name.
 		/// </summary>
 		private static List<Project> GetBranches(Project project, List<Project> projectList, List<Branch> branchList) {
-			List<Project> retList = (from p in projectList
+			return (from p in projectList
 								   join b in branchList on p.ProjectId equals b.BranchId
 								   where b.ProjectId == project.ProjectId
 								   orderby p.Name
 								   select p).ToList();
-			return retList;
 		}
 
 		private static List<Project> GetSubProjects(Project project, List<Project> projectList, List<SubProjectHistory> subProjectHistoryList) {
@@ -95,7 +94,7 @@ namespace CI.DAL {
 
 			// Joins the history rows back to projectList by SubProjectId. Sub-projects that are
 			// deleted or unknown therefore drop out, and the result is ordered by name.
-			List<Project> retList = (from p in
+			return (from p in
 										(from p in projectList
 										 join sp in subProjectHistoryList on p.ProjectId equals sp.ProjectId
 										 where sp.ProjectId == project.ProjectId && sp.RecordsetId == highestSubprojectListId
@@ -103,7 +102,6 @@ namespace CI.DAL {
 							   join p1 in projectList on p.sp.SubProjectId equals p1.ProjectId
 							   orderby p1.Name
 							   select p1).ToList();
-			return retList;
 		}
 
 		/// <summary>
@@ -182,10 +180,9 @@ namespace CI.DAL {
 		public static List<Project> GetTree(IDbConnection conn = null) {
 			// Branches are left out of the top level. They are reachable only through the
 			// BranchList of their parent.
-			var projectList = GetListInternal(conn)
+			return GetListInternal(conn)
 				.Where(p => !p.IsBranch)
 				.ToList();
-			return projectList;
 		}
 
 		/// <summary>
@@ -195,7 +192,7 @@ namespace CI.DAL {
 		public static List<Project> GetSimpleList(IDbConnection conn = null) {
 			return Database.Call(db => {
 				// select Project(s)
-				List<Project> projectList = (from p in db.Projects
+				return (from p in db.Projects
 											 where !p.IsDeleted
 											 orderby p.Name
 											 select new Project {
@@ -220,7 +217,6 @@ namespace CI.DAL {
 												 DeleteArtifactsOlderThan = p.DeleteArtifactsOlderThan,
 												 SettingsChanged = p.SettingsChanged
 											 }).ToList();
-				return projectList;
 			}, conn);
 		}
 
@@ -237,7 +233,7 @@ namespace CI.DAL {
 		/// </summary>
 		public static Project GetFlatProject(int projectId, IDbConnection conn) {
 			return Database.Call(db => {
-				var project = db.Projects
+				return db.Projects
 						.Where(p => (!p.IsDeleted && p.ProjectId == projectId))
 						.Select(p => new Project {
 							ProjectId = p.ProjectId,
@@ -261,7 +257,6 @@ namespace CI.DAL {
 							DeleteArtifactsOlderThan = p.DeleteArtifactsOlderThan,
 							SettingsChanged = p.SettingsChanged
 						}).FirstOrDefault();
-				return project;
 			}, conn);
 		}
 
@@ -412,8 +407,7 @@ namespace CI.DAL {
 		/// </summary>
 		private static int[] GetHighestTreeVersionNumbers(Project project) {
 			List<int[]> versionNumberList = GetProjectTreeVersionNumbers(project);
-			int[] versionNumbers = project.VersionPrototype.GetHighestBranchNumbers(versionNumberList);
-			return versionNumbers;
+			return project.VersionPrototype.GetHighestBranchNumbers(versionNumberList);
 		}
 
 		private static List<int[]> GetProjectTreeVersionNumbers(Project project) {
