@@ -17,7 +17,7 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>
-	/// The CI service's side of the build server's calls (027's ICISystem client contract), hosted
+	/// The CI service's side of the build server's calls (CIBuild's ICISystem client contract), hosted
 	/// in the test process on 127.0.0.1: it keeps the results it is sent and answers the artifact
 	/// requests as the test sets.
 	/// </summary>
@@ -79,7 +79,7 @@ namespace Tests
 
 	/// <summary>
 	/// The build server's engine started in this process, its settings pointed at a folder of its
-	/// own, the outside programs laid out as 027_CIBuild/start.sh lays them out (Debian's svn and
+	/// own, the outside programs laid out as CIBuild/start.sh lays them out (Debian's svn and
 	/// nunit-console, Mono's xbuild and the stand-ins in stubs/BuildTools), and the CI service's
 	/// side on a free port of 127.0.0.1.
 	/// </summary>

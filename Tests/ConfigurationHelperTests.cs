@@ -29,7 +29,7 @@ namespace Tests
 			{
 				foreach (string missing in new[] { "-p3:", "-p5:" })
 				{
-					File.Copy(Path.Combine(Checkout.Root, "027_CIBuild", "App.config"), config, true);
+					File.Copy(Path.Combine(Checkout.Root, "CIBuild", "App.config"), config, true);
 					string[] args = { "-build", "-f:" + CIServiceFixture.Quote(config), "-p1:/srv/work", "-p2:/srv/artifacts", "-p3:/srv/nunit", "-p4:build-host", "-p5:/srv/nant" };
 					CIServiceFixture.Run("mono", CIServiceFixture.Quote(helper) + " " + string.Join(" ", args.Where(a => !a.StartsWith(missing))));
 

@@ -1,4 +1,4 @@
-// Stand-ins for the Windows build tools that the build server (027) starts and that can't be had
+// Stand-ins for the Windows build tools that the build server (CIBuild) starts and that can't be had
 // here. One program, copied under each tool's name (NAnt.exe, tfsc.exe, devenv.exe, MSTest.exe,
 // aspnet_compiler.exe); the name it is started under picks the tool.
 using System;

@@ -1,5 +1,5 @@
 #!/bin/sh
-# Starts the build server (027) under mono-service on 127.0.0.1 (net.tcp 25601, streamed 25611).
+# Starts the build server (CIBuild) under mono-service on 127.0.0.1 (net.tcp 25601, streamed 25611).
 # Each start first puts the outside programs the build server starts where its code looks for
 # them, under <bin>/tools (README, "Build server"):
 #   PATH       svn.exe (Debian's subversion), xcopy.exe, net, tfsc.exe
