@@ -71,7 +71,7 @@ namespace Tests
 
 		private MonoService Start(string root, string build)
 		{
-			foreach (string file in Directory.GetFiles(Path.Combine(root, "028_CICISystem", build)))
+			foreach (string file in Directory.GetFiles(Path.Combine(root, "CICISystem", build)))
 				if (!file.EndsWith(".lock") && !file.EndsWith("CISystem.hash") && !file.EndsWith("users.xml"))
 					File.Copy(file, Path.Combine(Folder, Path.GetFileName(file)));
 			string config = Path.Combine(Folder, "CICISystem.exe.config");

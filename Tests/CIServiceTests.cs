@@ -11,7 +11,7 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>
-	/// The CI service (028) as installed and started under mono-service, through its contract.
+	/// The CI service (CICISystem) as installed and started under mono-service, through its contract.
 	/// </summary>
 	[Collection("CI service")]
 	public class CIServiceTests : IClassFixture<CIServiceFixture>
