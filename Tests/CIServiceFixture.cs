@@ -76,7 +76,7 @@ namespace Tests
 					File.Copy(file, Path.Combine(Folder, Path.GetFileName(file)));
 			string config = Path.Combine(Folder, "CICISystem.exe.config");
 
-			Run("mono", Quote(Path.Combine(root, "030_CIConfigurationHelper", build, "CIConfigurationHelper.exe")) + " -cisystem -f:" + Quote(config) + " -p1:127.0.0.1 -p2:ci -p3:ci -p5:True");
+			Run("mono", Quote(Path.Combine(root, "CIConfigurationHelper", build, "CIConfigurationHelper.exe")) + " -cisystem -f:" + Quote(config) + " -p1:127.0.0.1 -p2:ci -p3:ci -p5:True");
 			ConnectionString = SetCatalog(config);
 
 			using (var db = new CIContext(ConnectionString))

@@ -6,7 +6,7 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>
-	/// The installer's configuration helper (030), run as a program on a copy of a shipped config.
+	/// The installer's configuration helper (CIConfigurationHelper), run as a program on a copy of a shipped config.
 	/// </summary>
 	public class ConfigurationHelperTests
 	{
@@ -23,7 +23,7 @@ namespace Tests
 		[Fact]
 		public void BuildServerSettingsAreWrittenWithoutAToolFolder()
 		{
-			string helper = Path.Combine(Checkout.Root, "030_CIConfigurationHelper", "bin", new DirectoryInfo(System.AppDomain.CurrentDomain.BaseDirectory).Parent.Name, "net48", "CIConfigurationHelper.exe");
+			string helper = Path.Combine(Checkout.Root, "CIConfigurationHelper", "bin", new DirectoryInfo(System.AppDomain.CurrentDomain.BaseDirectory).Parent.Name, "net48", "CIConfigurationHelper.exe");
 			string config = Path.GetTempFileName();
 			try
 			{
