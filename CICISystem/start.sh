@@ -7,7 +7,7 @@
 #   stop:  kill $(cat <bin folder>/CISystem.lock)
 #
 # Needs a build (dotnet build CI.sln) and MariaDB (stubs/SqlServer/start-mariadb.sh) with the
-# CISystem database (schema tool 031).
+# CISystem database (SchemaTool).
 set -e
 cd "$(dirname "$0")"
 BIN="$(pwd)/bin/Debug/net48"

@@ -1,5 +1,5 @@
 // A stand-in for Microsoft's SQL Server client provider: rewrites the T-SQL that this code sends
-// (LINQ to SQL, the schema tool 031, the schema reader 032) where MariaDB in sql_mode MSSQL refuses
+// (LINQ to SQL, the schema tool, the schema reader) where MariaDB in sql_mode MSSQL refuses
 // it, and leaves the rest as it is.
 using System;
 using System.Collections.Generic;
@@ -146,7 +146,7 @@ namespace SqlServer
 			s = NamedDefault.Replace(s, "");
 			s = AlterColumn.Replace(s, "MODIFY COLUMN");
 
-			// MariaDB wants an AUTO_INCREMENT column to head a key; 031 creates its tables without
+			// MariaDB wants an AUTO_INCREMENT column to head a key; the schema tool creates its tables without
 			// keys and adds the primary key afterwards.
 			var identity = IdentityColumn.Match(s);
 			if (s.StartsWith("CREATE", StringComparison.OrdinalIgnoreCase) && identity.Success
