@@ -7,7 +7,7 @@
 #              aspnet_compiler.exe
 #   NAnt       bin/NAnt.exe             NUnit   bin/nunit-console.exe (Debian's nunit-console)
 #   registry   Visual Studio 8.0 and 9.0 InstallDir (devenv.exe; MSTest.exe in 9.0), MONO_REGISTRY_PATH
-# and runs the configuration helper (CIConfigurationHelper) -build on CIBuild.exe.config, which sets the working,
+# and runs the configuration helper -build on CIBuild.exe.config, which sets the working,
 # artifact, NUnit and NAnt folders and the CI service's URLs (127.0.0.1).
 #
 #   start.sh [--debug]      (--debug: stay in the foreground, log to the console too)

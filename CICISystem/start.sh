@@ -1,6 +1,6 @@
 #!/bin/sh
 # Starts the CI service under mono-service on 127.0.0.1 (net.tcp 25600, streamed 25610).
-# Only starts it: the install step (CIConfigurationHelper -cisystem, see README) is run once before. Without the
+# Only starts it: the install step (-cisystem, see README) is run once before. Without the
 # CISystem.hash that it writes, the service refuses to start with its trial message.
 #
 #   start.sh [--debug]      (--debug: stay in the foreground, log to the console too)
