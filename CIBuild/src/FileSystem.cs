@@ -513,14 +513,14 @@ namespace CI.Build
             using (Package zip = System.IO.Packaging.Package.Open(outputPath, FileMode.Create, FileAccess.ReadWrite, FileShare.None))
             {
                 DirectoryInfo di = new DirectoryInfo(path);
-                ZipDirecroryRecursive(di, "/", zip);
+                ZipDirectoryRecursive(di, "/", zip);
             }
 
             if (abort && File.Exists(outputPath))
                 File.Delete(outputPath);
         }
 
-        private void ZipDirecroryRecursive(DirectoryInfo directory, string path, Package zip)
+        private void ZipDirectoryRecursive(DirectoryInfo directory, string path, Package zip)
         {
             foreach (FileSystemInfo fsi in directory.GetFileSystemInfos())
             {
@@ -541,7 +541,7 @@ namespace CI.Build
                     }
                 }
                 else
-                    ZipDirecroryRecursive(fsi as DirectoryInfo, String.Format("{0}{1}/", path, fsi.Name), zip);
+                    ZipDirectoryRecursive(fsi as DirectoryInfo, String.Format("{0}{1}/", path, fsi.Name), zip);
             }
         }
 

@@ -29,8 +29,8 @@ namespace CI.Build
         
         private bool started = false;
         
-        private string standartOutput = string.Empty;
-        private string standartError = string.Empty;
+        private string standardOutput = string.Empty;
+        private string standardError = string.Empty;
 
         #region constructors
         public Process(string fileName, string arguments, string workingDirectory, Dictionary<string, string> environmentVariables)
@@ -78,7 +78,7 @@ namespace CI.Build
             }
         }
 
-        public string StandartOutput
+        public string StandardOutput
         {
             get
             {
@@ -86,23 +86,23 @@ namespace CI.Build
                 // result is cached and the async handle cleared so EndInvoke runs once.
                 if (stdoutAsyncResult != null)
                 {
-                    standartOutput = outputStreamReader.EndInvoke(stdoutAsyncResult);
+                    standardOutput = outputStreamReader.EndInvoke(stdoutAsyncResult);
                     stdoutAsyncResult = null;
                 }
-                return standartOutput;
+                return standardOutput;
             }
         }
 
-        public string StandartError
+        public string StandardError
         {
             get
             {
                 if (stderrAsyncResult != null)
                 {
-                    standartError = errorStreamReader.EndInvoke(stderrAsyncResult);
+                    standardError = errorStreamReader.EndInvoke(stderrAsyncResult);
                     stderrAsyncResult = null;
                 }
-                return standartError;
+                return standardError;
             }
         }
 

@@ -55,7 +55,7 @@ namespace CI.Build.Builder
             if (index == 0) { compiler.Kill(); if (Directory.Exists(artifactDir)) FileSystem.DeleteDirectory(artifactDir); return false; }
 
             // Each non-empty line of both streams becomes its own CDATA element.
-            string[] lines = (compiler.StandartOutput + Environment.NewLine + compiler.StandartError).Split(new string[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+            string[] lines = (compiler.StandardOutput + Environment.NewLine + compiler.StandardError).Split(new string[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
             buildTask.buildOutput.Root.Element("Build").Add(new XElement("aspnet_compiler", lines.Select(l => new XElement("line", new XCData(l)))));
 
             if (compiler.ExitCode != 0 && Directory.Exists(artifactDir))

@@ -75,13 +75,13 @@ namespace CI.Build.Builder
 
             try
             {
-                buildTask.buildOutput.Root.Element("Build").Add(new XElement("nant", XElement.Parse(nant.StandartOutput)));
+                buildTask.buildOutput.Root.Element("Build").Add(new XElement("nant", XElement.Parse(nant.StandardOutput)));
             }
             catch (System.Xml.XmlException)
             {
                 // NAnt that fails before its XML logger starts, e.g. on a missing or malformed
                 // build file, writes plain text; it is kept as it is.
-                buildTask.buildOutput.Root.Element("Build").Add(new XElement("nant", new XCData(nant.StandartOutput)));
+                buildTask.buildOutput.Root.Element("Build").Add(new XElement("nant", new XCData(nant.StandardOutput)));
             }
 
             if (nant.ExitCode != 0 && Directory.Exists(artifactDir))
@@ -117,7 +117,7 @@ namespace CI.Build.Builder
             }
             catch
             {
-                buildOutput = msbuild.StandartOutput;
+                buildOutput = msbuild.StandardOutput;
             }
 
             // Each non-empty line becomes its own CDATA element, so markup in compiler messages

@@ -64,7 +64,7 @@ namespace CI.Build.Builder
             }
             catch
             {
-                buildTask.buildOutput.Root.Element("Build").Add(new XElement("MSTest", new XCData(msTest.StandartOutput)));
+                buildTask.buildOutput.Root.Element("Build").Add(new XElement("MSTest", new XCData(msTest.StandardOutput)));
             }
 
             return (msTest.ExitCode == 0 && !abort);

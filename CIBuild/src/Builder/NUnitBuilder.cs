@@ -49,7 +49,7 @@ namespace CI.Build.Builder
             {
                 try
                 {
-                    buildTask.buildOutput.Root.Element("Build").Add(new XElement("NUnit", new XCData(ncProcess.StandartOutput)));
+                    buildTask.buildOutput.Root.Element("Build").Add(new XElement("NUnit", new XCData(ncProcess.StandardOutput)));
                 }
                 catch { }
             }

@@ -104,7 +104,7 @@ namespace CI.Build.Builder
             FileSystem.DeleteFile(buildScriptFileName);
 
             // save output            
-            buildTask.buildOutput.Root.Element("Build").Add(new XElement("nant", XElement.Parse(p.StandartOutput)));
+            buildTask.buildOutput.Root.Element("Build").Add(new XElement("nant", XElement.Parse(p.StandardOutput)));
 
             // if success, copy artefacts to artifact directory
             if (p.ExitCode == 0 && !string.IsNullOrEmpty(settings.artifactSubDir))

@@ -162,7 +162,7 @@ namespace CI.Build.Builder
             catch
             {
                 // Falls back to captured standard output when the log file cannot be read.
-                buildOutput = proc.StandartOutput;
+                buildOutput = proc.StandardOutput;
             }
             // Empty lines are dropped, and each remaining line is wrapped in CDATA so markup in
             // compiler messages stays literal.

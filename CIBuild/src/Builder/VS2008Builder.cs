@@ -159,7 +159,7 @@ namespace CI.Build.Builder
             catch
             {
                 // If the log file cannot be read, captured standard output is recorded instead.
-                buildOutput = proc.StandartOutput;
+                buildOutput = proc.StandardOutput;
             }
             string[] lines = buildOutput.Split(new string[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
             IEnumerable<XElement> elements = lines.Select(l => new XElement("line", new XCData(l)));

@@ -124,7 +124,7 @@ namespace CI.Build.VersionControl
 			}
 			
 			// The first info call only proves the repository is reachable with these credentials.
-			if (WorkingCopyInfo.Parse(process.StandartOutput) == null)
+			if (WorkingCopyInfo.Parse(process.StandardOutput) == null)
 				throw new ApplicationException("Can not access subversion repository.");
 
 			if (System.IO.Directory.Exists(localPath))
@@ -150,7 +150,7 @@ namespace CI.Build.VersionControl
 				
 				// Stays null if localPath is not a working copy, which forces the full checkout
 				// below.
-				wcInfo = WorkingCopyInfo.Parse(process.StandartOutput);
+				wcInfo = WorkingCopyInfo.Parse(process.StandardOutput);
 			}
 
 			if (wcInfo != null)
@@ -193,7 +193,7 @@ namespace CI.Build.VersionControl
 					
 					try
 					{
-						XDocument doc = XDocument.Parse(process.StandartOutput);
+						XDocument doc = XDocument.Parse(process.StandardOutput);
 						// Unparseable log output leaves full unchanged, so only local
 						// modifications can trigger an update.
 						string lastRevision = doc.Element("log").Element("logentry").Attribute("revision").Value;
@@ -214,7 +214,7 @@ namespace CI.Build.VersionControl
 						return false; //abort
 					}
 
-					using (StringReader sr = new StringReader(process.StandartOutput))
+					using (StringReader sr = new StringReader(process.StandardOutput))
 					{
 						while (true)
 						{
@@ -301,7 +301,7 @@ namespace CI.Build.VersionControl
 				return false; //abort
 			}
 
-			wcInfo = WorkingCopyInfo.Parse(process.StandartOutput);
+			wcInfo = WorkingCopyInfo.Parse(process.StandardOutput);
 
             // Throws if the final info output could not be parsed.
             buildTask.buildResult.VersionControlUrl = wcInfo.URL;
@@ -349,13 +349,13 @@ namespace CI.Build.VersionControl
 			{
 				try
 				{
-					buildTask.buildOutput.Root.Element("VersionControl").Element("Modifications").Add(XElement.Parse(process.StandartOutput));
+					buildTask.buildOutput.Root.Element("VersionControl").Element("Modifications").Add(XElement.Parse(process.StandardOutput));
 				}
 				catch
 				{
 					try
 					{
-						buildTask.buildOutput.Root.Element("VersionControl").Element("Modifications").Add(new XCData(process.StandartOutput));
+						buildTask.buildOutput.Root.Element("VersionControl").Element("Modifications").Add(new XCData(process.StandardOutput));
 					}
 					catch
 					{}

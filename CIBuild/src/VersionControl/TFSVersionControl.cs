@@ -86,7 +86,7 @@ namespace CI.Build.VersionControl
 
 			if (process.ExitCode != 0)
 			{
-				throw new ApplicationException(process.StandartError);
+				throw new ApplicationException(process.StandardError);
 			}
 
 			XElement modificationsXml = null;
@@ -94,7 +94,7 @@ namespace CI.Build.VersionControl
 			{
 				// Output that is not XML, or has no id element, falls to the catch and is stored
 				// raw as CDATA, leaving Revision unset.
-				modificationsXml = XElement.Parse(process.StandartOutput);
+				modificationsXml = XElement.Parse(process.StandardOutput);
 				
 				buildTask.buildResult.VersionControlUrl = url;
 				buildTask.buildResult.Revision = modificationsXml.Element("id").Value;
@@ -104,7 +104,7 @@ namespace CI.Build.VersionControl
 			{
 				try
 				{
-					buildTask.buildOutput.Root.Element("VersionControl").Element("Modifications").Add(new XCData(process.StandartOutput));
+					buildTask.buildOutput.Root.Element("VersionControl").Element("Modifications").Add(new XCData(process.StandardOutput));
 				}
 				catch
 				{}
