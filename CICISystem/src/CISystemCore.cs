@@ -274,7 +274,7 @@ namespace CI.CISystem
 			}
 
 			// buildServersSyncRoot serialises all calls to the build servers. This status query
-			// waits for any running CheckProjectStatusses pass.
+			// waits for any running CheckProjectStatuses pass.
 			lock(buildServersSyncRoot)
 			{
 				foreach (int serverId in ids)
@@ -736,7 +736,7 @@ namespace CI.CISystem
 			}
 		}
 
-		private void CheckProjectStatusses()
+		private void CheckProjectStatuses()
 		{
 			List<int> projectIdList = new List<int>();
 			List<int> unansweredServerIds = new List<int>();
@@ -1062,7 +1062,7 @@ namespace CI.CISystem
 			{
 				// The order matters. Statuses are reconciled first, then waiting parents are
 				// checked, so a parent sees its subprojects' updated states.
-				CheckProjectStatusses();
+				CheckProjectStatuses();
 			} 
 			catch(Exception ex) 
 			{

@@ -77,20 +77,20 @@ namespace CI.DAL {
 		}
 
 		private static List<Project> GetSubProjects(Project project, List<Project> projectList, List<SubProjectHistory> subProjectHistoryList) {
-			SubProjectHistory lastestSubProject = (from sp in subProjectHistoryList
+			SubProjectHistory latestSubProject = (from sp in subProjectHistoryList
 												   where (sp.ProjectId == project.ProjectId)
 												   orderby sp.RecordsetId descending
 												   select sp).FirstOrDefault();
-			if (lastestSubProject == null) {
+			if (latestSubProject == null) {
 				return new List<Project>();
 			}
 			// SetSubProjects writes a single row with SubProjectId 0 when a list is cleared. That
 			// row matches no project in the join below, so a cleared list reads as empty.
-			if (lastestSubProject.SubProjectId == 0) {
+			if (latestSubProject.SubProjectId == 0) {
 				return new List<Project>();
 			}
 			// Only rows of the newest recordset count. Older recordsets are kept as history.
-			int highestSubprojectListId = lastestSubProject.RecordsetId;
+			int highestSubprojectListId = latestSubProject.RecordsetId;
 
 			// Joins the history rows back to projectList by SubProjectId. Sub-projects that are
 			// deleted or unknown therefore drop out, and the result is ordered by name.
@@ -428,11 +428,11 @@ namespace CI.DAL {
 		public static void SetSubProjects(Project project, Project[] subProjects, IDbConnection conn) {
 			project.SubProjectList = subProjects.ToList();
 			Database.CallWithTransaction(db => {
-				CI.DAL.Entities.SubProjectHistory lastestSubProject = (from sp in db.SubProjectHistories
+				CI.DAL.Entities.SubProjectHistory latestSubProject = (from sp in db.SubProjectHistories
 													   where (sp.ProjectId == project.ProjectId)
 													   orderby sp.RecordsetId descending
 													   select sp).FirstOrDefault();
-				int newSubprojectListId = lastestSubProject == null ? 1 : lastestSubProject.RecordsetId + 1;
+				int newSubprojectListId = latestSubProject == null ? 1 : latestSubProject.RecordsetId + 1;
 				List<CI.DAL.Entities.SubProjectHistory> subprojectList = new List<CI.DAL.Entities.SubProjectHistory>();
 				// An empty list would insert no rows and leave the previous recordset as the
 				// newest. A placeholder row with SubProjectId 0 records the clearing instead. On the
