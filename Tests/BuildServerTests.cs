@@ -110,6 +110,9 @@ namespace Tests
 				File.WriteAllText(Path.Combine(key, "values.xml"), string.Format("<values><value name=\"InstallDir\" type=\"string\">{0}/</value></values>", Path.Combine(tools, "VisualStudio")));
 			}
 			Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(tools, "registry"));
+			// Mono reads that path at the registry's first use, which the site's sign-in (its machine
+			// key) may have made in this process already: it is read again.
+			typeof(Microsoft.Win32.RegistryKey).Assembly.GetType("Microsoft.Win32.KeyHandler").GetField("machine_store", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 			Run("ln", string.Format("-s /usr/bin/svn \"{0}\"", Path.Combine(tools, "path", "svn.exe")));
 			Environment.SetEnvironmentVariable("PATH", Path.Combine(tools, "path") + ":" + Environment.GetEnvironmentVariable("PATH"));
 			Environment.SetEnvironmentVariable("windir", Path.Combine(tools, "windows"));

@@ -2,12 +2,14 @@ extern alias web;
 
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Security.Principal;
 using System.Threading;
 using System.Web;
+using System.Web.Security;
 using System.Web.SessionState;
 using System.Web.UI;
 using System.Web.UI.WebControls;
@@ -393,6 +395,50 @@ namespace Tests
 
 			Assert.False(page.IsValid);
 			Call(page, "EditUserButton_Click", null, EventArgs.Empty);
+		}
+
+		/// <summary>
+		/// A password reset on the page, and shown there, is one that the login form's request
+		/// validation accepts: no "&lt;" before a letter, "!", "/" or "?", nor "&amp;#".
+		/// </summary>
+		[Fact]
+		public void ResetPasswordsPassTheLoginFormsRequestValidation()
+		{
+			string file = Path.Combine(Path.GetTempPath(), "users-" + Guid.NewGuid().ToString("N") + ".xml");
+			var provider = new SignIn.XmlMembershipProvider();
+			provider.Initialize("SignIn", new NameValueCollection { { "userFile", file }, { "minRequiredPasswordLength", "5" }, { "minRequiredNonalphanumericCharacters", "0" } });
+			MembershipCreateStatus status;
+			provider.CreateUser("reset", "reset", null, null, null, true, null, out status);
+			// Membership finds no provider in this process, and its start puts the web site's
+			// configuration system in place of this process's: the site's provider is handed to it.
+			var providers = new MembershipProviderCollection { provider };
+			FieldInfo[] fields = { typeof(Membership).GetField("providers", BindingFlags.Static | BindingFlags.NonPublic), typeof(Membership).GetField("provider", BindingFlags.Static | BindingFlags.NonPublic) };
+			object[] own = Checkout.KeepingConfiguration(() => fields.Select(f => f.GetValue(null)).ToArray());
+			fields[0].SetValue(null, providers);
+			fields[1].SetValue(null, provider);
+			try
+			{
+				var page = NewPage<web::Users>();
+				Request(page, "userName=reset");
+				Checkout.Set(page, "CheckBox1", new CheckBox());
+				Checkout.Set(page, "CheckBox2", new CheckBox { Checked = true });
+				Checkout.Set(page, "NewPasswordCaption", new Literal());
+				Checkout.Set(page, "NewPasswordLiteral", new Literal());
+				for (int i = 0; i < 300; i++)
+				{
+					Call(page, "ResetButton_Click", null, EventArgs.Empty);
+
+					string password = Get<Literal>(page, "NewPasswordLiteral").Text;
+					Assert.DoesNotMatch("<[A-Za-z!/?]|&#", password);
+					Assert.True(provider.ValidateUser("reset", password));
+				}
+			}
+			finally
+			{
+				fields[0].SetValue(null, own[0]);
+				fields[1].SetValue(null, own[1]);
+				File.Delete(file);
+			}
 		}
 	}
 }

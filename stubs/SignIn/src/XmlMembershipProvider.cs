@@ -6,6 +6,7 @@ using System;
 using System.Collections.Specialized;
 using System.Globalization;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Web.Security;
 using System.Xml.Linq;
 
@@ -162,7 +163,11 @@ namespace SignIn
 
 		public override string ResetPassword(string username, string answer)
 		{
-			string password = Membership.GeneratePassword(Math.Max(minRequiredPasswordLength, 8), minRequiredNonAlphanumericCharacters);
+			// Drawn again, as the framework's generator does, while request validation would refuse it.
+			string password;
+			do
+				password = Membership.GeneratePassword(Math.Max(minRequiredPasswordLength, 8), minRequiredNonAlphanumericCharacters);
+			while (Regex.IsMatch(password, "<[A-Za-z!/?]|&#"));
 			UserFile.Change(userFile, root => {
 				XElement user = UserFile.FindUser(root, username);
 				if (user == null)
